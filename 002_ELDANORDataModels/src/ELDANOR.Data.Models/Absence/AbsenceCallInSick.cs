@@ -1,0 +1,7 @@
+namespace ELDANOR.Data.Models.Absence
+{
+    public class AbsenceCallInSick
+    {
+        public string AbsenceReason { get; set; } = "";
+    }
+}

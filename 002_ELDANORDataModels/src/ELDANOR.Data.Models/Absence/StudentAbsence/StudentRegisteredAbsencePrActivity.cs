@@ -1,0 +1,20 @@
+using System.Text.Json.Serialization;
+
+namespace ELDANOR.Data.Models.Absence.Students
+{
+    public class StudentAbsencePrActivity
+    {
+        public int SLI_ID { get; set; }
+        public string activity { get; set; }
+        public string activityType { get; set; }
+        public string name { get; set; }
+        public int total { get; set; }
+        public int late { get; set; }
+        public int legal { get; set; }
+        public int illegal { get; set; }
+        public int present { get; set; }
+
+        [JsonIgnore]
+        public decimal AbsencePercent => total == 0 ? 0 : decimal.Round(((decimal)(illegal + late + legal) / total) * 100, 1);
+    }
+}

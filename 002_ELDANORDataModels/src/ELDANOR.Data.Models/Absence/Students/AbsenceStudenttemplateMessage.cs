@@ -1,0 +1,7 @@
+namespace ELDANOR.Data.Models.Absence
+{
+    public class AbsenceTemplateMessage
+    {
+        public string Text { get; set; }
+    }
+}

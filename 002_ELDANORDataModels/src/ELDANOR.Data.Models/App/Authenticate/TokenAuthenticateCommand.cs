@@ -1,0 +1,7 @@
+namespace ELDANOR.Data.Models.App.Authenticate
+{
+    public class TokenAuthenticateCommand : AuthenticateCommand
+    {
+        public string AuthToken { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ELDANOR.Data.Models.App.CheckInOut
+{
+    public class CheckOutRequest
+    {
+        public string AbsenceMessage { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ELDANOR.Data.Models.App
+{
+    public class UserVariablesApp : UserVariablesCore
+    {
+        public List<SchemaActive> SchemaActive { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace ELDANOR.Data.Models.Localization
+{
+    public class Translation
+    {
+        public string Culture { get; set; }
+        public Dictionary<string, string> Entries { get; set; }
+    }
+}

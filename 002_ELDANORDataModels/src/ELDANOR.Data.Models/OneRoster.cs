@@ -1,0 +1,10 @@
+namespace ELDANOR.Data.Models.OneRoster
+{
+    internal class AcademicSessions
+    {
+    }
+
+    internal class BaseModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ELDANOR.Data.Models.Password
+{
+    public class Settings
+    {
+        public string ResetPasswordPolicyDescription { get; set; } = "";
+    }
+}

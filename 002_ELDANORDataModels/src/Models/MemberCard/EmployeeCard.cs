@@ -1,0 +1,6 @@
+namespace ELDANOR.Data.Models.MemberCard
+{
+    public class EmployeeCard : BaseCard
+    {
+    }
+}

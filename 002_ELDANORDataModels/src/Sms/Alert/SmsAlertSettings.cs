@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace ELDANOR.Data.Models.Sms.Alert
+{
+    public class SmsAlertSettings
+    {
+        public bool AllowCustomTextInSmsAlert { get; set; }
+        public List<SmsAlertTemplateItem> SmsAlertTemplateItems { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELDANOR.Common
+{
+    public enum CardRegistrationStatus
+    {
+        CheckIn = 1,
+        CheckOut = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELDANOR.Common
+{
+    public enum DeleteEntityType
+    {
+        AbsenceNotes = 1,
+        StudentDocuments = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELDANOR.Common
+{
+    public enum GroupTypes
+    {
+        GlobalGroup,
+        PersonalGroup
+    }
+}

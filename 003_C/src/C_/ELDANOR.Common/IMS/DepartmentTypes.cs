@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace ELDANOR.Common.IMS
+{
+    public enum DepartmentTypes
+    {
+        [Description("Department")]
+        department,
+
+        [Description("School")]
+        school,
+
+        [Description("District")]
+        district,
+
+        [Description("Local")]
+        local,
+
+        [Description("State")]
+        state
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELDANOR.Common.Office_365
+{
+    public enum OnenoteSetting
+    {
+        Sections,
+        UseNameInsteadOfTitle
+    }
+}

@@ -1,0 +1,13 @@
+namespace ELDANOR.Common.Office_365
+{
+    public enum SiteTypes
+    {
+        DefaultSite,
+
+        Skolebordet,
+
+        ELDANOR,
+
+        Wizdom
+    }
+}

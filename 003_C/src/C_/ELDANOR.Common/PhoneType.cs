@@ -1,0 +1,10 @@
+namespace ELDANOR.Common
+{
+    public enum PhoneTypeClass
+    {
+        Unspecified = 0,
+        Iphone = 1,
+        Android = 2,
+        WindowsPhone = 3
+    }
+}

@@ -1,0 +1,10 @@
+namespace ELDANOR.Common
+{
+    public enum PictureSize
+    {
+        Original = 0,
+        Small = 64,
+        Medium = 128,
+        Large = 256
+    }
+}

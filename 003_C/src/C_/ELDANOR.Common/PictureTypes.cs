@@ -1,0 +1,11 @@
+namespace ELDANOR.Common
+{
+    public enum PictureTypes
+    {
+        WebProfilePicture,
+        Original,
+        OriginalRejected,
+        OriginalPending,
+        NoPicture
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELDANOR.Common
+{
+    public enum Product
+    {
+        ELDANOR,
+        ELDANORCloud
+    }
+}

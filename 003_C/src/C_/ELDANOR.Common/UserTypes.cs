@@ -1,0 +1,19 @@
+namespace ELDANOR.Common
+{
+    public enum UserTypes
+    {
+        Employee,
+
+        Student,
+
+        MultipleUser,
+
+        GuestUser,
+
+        Observer,
+
+        Parent,
+
+        Teacher
+    }
+}

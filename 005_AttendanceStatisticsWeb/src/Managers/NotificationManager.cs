@@ -1,0 +1,62 @@
+using Telerik.Blazor.Components;
+
+namespace AttendanceStatistics.Web.Managers
+{
+    public class NotificationManager
+    {
+        public TelerikNotification? NotificationComponent { get; set; }
+
+        public virtual void ShowSuccessNotification(string text)
+        {
+            NotificationComponent?.Show(new NotificationModel
+            {
+                Text = text,
+                ThemeColor = "success",
+                CloseAfter = 6000
+            });
+        }
+
+        public virtual void ShowErrorNotification(string text, Exception ex)
+        {
+            NotificationComponent?.Show(new NotificationModel
+            {
+                Text = text,
+                ThemeColor = "error",
+                CloseAfter = 10000
+            });
+
+            Console.Error.WriteLine($"{text}\r\n{ex}");
+        }
+
+        public virtual void ShowErrorNotification(string text)
+        {
+            NotificationComponent?.Show(new NotificationModel
+            {
+                Text = text,
+                ThemeColor = "error",
+                CloseAfter = 10000
+            });
+            Console.Error.WriteLine(text);
+        }
+
+        public virtual void ShowInfoNotification(string text)
+        {
+            NotificationComponent?.Show(new NotificationModel
+            {
+                Text = text,
+                ThemeColor = "info",
+                CloseAfter = 6000
+            });
+        }
+
+        public virtual void ShowWarningNotification(string text)
+        {
+            NotificationComponent?.Show(new NotificationModel
+            {
+                Text = text,
+                ThemeColor = "warning",
+                CloseAfter = 8000
+            });
+        }
+    }
+}

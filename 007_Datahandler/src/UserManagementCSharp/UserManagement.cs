@@ -1,0 +1,6 @@
+namespace UserManagement
+{
+    public partial class UserManagement
+    {
+    }
+}

@@ -1,0 +1,314 @@
+using System;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Serialization;
+using System.Threading.Tasks;
+using Microsoft.Data.SqlClient;
+using Utilities;
+
+namespace UserManagement
+{
+    public partial class UserManagement
+    {
+        public string EnCryptPasswordToDBString(string Password)
+        {
+            var Result = "";
+            var L = Password.Length;
+            for (var x = 0; x < L; x++)
+            {
+                Result += " " + (int)Password[x];
+            }
+
+            Result = Result.Trim();
+            return Result;
+        }
+
+        public string DeCryptPasswordFromDBString(string EnCryptedPassword)
+        {
+            var Result = "";
+
+            if (string.IsNullOrWhiteSpace(EnCryptedPassword)) return Result;
+
+            var Split_Arr = EnCryptedPassword.Trim().Split(new[] { " " }, StringSplitOptions.None);
+            foreach (var splitted in Split_Arr)
+            {
+                Result += ((char)Convert.ToInt32(splitted)).ToString();
+            }
+
+            return CryptVBS(Result, EnCryptedKey);
+        }
+
+        public string CryptVBS(string Text, string Key)
+        {
+            var KeyPos = 0;
+            var PasswordLength = Key.Length;
+            var TextLength = Text.Length;
+            var Result = "";
+            for (var x = 0; x < TextLength; x++)
+            {
+                KeyPos = ((KeyPos + 2) % PasswordLength);
+                var Org = Text[x];
+                var Byt = Key[KeyPos + 1];
+                var Enc = (char)(Org ^ Byt);
+                Result += Enc;
+            }
+
+            return Result;
+        }
+
+        public bool IsNumber(string expression, bool AllowDecimalPoint = true)
+        {
+            foreach (var c in expression)
+            {
+                if (char.IsNumber(c)) continue;
+                if (c == '+') continue;
+                if (c == '-') continue;
+                if (AllowDecimalPoint)
+                {
+                    if (c == '.') continue;
+                }
+
+                return false;
+            }
+
+            return true;
+        }
+
+        public bool IsNumeric(string expression)
+        {
+            if (string.IsNullOrWhiteSpace(expression)) return false;
+
+            double number;
+            long HexNumber;
+            if (expression != null)
+            {
+                if (double.TryParse(expression, NumberStyles.Any, CultureInfo.InvariantCulture,
+                        out number)) return true;
+
+                if (expression.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                {
+                    if (long.TryParse(expression.Substring("0x".Length), NumberStyles.AllowHexSpecifier,
+                            CultureInfo.InvariantCulture, out HexNumber)) return true;
+                }
+                else if (expression.StartsWith("&H", StringComparison.OrdinalIgnoreCase))
+                {
+                    if (long.TryParse(expression.Substring("&H".Length), NumberStyles.AllowHexSpecifier,
+                            CultureInfo.InvariantCulture, out HexNumber)) return true;
+                }
+            }
+            else
+            {
+                if (double.TryParse(expression, out number))
+                {
+                    return true;
+                }
+            }
+
+            if (bool.TryParse(expression, out var boolean)) return true;
+
+            return false;
+        }
+
+        public bool OnlyDigits(string input)
+        {
+            var regex = new Regex("^\\d+$");
+            return regex.IsMatch(input);
+        }
+
+        public string GetElapsedTime(DateTime StartTime, DateTime EndTime)
+        {
+            TimeSpan elapsedTime = EndTime.Subtract(StartTime);
+            return string.Format("{0:00}:{1:00}:{2:00}", Convert.ToInt32(elapsedTime.TotalHours),
+                Convert.ToInt32(elapsedTime.TotalMinutes) % 60, Convert.ToInt32(elapsedTime.TotalSeconds) % 60);
+        }
+
+        public string ConvertString2XML(string Str)
+        {
+            Str = Str.Replace("&", "&amp;");
+            Str = Str.Replace("\"", "&quot;");
+            Str = Str.Replace("'", "&apos;");
+            Str = Str.Replace("<", "&lt;");
+            Str = Str.Replace(">", "&gt;");
+            return Str;
+        }
+
+        public string ConvertXML2String(string XMLStr)
+        {
+            XMLStr = XMLStr.Replace("&quot;", "\"");
+            XMLStr = XMLStr.Replace("&apos;", "'");
+            XMLStr = XMLStr.Replace("&lt;", "<");
+            XMLStr = XMLStr.Replace("&gt;", ">");
+            XMLStr = XMLStr.Replace("&amp;", "&");
+            return XMLStr;
+        }
+
+        public string ConvertObjectToXmlString(object objectToConvert, XmlWriterSettings Settings, bool RemoveXmlSerializerNamespaces)
+        {
+            var Result = "";
+            using (var stream = new System.IO.MemoryStream())
+            {
+                var xsSubmit = new XmlSerializer(objectToConvert.GetType());
+                if (Settings == null)
+                    Settings = new XmlWriterSettings
+                    {
+                        Indent = true, Encoding = Encoding.Default, OmitXmlDeclaration = true
+                    };
+
+                if (Settings.Encoding.EncodingName == Encoding.UTF8.EncodingName)
+                {
+                    Settings.Encoding = new UTF8Encoding(false); //Remove BOM
+                }
+                else if (Settings.Encoding.EncodingName == Encoding.UTF32.EncodingName)
+                {
+                    Settings.Encoding = new UTF32Encoding(false, false); //Remove BOM
+                }
+                else if (Settings.Encoding.EncodingName == Encoding.Unicode.EncodingName)
+                {
+                    Settings.Encoding = new UnicodeEncoding(false, false); //Remove BOM
+                }
+
+                var xw = XmlWriter.Create(stream, Settings);
+
+                if (RemoveXmlSerializerNamespaces)
+                {
+                    var xmlNameSpace = new XmlSerializerNamespaces();
+                    xmlNameSpace.Add("", "");
+                    xsSubmit.Serialize(xw, objectToConvert, xmlNameSpace);
+                }
+                else
+                {
+                    xsSubmit.Serialize(xw, objectToConvert);
+                }
+
+                Result = System.Xml.Linq.XElement.Parse(Settings.Encoding.GetString(stream.GetBuffer(), 0, (int)stream.Length).Trim()).ToString();
+            }
+
+            return Result;
+        }
+
+        public string ConvertObjectToXmlString(object objectToConvert)
+        {
+            var xsSubmit = new XmlSerializer(objectToConvert.GetType());
+            var writer = new System.IO.StringWriter();
+            var xw = XmlWriter.Create(writer);
+
+            xsSubmit.Serialize(xw, objectToConvert);
+            return System.Xml.Linq.XElement.Parse(writer.ToString()).ToString();
+        }
+
+        public object ConvertToClass(string XMLStr, object ObjectType)
+        {
+            var XMLResult = new XmlDocument();
+            var XMLSerializer = new XmlSerializer(ObjectType.GetType());
+            XMLResult.LoadXml(XMLStr);
+            var reader = new System.IO.StreamReader(new System.IO.MemoryStream(Encoding.UTF8.GetBytes(XMLStr)));
+            return XMLSerializer.Deserialize(reader);
+        }
+
+        public string SMSStripLocalCountryCode(string SenderNumber, bool AddCountryCode)
+        {
+            var UsingCountryCode = false;
+            SenderNumber = SenderNumber.Replace(" ", "");
+            var Step1 = SenderNumber;
+            if (Step1.StartsWith("+"))
+            {
+                UsingCountryCode = true;
+                Step1 = Step1.Substring(1);
+            }
+            else if (Step1.StartsWith("00"))
+            {
+                Step1 = Step1.Substring(2);
+                UsingCountryCode = true;
+            }
+
+            if (Step1.Length == CountryCode.Length + LocalNumberLength)
+            {
+                if (Step1.Substring(0, CountryCode.Length) == CountryCode)
+                {
+                    SenderNumber = Step1.Substring(CountryCode.Length);
+                }
+            }
+            else
+            {
+                SenderNumber = Step1;
+                if (UsingCountryCode)
+                {
+                    if (AddCountryCode)
+                    {
+                        SenderNumber = "00" + SenderNumber;
+                    }
+                }
+            }
+
+            return SenderNumber;
+        }
+
+        public int LowestLength(int length1, string str2)
+        {
+            return length1 > str2.Length ? str2.Length : length1;
+        }
+
+        public void PerformSQL(DataTable resultTable, string DBTableName, string[] TableFieldNames, string AddOnLogLine = "")
+        {
+            Task.Run(async () => await PerformSQLAsync(resultTable, DBTableName, TableFieldNames, AddOnLogLine)).GetAwaiter().GetResult();
+        }
+
+        public async Task PerformSQLAsync(DataTable resultTable, string DBTableName, string[] TableFieldNames = null, string AddOnLogLine = "")
+        {
+            if (resultTable.Rows.Count == 0) return;
+
+            await Write2LogFileAsync("Insert start - " + DBTableName + (string.IsNullOrWhiteSpace(AddOnLogLine) ? "" : " - " + AddOnLogLine), "", false);
+
+            if (TableFieldNames == null) TableFieldNames = await GetTableFieldNamesAsync(DBTableName);
+
+            var stopWatch = new System.Diagnostics.Stopwatch();
+            stopWatch.Start();
+
+            var options = SqlBulkCopyOptions.TableLock;
+
+            using (var bulkCopy = new SqlBulkCopy(GenerateConnectionString(""), options))
+            {
+                bulkCopy.BatchSize = MaxSQLRows;
+                bulkCopy.DestinationTableName = DBTableName;
+                bulkCopy.BulkCopyTimeout = CommandTimeOut;
+                foreach (DataColumn mapping in resultTable.Columns)
+                {
+                    var dbcol = TableFieldNames.FirstOrDefault(x => x.Equals(mapping.ColumnName, StringComparison.OrdinalIgnoreCase));
+                    if (string.IsNullOrWhiteSpace(dbcol))
+                    {
+                        throw new Exception("Column not found = " + mapping.ColumnName);
+                    }
+
+                    bulkCopy.ColumnMappings.Add(mapping.ColumnName, dbcol);
+                }
+
+                try
+                {
+                    await bulkCopy.WriteToServerAsync(resultTable);
+                }
+                catch (SqlException could_not_insert_data_Alter_size_column)
+                {
+                    foreach (SqlError err in could_not_insert_data_Alter_size_column.Errors)
+                    {
+                        await Write2LogFileAsync("("+GetActualAsyncMethodName("PerformSQLAsync") + ") Error", err.Message, true);
+                    }
+
+                    throw;
+                }
+            }
+
+            stopWatch.Stop();
+            // Get the elapsed time as a TimeSpan value.
+            TimeSpan ts = stopWatch.Elapsed;
+            // Format and display the TimeSpan value.
+            string ElapsedTime = String.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
+
+            await Write2LogFileAsync("Insert stop - " + DBTableName + (string.IsNullOrWhiteSpace(AddOnLogLine) ? "" : " - " + AddOnLogLine) + " = " + ElapsedTime, "", false);
+            resultTable.Rows.Clear();
+        }
+    }
+}
