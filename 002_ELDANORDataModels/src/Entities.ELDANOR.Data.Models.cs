@@ -220,7 +220,7 @@ namespace ELDANOR.Data.Models
     [Serializable]
     public class TimetableItem : IEventItem
     {
-        public ELDANOR.Common.LanguageTypes LanguageID { get; set; } = ELDANOR.Common.LanguageTypes.UK;
+        public ELDANOR.Common.LanguageTypes LanguageID { get; set; } = ELDANOR.Common.LanguageTypes.en_GB;
 
         public string Color { get; set; } = "(No category)";
         public string TimeTableDate { get; set; }

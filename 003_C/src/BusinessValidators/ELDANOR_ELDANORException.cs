@@ -66,7 +66,19 @@ namespace ELDANOR
         MaximumAllowed = 59,
         ServiceUnavailable = 60,
         Cancelled = 61,
-        Aborted = 62
+        Aborted = 62,
+        LicenseKeyNotFound = 63,
+        ExternalSystemCallFailed = 64,
+        ExternalSystemParkingLicenseAlreadyUsed = 65,
+        ExternalSystemParkingLicenseNotFound = 66,
+        LicensePlateNotValid = 67,
+        ApcoaDublicatePlateNumberOrEMailAdressess = 68,
+        InternalDataError_Input_Is_Null_Or_Empty = 69,
+        ObjectNotFound_SliID_Not_Found = 70,
+        coarseModelErr = 71,
+        BaseConfigHasNoIntegratedRecord = 72,
+        ELDANOR_ActiveDirectory = 73,
+        ELDANOR_DataHandler = 74
     }
 
     [Serializable]

@@ -19,7 +19,9 @@ namespace ELDANOR.Common
             [System.ComponentModel.Description("Period")]
             Period = 3,
             [System.ComponentModel.Description("Type")]
-            Type = 4
+            Type = 4,
+            [System.ComponentModel.Description("Single line")]
+            SingleLine = 5
         }
 
         public enum AbsencePage

@@ -266,7 +266,7 @@ Where
                 DataThree.Close();
                 if (ThrowException)
                 {
-                    throw new ELDANOR.ELDANORException("User not found", null, ELDANOR.ELDANORExceptionCode.UserNotfound);
+                    throw new ELDANOR.ELDANORException("User not found", null, ELDANOR.ELDANORExceptionCode.UserNotFound);
                 }
                 return "";
             }
@@ -347,7 +347,7 @@ Where (StudieNr = @UserName)
             {
                 string Filter = EnumHelper.GetEnumDescription(IgnoreSystemName);
 
-                if (IgnoreSystemName == PasswordSystemsName.Unknown)
+                if (IgnoreSystemName == PasswordSystemsName.None)
                 {
                     Filter = ""; // 0 is not found in enum table.
                 }

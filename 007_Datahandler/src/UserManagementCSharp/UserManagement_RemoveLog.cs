@@ -12,11 +12,11 @@ namespace UserManagement
             string TableName = "";
             switch (ELDANORProgram)
             {
-                case ELDANORPrograms.GoogleApps_Drive: TableName = "GoogleApps_DriveRemoveLog"; break;
-                case ELDANORPrograms.GoogleApps_Sites: TableName = "GoogleApps_SitesRemoveLog"; break;
-                case ELDANORPrograms.GoogleApps_Classroom: TableName = "GoogleApps_ClassroomRemoveLog"; break;
+                case ELDANORPrograms.GoogleAppsDrives: TableName = "GoogleApps_DriveRemoveLog"; break;
+                case ELDANORPrograms.GoogleAppsSites: TableName = "GoogleApps_SitesRemoveLog"; break;
+                case ELDANORPrograms.GoogleAppsClassrooms: TableName = "GoogleApps_ClassroomRemoveLog"; break;
                 case ELDANORPrograms.Moodle: TableName = "Moodle_RemoveLog"; break;
-                case ELDANORPrograms.Moodle_Cohorts: TableName = "Moodle_CohortsRemoveLog"; break;
+                case ELDANORPrograms.MoodleCohorts: TableName = "Moodle_CohortsRemoveLog"; break;
                 case ELDANORPrograms.Canvas: TableName = "Canvas_RemoveLog"; break;
                 case ELDANORPrograms.Office365SharePoint: TableName = "Office365SharePoint_RemoveLog"; break;
                 case ELDANORPrograms.Office365OneNoteClassNotebook: TableName = "Office365OneNoteClassNotebook_RemoveLog"; break;

@@ -432,7 +432,7 @@ public class ParkingBase
                         Email = res.email,
                         ExternalParkingPlaceID = ExternalParkingPlaceID,
                         ParkingAdminServers_ID = ParkingConnectionSetting.ID,
-                        SystemType = Common.Parking.QPark_LPR,
+                        SystemType = Common.Parking.QPark,
                         Plates = String.IsNullOrWhiteSpace(res.licensePlate) ? new List<string>() : new List<string>(1) { res.licensePlate }
                     });
                 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ELDANOR.Data.Models.Absence
 {
-    using ELDANOR.Common.App;
+    using static ELDANOR.Common.App;
 
     public class AbsenceSettings
     {

@@ -15,7 +15,7 @@ namespace ELDANOR.Data.Models.App
         public Translation[] Translations { get; set; }
         public AppTheme Theme { get; set; }
 
-        public LoginFrom UseLoginFrom { get; set; }
+        public Common.LoginType UseLoginFrom { get; set; }
         public bool Scrive_dkMitID { get; set; }
         public bool Scrive_dkMitIDErhverv { get; set; }
         public bool RestrictDKMitIDLoginToPwdChange { get; set; }

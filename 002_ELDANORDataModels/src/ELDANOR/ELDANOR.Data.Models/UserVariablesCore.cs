@@ -15,7 +15,7 @@ namespace ELDANOR.Data.Models
         public long SLI_ID { get; set; }
         public List<UserTypes> UserTypes { get; set; }
         public string UserType { get; set; } = "";
-        public LanguageTypes LanguageID { get; set; } = LanguageTypes.Danish;
+        public LanguageTypes LanguageID { get; set; } = LanguageTypes.da_DK;
 
         public string UserName { get; set; } = "";
 
@@ -363,7 +363,7 @@ namespace ELDANOR.Data.Models
         /// <summary>
         /// Empty if not found/signed in
         /// </summary>
-        public LoginFrom LoginFrom { get; set; }
+        public LoginType LoginFrom { get; set; }
 
         /// <summary>
         /// Empty if not found/signed in

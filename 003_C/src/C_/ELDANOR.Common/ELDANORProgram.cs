@@ -80,6 +80,10 @@ namespace ELDANOR.Common
         [Description("itslearning courses")]
         itslearningCourses,
         [Description("COPARK")]
-        COPARK
+        COPARK,
+        [Description("itslearning common key")]
+        itslearning_CommonKey,
+        [Description("Parking admin")]
+        ParkingAdmin
     }
 }

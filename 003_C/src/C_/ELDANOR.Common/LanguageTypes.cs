@@ -24,6 +24,9 @@ namespace ELDANOR.Common
         [Description("Australia")]
         en_AU = 3081,
 
+        [Description("English (UK)")]
+        en_GB = 2057,
+
         [Description("None")]
         None = 1000000
     }

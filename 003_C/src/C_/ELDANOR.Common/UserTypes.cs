@@ -14,6 +14,8 @@ namespace ELDANOR.Common
 
         Parent,
 
-        Teacher
+        Teacher,
+
+        Unknown
     }
 }

@@ -142,14 +142,14 @@ License Is Not Null
                     if (DaysLeft < 0)
                     {
                         DecryptedLicenseModel.LicenseInfoStr += $"{DecryptedLicenseModel.CompanyName} not valid after: {DecryptedLicenseModel.ExpirationDate:d}";
-                        DecryptedLicenseModel.ExceptionCode = ELDANORExceptionCode.ExpirationDateExceeded;
+                        DecryptedLicenseModel.ExceptionCode = ELDANORExceptionCode.LicenseExpired;
                     }
                     else
                     {
                         DecryptedLicenseModel.LicenseInfoStr = $"{DecryptedLicenseModel.CompanyName} will expire: {DecryptedLicenseModel.ExpirationDate:d}";
                         if (DaysLeft >= 0 && DaysLeft < 30)
                         {
-                            DecryptedLicenseModel.ExceptionCode = ELDANORExceptionCode.ExpiresInfo;
+                            DecryptedLicenseModel.ExceptionCode = ELDANORExceptionCode.LicenseExpiration;
                         }
                     }
                 }
@@ -166,9 +166,9 @@ License Is Not Null
         {
             CustomerID = LicenseModels.FirstOrDefault().CustomerID;
 
-            if (LicenseModels.FirstOrDefault(x => x.ExceptionCode == ELDANORExceptionCode.None || x.ExceptionCode == ELDANORExceptionCode.ExpiresInfo) == null)
+            if (LicenseModels.FirstOrDefault(x => x.ExceptionCode == ELDANORExceptionCode.Success || x.ExceptionCode == ELDANORExceptionCode.LicenseExpiration) == null)
             {
-                ExceptionCode = ELDANORExceptionCode.ExpirationDateExceeded;
+                ExceptionCode = ELDANORExceptionCode.LicenseExpired;
                 LicenseInfoStr = string.Join("\r\n", LicenseModels.Select(x => x.LicenseInfoStr));
             }
             else

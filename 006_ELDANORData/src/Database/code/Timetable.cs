@@ -110,22 +110,22 @@ namespace ELDANOR.Data.Controllers
                 cmd.CommandText = "    (RealStartDateTime >= Convert(datetime,'" + controlOptionsWrapper.StartDateTime.ToString("dd-MM-yyyy HH:mm:ss") + "', 105)) And" + 
                     @"
                                         (RealEndDateTime <= Convert(datetime,'" + controlOptionsWrapper.EndDateTime.ToString("dd-MM-yyyy HH:mm:ss") + "', 105)) And ";
-                ObjectTypes objectType = ObjectTypes.Teachers;
+                ObjectTypes objectType = ObjectTypes.Teacher;
                 if (recordType == UserTypes.Employee)
                 {
                     cmd.CommandText += @"(SkemaBrikker_Teachers.CPR = '"+ safeCpr + @"')";
-                    objectType = ObjectTypes.Teachers;
+                    objectType = ObjectTypes.Teacher;
                     
                 }
                 else if (recordType == UserTypes.Student)
                 {
                     cmd.CommandText += @"(SkemaBrikker_Students.CPR = '" + safeCpr + @"')";
-                    objectType = ObjectTypes.Students;
+                    objectType = ObjectTypes.Student;
                 }
                 else
                 {
                     cmd.CommandText += @"(SkemaBrikker_Students.CPR = '" + safeCpr + @"')";
-                    objectType = ObjectTypes.Students;
+                    objectType = ObjectTypes.Student;
                 }
                 controlOptionsWrapper.ControlsOptions.ObjectType = objectType;
                 controlOptionsWrapper.ControlsOptions.SQLCriteria = cmd.CommandText;

@@ -8,13 +8,13 @@ namespace ELDANOR.Data.Controllers
         {
             switch (ADAttributeTypeName)
             {
-                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.Boolean:
+                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.BooleanValue:
                     return "Boolean";
-                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.Integer:
+                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.IntegerValue:
                     return "Integer";
-                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.String:
+                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.StringValue:
                     return "String";
-                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.Multi:
+                case ELDANOR.Common.ADAttributes.ADAttributeTypeName.MultiValue:
                     return "Multi";
                 default:
                     return "";

@@ -88,7 +88,7 @@ Order by Terms
             return returnObj;
         }
 
-        public static List<GradeItem> GetGrades(DbConnection localSqlConnection, string username, LanguageTypes languageTypes = LanguageTypes.Danish)
+        public static List<GradeItem> GetGrades(DbConnection localSqlConnection, string username, LanguageTypes languageTypes = LanguageTypes.da_DK)
         {
             SqlHandler.InjectProtect(ref username);
             var sql = Helper.LoadResourceAsString("Resources.Sql.Grades.GetGrades.sql");
@@ -130,7 +130,7 @@ Order by Terms
                     ECTS = row["ECTS"].ToString(),
                 };
 
-                if (languageTypes == LanguageTypes.English || languageTypes == LanguageTypes.English_UK)
+                if (languageTypes == LanguageTypes.en || languageTypes == LanguageTypes.en_GB)
                 {
                     grade.CourseDescription = row["CourseDescriptionUS"].ToString();
                     grade.CourseShortDescription = row["CourseShortDescriptionUS"].ToString();
@@ -143,7 +143,7 @@ Order by Terms
                     grade.GradeValueDescription = row["GradeValueDescription"].ToString();
                 }
 
-                if (languageTypes == LanguageTypes.English || languageTypes == LanguageTypes.English_UK)
+                if (languageTypes == LanguageTypes.en || languageTypes == LanguageTypes.en_GB)
                 {
                     if (grade.CourseDescription == "")
                     {

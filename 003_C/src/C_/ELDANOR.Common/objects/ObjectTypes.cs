@@ -12,6 +12,7 @@ namespace ELDANOR.Common
         Group,
         User,
         Course,
-        Parent
+        Parent,
+        SkemaBrikkerNewEntries
     }
 }

@@ -654,7 +654,7 @@ namespace ELDANOR.Data.Controllers
             if (!long.TryParse(phonenumber.Replace(" ", ""), out var _))
             {
                 throw new ELDANORException(propName + ": Invalid number " + originalphone,
-                    ELDANORExceptionCode.InvalidValueException);
+                    ELDANORExceptionCode.InvalidInput);
             }
 
             return phonenumber;
@@ -670,7 +670,7 @@ namespace ELDANOR.Data.Controllers
             if (!Helper.IsEmail(email))
             {
                 throw new ELDANORException(propName + ": Invalid email " + email,
-                    ELDANORExceptionCode.InvalidValueException);
+                    ELDANORExceptionCode.InvalidInput);
             }
 
             return email;

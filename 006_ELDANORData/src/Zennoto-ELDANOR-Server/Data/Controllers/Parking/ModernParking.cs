@@ -136,7 +136,7 @@ And (ParkingPlaces.ID = @PlaceID)
 			if (!reader.HasRows)
 			{
 				reader.Close();
-				throw new ELDANORException(ELDANORExceptionCode.ItemNotFound);
+				throw new ELDANORException(ELDANORExceptionCode.NotFound);
 			}
 
 			reader.Read();
@@ -183,7 +183,7 @@ And ID = @plateId
 
 			if (ds.Tables[0].Rows.Count == 0)
 			{
-				throw new ELDANORException("Parking registration not found", ELDANORExceptionCode.ItemNotFound);
+				throw new ELDANORException("Parking registration not found", ELDANORExceptionCode.NotFound);
 			}
 
 			DataRow record = ds.Tables[0].Rows[0];

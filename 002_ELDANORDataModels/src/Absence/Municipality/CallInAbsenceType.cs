@@ -1,0 +1,8 @@
+namespace ELDANOR.Data.Models.Absence.CallInAbsence
+{
+    public enum CallInAbsenceType
+    {
+        Sick,
+        Absence
+    }
+}

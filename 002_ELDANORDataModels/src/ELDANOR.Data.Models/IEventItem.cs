@@ -1,0 +1,6 @@
+namespace ELDANOR.Data.Models
+{
+    public interface IEventItem
+    {
+    }
+}

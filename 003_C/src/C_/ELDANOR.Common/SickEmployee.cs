@@ -1,0 +1,8 @@
+namespace ELDANOR.Common.SickEmployee
+{
+    public enum KeyWordTypes
+    {
+        Sick,
+        Well
+    }
+}

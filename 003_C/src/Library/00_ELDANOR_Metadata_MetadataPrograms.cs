@@ -1,0 +1,7 @@
+namespace ELDANOR.Metadata
+{
+    public enum MetadataPrograms
+    {
+        Office365 = 0
+    }
+}
