@@ -159,7 +159,7 @@ SLI.ID In (Select ID From @IDs)
                         municipalCode = s.MunicipalCode?.Trim(),
                         contactFullName = s.ContactFullName?.Trim()
                     },
-                    StudentInfo = new StudentInfo()
+                    StudentInfo = new Reports.StudentInfo()
                     {
                         SLI_ID = s.SLI_ID,
                         Username = s.StudentId,

@@ -6,7 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
-using ELDANOR.Data.Models.LicenseManager;
+using static ELDANOR.Data.Models.LicenseManager;
 using ELDANOR.Licenses;
 
 namespace ELDANOR.Data.Controllers
@@ -379,7 +379,7 @@ License Is Not Null
                 if (_newsItem.EldanorAppNews && _newsItem.Id != 0)
                 {
                     string PrivatePath;
-                    PrivatePath = AppDomain.CurrentDomain.SetupInformation.PrivateBinPath;
+                    PrivatePath = AppContext.BaseDirectory;
 
                     if (System.IO.File.Exists($@"{PrivatePath}\..\App\NewsPictures\{_newsItem.Id}-Large.jpg"))
                     {
@@ -429,7 +429,7 @@ SELECT * FROM SchoolInfo_Educations where Published = 1
             };
 
             string PrivatePath;
-            PrivatePath = AppDomain.CurrentDomain.SetupInformation.PrivateBinPath;
+            PrivatePath = AppContext.BaseDirectory;
             if (System.IO.File.Exists($@"{PrivatePath}\..\App\InfoPictures\history_Small.jpg"))
             {
                 History.ImageUrlSmall = picturePath + $"history_Small.jpg";
@@ -467,7 +467,7 @@ SELECT * FROM SchoolInfo_Educations where Published = 1
                 if (DepartmentID != 0)
                 {
                     string PrivatePath;
-                    PrivatePath = AppDomain.CurrentDomain.SetupInformation.PrivateBinPath;
+                    PrivatePath = AppContext.BaseDirectory;
 
                     if (System.IO.File.Exists(PrivatePath + @"\..\App\InfoPictures\d" + DepartmentID.ToString() + "_Small.jpg"))
                     {
@@ -507,7 +507,7 @@ SELECT * FROM SchoolInfo_Educations where Published = 1
                 if (DepartmentID != 0)
                 {
                     string PrivatePath;
-                    PrivatePath = AppDomain.CurrentDomain.SetupInformation.PrivateBinPath;
+                    PrivatePath = AppContext.BaseDirectory;
 
                     if (System.IO.File.Exists(PrivatePath + @"\..\App\InfoPictures\e" + DepartmentID.ToString() + "_Small.jpg"))
                     {

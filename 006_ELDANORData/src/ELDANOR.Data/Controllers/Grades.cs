@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using ELDANOR.Common;
-using ELDANOR.Common.App;
+using static ELDANOR.Common.App;
 using ELDANOR.Data.Models;
 
 namespace ELDANOR.Data.Controllers

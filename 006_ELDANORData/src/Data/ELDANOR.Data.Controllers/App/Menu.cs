@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using Microsoft.Data.SqlClient;
 using ELDANOR.Common;
-using ELDANOR.Common.App;
+using static ELDANOR.Common.App;
 using ELDANOR.Data.Models;
 using ELDANOR.Data.Models.Absence;
 

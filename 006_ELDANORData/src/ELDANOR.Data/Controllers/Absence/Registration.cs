@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using TimeTableDLL;
 using ELDANOR.Common;
 using ELDANOR.Common.Absence;
-using ELDANOR.Common.App;
+using static ELDANOR.Common.App;
 using ELDANOR.Common.Log;
 using ELDANOR.Data.Utilities.Database;
 using ELDANOR.Data.Controllers;
@@ -131,7 +131,7 @@ namespace ELDANOR.Data.Controllers.Absence
                 EndDateTime = DateTime.Now.Date.AddDays(controlOptions.DaysForwardRegistration.Value)
             };
 
-            return await Timetable.GetRealTimetable(conn, username, ctrlWrapper, ignoreDatesOnNonregisteredLessons: true);
+            return await Timetable.GetRealTimetable(conn, username, ctrlWrapper, getAbsenceData: true);
         }
 
         private static async Task<DateTime> GetRealStartDate(DbConnection conn, string timeTableBlockId, int timeTableAdminServerId)

@@ -119,7 +119,7 @@ namespace ELDANOR.Data.Controllers.Reports
 				return "";
 			}
 
-			var st = Encoding.Default.GetBytes(input);
+			var st = Encoding.GetEncoding("iso-8859-1").GetBytes(input);
 			input = Encoding.GetEncoding("iso-8859-1").GetString(st);
 
 			input = input.Trim().Replace("'", "''");
@@ -241,6 +241,7 @@ namespace ELDANOR.Data.Controllers.Reports
 		private void Tlm_NewContainer(object oSender, TlmBase.NewContainerEventArgs ea)
 		{
 			new Page(this); // Create a new page
+			topOffset = rPosTop;
 
 			var headerContainer = ea.container;
 

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ELDANOR.API;
+using ELDANOR.Common;
+using ELDANOR.Data.Controllers;
+using ELDANOR.Data.Controllers.Absence;
+using ELDANOR.Data.Controllers.Extensions;
+using ELDANOR.Data.Controllers.Localization;
+using ELDANOR.Data.Controllers.Notifications;
+using ELDANOR.Licenses;
+using Xunit;
+using ParkingType = ELDANOR.Common.Parking;
+
+namespace ELDANOR.Tests.DataControllers
+{
+    public class ControllersTests
+    {
+        [Fact]
+        public void EnumHelper_FiltersMenuByLicenceAndUserType()
+        {
+            var menu = EnumHelper.GetEnumsBasedOnAttributes(typeof(App.MenuType),
+                new List<LicenseTypes> { LicenseTypes.App_Basic, LicenseTypes.Student_Card }, new List<UserTypes> { UserTypes.Employee });
+
+            Assert.Contains(App.MenuType.News, menu.Cast<App.MenuType>());
+            Assert.Contains(App.MenuType.EmployeeCard, menu.Cast<App.MenuType>());
+            Assert.DoesNotContain(App.MenuType.Grades, menu.Cast<App.MenuType>());           // students only
+            Assert.DoesNotContain(App.MenuType.StudentCard, menu.Cast<App.MenuType>());      // students only
+            Assert.DoesNotContain(App.MenuType.AbsenceRegistration, menu.Cast<App.MenuType>()); // App_Absence
+            Assert.Equal(Enum.GetValues(typeof(App.MenuType)).Length, EnumHelper.GetEnumsBasedOnAttributes(typeof(App.MenuType)).Count);
+        }
+
+        [Fact]
+        public void EnumHelper_FillDictWithEnums_UsesDescriptions()
+        {
+            var parking = EnumHelper.FillDictWithEnums(typeof(ParkingType), new List<LicenseTypes> { LicenseTypes.QPark, LicenseTypes.COPARK });
+            Assert.Equal(new Dictionary<int, string> { { (int)ParkingType.QPark, "Q-Park" }, { (int)ParkingType.COPARK, "COPARK" } }, parking);
+        }
+
+        [Fact]
+        public void LoadTranslation_ReadsCultureAndEntries()
+        {
+            var translation = TranslationsManager.LoadTranslation("<root culture=\"da-DK\"><entry key=\"Absence\"> Fravær </entry><entry key=\"Late\">For sent</entry></root>");
+            Assert.Equal("da-DK", translation.Culture);
+            Assert.Equal("Fravær", translation.Entries["Absence"]);
+            Assert.Equal(2, translation.Entries.Count);
+        }
+
+        [Theory]
+        [InlineData("<translations culture=\"da\"><entry key=\"a\">b</entry></translations>")]
+        [InlineData("<root culture=\"da\"></root>")]
+        [InlineData("<root culture=\"da\"><entry key=\"a\">b</entry><entry key=\"a\">c</entry></root>")]
+        public void LoadTranslation_RejectsInvalidFiles(string xml)
+        {
+            Assert.Throws<XmlException>(() => TranslationsManager.LoadTranslation(xml));
+        }
+
+        [Theory]
+        [InlineData(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0, 0, 0 }, true)]
+        [InlineData(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, true)]
+        [InlineData(new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 0, 0 }, true)]
+        [InlineData(new byte[] { 0x25, 0x50, 0x44, 0x46, 0x2D, 0x31, 0x2E, 0x37 }, false)]
+        public void IsImage_RecognisesImageHeaders(byte[] bytes, bool expected)
+        {
+            Assert.Equal(expected, bytes.IsImage());
+            Assert.Equal(expected, new MemoryStream(bytes).IsImage());
+        }
+
+        [Fact]
+        public void NotificationTags_NameCustomerAndTarget()
+        {
+            Assert.Equal("12#user#s1", NotificationManager.UsernameTag(12, "s1"));
+            Assert.Equal("12#location#3", NotificationManager.LocationTag(12, 3));
+            Assert.Equal("12#broadcast", NotificationManager.BroadcastTag(12));
+        }
+
+        [Fact]
+        public void AbsenceViewLog_UpdatesOrInsertsEscapedView()
+        {
+            string sql = Registration.AbsenceViewLog("o'b", "E'1", 4);
+            Assert.Contains("WHERE viewed_by = 'o''b' AND viewed_domain = @UserDomain AND SkemaBegivenhed_ID = 'E''1' and SkemaBrikkerAdminServers_ID = 4", sql);
+            Assert.Contains("If @@ROWCOUNT = 0", sql);
+            Assert.Contains("VALUES('o''b', @UserDomain, 'E''1', 4, @GetDate, @GetDate)", sql);
+        }
+
+        [Theory]
+        [InlineData(ParkingType.CityParking, typeof(ParkingBase.CityParking))]
+        [InlineData(ParkingType.ParkZone, typeof(ParkingBase.ParkZone))]
+        [InlineData(ParkingType.Apcoa, typeof(ParkingBase.Apcoa))]
+        [InlineData(ParkingType.QPark, typeof(ParkingBase.QPark))]
+        [InlineData(ParkingType.COPARK, typeof(ParkingBase.COPARK))]
+        public void Parking_HandsCreateToTheProviderSystemTypeNames(ParkingType systemType, Type provider)
+        {
+            Assert.Equal(provider, ELDANOR.API.Parking.GetCreate(systemType).Method.DeclaringType);
+        }
+
+        [Fact]
+        public void Parking_RejectsUnknownSystemType()
+        {
+            Assert.Throws<NotSupportedException>(() => ELDANOR.API.Parking.GetCreate((ParkingType)99));
+            Assert.Throws<NotSupportedException>(() => ELDANOR.API.Parking.GetDelete((ParkingType)99));
+        }
+    }
+}
