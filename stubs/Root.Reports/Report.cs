@@ -39,8 +39,8 @@ namespace Root.Reports
             foreach (Page page in pages)
             {
                 PdfPage pdfPage = document.AddPage();
-                pdfPage.Width = XUnit.FromMillimeter(Page.WidthMM);
-                pdfPage.Height = XUnit.FromMillimeter(Page.HeightMM);
+                pdfPage.Width = XUnit.FromMillimeter(Page.PageWidthMM);
+                pdfPage.Height = XUnit.FromMillimeter(Page.PageHeightMM);
                 using XGraphics gfx = XGraphics.FromPdfPage(pdfPage, XGraphicsUnit.Millimeter);
                 page.Render(gfx, 0, 0);
             }
@@ -83,12 +83,12 @@ namespace Root.Reports
 
     public class Page : Container
     {
-        internal const double WidthMM = 210, HeightMM = 297;
+        internal const double PageWidthMM = 210, PageHeightMM = 297;
 
         public Page(Report report)
         {
-            rWidthMM = WidthMM;
-            rHeightMM = HeightMM;
+            rWidthMM = PageWidthMM;
+            rHeightMM = PageHeightMM;
             report.pages.Add(this);
             report.page_Cur = this;
         }
@@ -105,7 +105,7 @@ namespace Root.Reports
 
     public abstract class FontProp
     {
-        private static readonly XGraphics measure = XGraphics.CreateMeasureContext(new XSize(Page.WidthMM, Page.HeightMM), XGraphicsUnit.Millimeter, XPageDirection.Downwards);
+        private static readonly XGraphics measure = XGraphics.CreateMeasureContext(new XSize(Page.PageWidthMM, Page.PageHeightMM), XGraphicsUnit.Millimeter, XPageDirection.Downwards);
         internal readonly FontDef fontDef;
         internal readonly double sizeMM;
         public bool bBold;
