@@ -666,7 +666,7 @@ Select Top 1 CustomerID From LicenseKeys
 
             foreach (AlternateView ToAlternateViews in Email.AlternateViews)
             {
-                foreach (LinkedResource ToLinkedResources in ToAlternateViews.LinkedResources)
+                foreach (System.Net.Mail.LinkedResource ToLinkedResources in ToAlternateViews.LinkedResources)
                 {
                     var File = new FileAttachment()
                     {

@@ -147,11 +147,11 @@ Order by MobilePhone Desc
 ";
 
                     SqlCommand LocalSQLCommand = new SqlCommand(SQLString, LocalSQLDBConnection);
-                    SqlDataAdapter sqlDA = new SqlDataAdapter(LocalSQLCommand);
+                    SqlDataAdapter sqlDASender = new SqlDataAdapter(LocalSQLCommand);
 
                     LocalSQLCommand.CommandTimeout = CommandTimeOut;
 
-                    sqlDA.Fill(TempDataset);
+                    sqlDASender.Fill(TempDataset);
 
                     if (TempDataset.Tables[0].Rows.Count > 0)
                     {

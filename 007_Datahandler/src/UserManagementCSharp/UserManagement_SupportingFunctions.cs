@@ -52,7 +52,7 @@ namespace UserManagement
             {
                 KeyPos = ((KeyPos + 2) % PasswordLength);
                 var Org = Text[x];
-                var Byt = Key[KeyPos + 1];
+                var Byt = Key[(KeyPos + 1) % PasswordLength];
                 var Enc = (char)(Org ^ Byt);
                 Result += Enc;
             }

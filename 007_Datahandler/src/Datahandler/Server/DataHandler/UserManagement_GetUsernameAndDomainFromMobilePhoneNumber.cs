@@ -15,7 +15,7 @@ namespace UserManagement
             string MobileNumberWithPlus = "+" + MobileNumber;
             string MobileNumberWith00 = "00" + MobileNumber;
 
-            CleanedMobileNumber = SMSStripLocalCountryCode(CleanedMobileNumber);
+            CleanedMobileNumber = SMSStripLocalCountryCode(CleanedMobileNumber, false);
 
             var SQLStr = @"
 SELECT Distinct StudieNr As Username, UserDomain 
