@@ -42,7 +42,7 @@ public abstract class TelerikInputBase<TValue> : TelerikComponentBase
         b.OpenElement(0, element);
         b.AddAttribute(1, "id", Id);
         b.AddAttribute(2, "class", Css(css, Class));
-        b.AddAttribute(3, "style", Css(WidthStyle(Width), style));
+        b.AddAttribute(3, "style", string.Join(";", new[] { WidthStyle(Width), style }.Where(p => !string.IsNullOrEmpty(p))));
         b.AddAttribute(4, "disabled", !Enabled);
         AddExtra(b, 5);
     }

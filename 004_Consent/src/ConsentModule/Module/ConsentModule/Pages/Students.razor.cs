@@ -17,7 +17,7 @@ using ConsentModule.Models;
 
 namespace ConsentModule.Pages
 {
-    public partial class Students
+    public partial class Students : IDisposable
     {
         #region Fields
         public class QuestionForMultiSelect

@@ -1,0 +1,9 @@
+// Namespaces that the first commit's pages import (StudentPage: ConsentModule.Components; OptionsChange.razor:
+// ConsentModule.Controls.Forms). No type of theirs is used; they are declared so that the usings resolve.
+namespace ConsentModule.Components
+{
+}
+
+namespace ConsentModule.Controls.Forms
+{
+}
