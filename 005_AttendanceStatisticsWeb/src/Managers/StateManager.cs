@@ -80,7 +80,7 @@ namespace AttendanceStatistics.Web.Managers
         }
 
         // Returns the interval for the context, falling back to the global one, the list defaults or the last 30 days.
-        public ReportInterval GetSelectedIntervalOrDefault(string context)
+        public ReportInterval GetSelectedIntervalOrDefault(string context = "global")
         {
             // 1. Try specific context (e.g. "student-12345")
             var interval = _selectedIntervals.GetValueOrDefault(context);

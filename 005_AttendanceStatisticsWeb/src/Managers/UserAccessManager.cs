@@ -8,6 +8,6 @@ namespace AttendanceStatistics.Web.Managers
         public string Token { get; set; }
         public string UserImage { get; set; }
         public UserVariables UserVariablesObject { get; set; }
-        public AccessLevel UserAccessLevel { get; set; } = AccessLevel.Basic;
+        public AccessLevel UserAccessLevel { get; set; } = AccessLevel.Teacher;
     }
 }

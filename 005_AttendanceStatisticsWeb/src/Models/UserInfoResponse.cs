@@ -7,6 +7,9 @@ namespace AttendanceStatistics.Web.Models
         public Settings webSiteSettings { get; set; }
         public AbsenceLanguageSettings languageSettings { get; set; }  
         public AbsenceSettings absSettings { get; set; }
+        public ELDANOR.Data.Models.UserVariables userVariables { get; set; }
+        public ELDANOR.Common.Absence.AccessLevel accessLevel { get; set; }
+        public string userImage { get; set; }
     }
 
     public class Settings

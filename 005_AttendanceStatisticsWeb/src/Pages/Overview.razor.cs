@@ -107,6 +107,13 @@ public class Overview : ComponentBase, IDisposable
         builder.CloseComponent();
         builder.OpenComponent<MonitoredStudentsPanel>(48);
         builder.CloseComponent();
+        if (UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Admin || UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Headmaster)
+        {
+            builder.OpenComponent<TodayStatisticsPanel>(60);
+            builder.CloseComponent();
+            builder.OpenComponent<AbsenceDaysSchoolPanel>(61);
+            builder.CloseComponent();
+        }
         builder.CloseElement();
 
         builder.CloseElement();
@@ -134,7 +141,7 @@ public class Overview : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        if (UserAccess.UserAccessLevel < UserAccessLevel.User)
+        if (UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.Teacher)
         {
             Navigation.NavigateTo("");
             return;

@@ -40,6 +40,6 @@ namespace AttendanceStatistics.Web.Extensions
         /// <summary>
         /// Gets the heat color class based on percentage (double overload)
         /// </summary>
-        public static string GetHeatClass(double percent) => GetHeatClass((decimal)percent);
+        public static string GetHeatClass(this double percent) => GetHeatClass((decimal)percent);
     }
 }

@@ -5,38 +5,38 @@ namespace AttendanceStatistics.Web.Extensions
 {
     public static class AbsenceSettingsExtension
     {
-        public static string GetTitleForStatus(StateManager State, AbsenceCodes status)
+        public static string GetTitleForStatus(this StateManager State, AbsenceCodes status)
         {   
             return status switch
             {
-                AbsenceCodes.Present => State.SiteSettings.languageSettings.PresentLabel,
-                AbsenceCodes.Late => State.SiteSettings.languageSettings.LateLabel,
-                AbsenceCodes.Legal => State.SiteSettings.languageSettings.LegalLabel,
-                AbsenceCodes.Illegal => State.SiteSettings.languageSettings.IllegalLabel,
+                AbsenceCodes.Attended => State.SiteSettings.languageSettings.PresentLabel,
+                AbsenceCodes.TooLate => State.SiteSettings.languageSettings.LateLabel,
+                AbsenceCodes.ApprovedAbsence => State.SiteSettings.languageSettings.LegalLabel,
+                AbsenceCodes.IllegalAbsence => State.SiteSettings.languageSettings.IllegalLabel,
                 _ => "",
             };
         }
         
-        public static string GetColorForStatus(StateManager State, AbsenceCodes status)
+        public static string GetColorForStatus(this StateManager State, AbsenceCodes status)
         {
             return status switch
             {
-                AbsenceCodes.Present => State.SiteSettings.absSettings.AbsenceColorPresent,
-                AbsenceCodes.Late => State.SiteSettings.absSettings.AbsenceColorLate,
-                AbsenceCodes.Legal => State.SiteSettings.absSettings.AbsenceColorLegal,
-                AbsenceCodes.Illegal => State.SiteSettings.absSettings.AbsenceColorIllegal,
+                AbsenceCodes.Attended => State.SiteSettings.absSettings.AbsenceColorPresent,
+                AbsenceCodes.TooLate => State.SiteSettings.absSettings.AbsenceColorLate,
+                AbsenceCodes.ApprovedAbsence => State.SiteSettings.absSettings.AbsenceColorLegal,
+                AbsenceCodes.IllegalAbsence => State.SiteSettings.absSettings.AbsenceColorIllegal,
                 _ => "",
             };
         }
         
-        public static string GetLabelForStatus(StateManager State, AbsenceCodes status)
+        public static string GetLabelForStatus(this StateManager State, AbsenceCodes status)
         {
             return status switch
             {
-                AbsenceCodes.Present => State.SiteSettings.languageSettings.PresentLabel.Substring(0,1).ToUpper(),
-                AbsenceCodes.Late => State.SiteSettings.languageSettings.LateLabel.Substring(0,1).ToUpper(),
-                AbsenceCodes.Legal => State.SiteSettings.languageSettings.LegalLabel.Substring(0,1).ToUpper(),
-                AbsenceCodes.Illegal => State.SiteSettings.languageSettings.IllegalLabel.Substring(0,1).ToUpper(),
+                AbsenceCodes.Attended => State.SiteSettings.languageSettings.PresentLabel.Substring(0,1).ToUpper(),
+                AbsenceCodes.TooLate => State.SiteSettings.languageSettings.LateLabel.Substring(0,1).ToUpper(),
+                AbsenceCodes.ApprovedAbsence => State.SiteSettings.languageSettings.LegalLabel.Substring(0,1).ToUpper(),
+                AbsenceCodes.IllegalAbsence => State.SiteSettings.languageSettings.IllegalLabel.Substring(0,1).ToUpper(),
                 _ => "",
             };
         }

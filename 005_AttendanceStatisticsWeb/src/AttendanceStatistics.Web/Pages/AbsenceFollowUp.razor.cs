@@ -19,6 +19,8 @@ using Telerik.Blazor.Components;
 using Telerik.DataSource;
 using ELDANOR.Data.Models;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
+using FollowupData = AttendanceStatistics.Web.Models.FollowupData;
 
 namespace AttendanceStatistics.Web.Pages;
 
@@ -614,7 +616,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        if (this.UserAccess.UserAccessLevel < UserAccessLevel.faculty)
+        if (this.UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.Teacher)
         {
             this.Navigation.NavigateTo("");
             return;
@@ -885,12 +887,12 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             if (request.SendSms || request.SendEmail)
             {
                 await Api.SendBulkSMSAsync(
-                    sliIds: request.StudentIds,
-                    messageText: request.MessageText,
+                    SLI_IDs: request.StudentIds,
+                    message: request.MessageText,
                     confidential: request.Confidential,
                     allowReply: request.AllowReply,
-                    sendSms: request.SendSms,
-                    sendEmail: request.SendEmail,
+                    isSms: request.SendSms,
+                    isEmail: request.SendEmail,
                     emailSubject: request.EmailSubject ?? "");
 
                 // Reload data to get updated LastMsgSent & LastMsgSentBy from server

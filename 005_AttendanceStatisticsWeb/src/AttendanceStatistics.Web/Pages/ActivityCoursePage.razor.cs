@@ -98,7 +98,7 @@ public class ActivityCoursePage : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        if (UserAccess.UserAccessLevel < AccessLevel.TA)
+        if (UserAccess.UserAccessLevel < AccessLevel.Teacher)
         {
             Navigation.NavigateTo("");
             return;

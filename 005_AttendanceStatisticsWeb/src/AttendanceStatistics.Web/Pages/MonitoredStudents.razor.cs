@@ -60,7 +60,7 @@ public class MonitoredStudents : ComponentBase, IDisposable
         builder.CloseElement();
         builder.CloseElement();
 
-        if (UserAccess.UserAccessLevel >= ELDANOR.Common.Absence.AccessLevel.TA)
+        if (UserAccess.UserAccessLevel >= ELDANOR.Common.Absence.AccessLevel.Teacher)
         {
             builder.OpenComponent<MonitoredStudentsPanel>(23);
             builder.AddComponentParameter(24, "Pageable", true);
@@ -94,7 +94,7 @@ public class MonitoredStudents : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        if (UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.TA)
+        if (UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.Teacher)
             Navigation.NavigateTo("");
     }
 }

@@ -132,7 +132,7 @@ public class MyStudents : ComponentBase, IDisposable
         {
             var interval = State.GetSelectedIntervalOrDefault();
             students = await Api.GetTeacherAbsenceAsync(UserAccess.UserVariablesObject.UserName, 
-                interval.FromDate, interval.ToDate, State.OnlyActive);
+                interval.FromDate, interval.ToDate, State.OnlyActive, true);
             students = students.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.name).ToList();
         }
         catch (UnauthorizedAccessException)

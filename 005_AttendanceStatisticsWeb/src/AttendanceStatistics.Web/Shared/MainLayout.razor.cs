@@ -32,6 +32,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
         TranslationService.OnTranslationChanged += _stateChangeHandler;
         CultureMgr.OnCultureChange += _stateChangeHandler;
         SessionManager.OnSessionExpired += HandleSessionExpired;
+        showSessionExpiredDialog = SessionManager.IsSessionExpired();
     }
 
     private async Task HandleSessionExpired()

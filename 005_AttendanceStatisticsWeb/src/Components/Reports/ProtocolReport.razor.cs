@@ -62,7 +62,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                 content.AddAttribute(24, "class", "report-legend-item");
                 content.OpenElement(25, "div");
                 content.AddAttribute(26, "class", "report-legend-color");
-                content.AddAttribute(27, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.Present));
+                content.AddAttribute(27, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.Attended));
                 content.CloseElement();
                 content.OpenElement(28, "span");
                 content.AddContent(29, " = ");
@@ -76,7 +76,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                     content.AddAttribute(32, "class", "report-legend-item");
                     content.OpenElement(33, "div");
                     content.AddAttribute(34, "class", "report-legend-color");
-                    content.AddAttribute(35, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.Late));
+                    content.AddAttribute(35, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.TooLate));
                     content.CloseElement();
                     content.OpenElement(36, "span");
                     content.AddContent(37, " = ");
@@ -91,7 +91,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                     content.AddAttribute(40, "class", "report-legend-item");
                     content.OpenElement(41, "div");
                     content.AddAttribute(42, "class", "report-legend-color");
-                    content.AddAttribute(43, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.Legal));
+                    content.AddAttribute(43, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.ApprovedAbsence));
                     content.CloseElement();
                     content.OpenElement(44, "span");
                     content.AddContent(45, " = ");
@@ -106,7 +106,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                     content.AddAttribute(48, "class", "report-legend-item");
                     content.OpenElement(49, "div");
                     content.AddAttribute(50, "class", "report-legend-color");
-                    content.AddAttribute(51, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.Illegal));
+                    content.AddAttribute(51, "style", "background-color:" + AbsenceSettingsExtension.GetColorForStatus(State, AbsenceCodes.IllegalAbsence));
                     content.CloseElement();
                     content.OpenElement(52, "span");
                     content.AddContent(53, " = ");

@@ -14,6 +14,9 @@ namespace ELDANOR.Common.Absence
         ApprovedAbsence = 2,
 
         [Description("Illegal absence")]
-        IllegalAbsence = 3
+        IllegalAbsence = 3,
+
+        [Description("None")]
+        None = -1
     }
 }

@@ -17,6 +17,26 @@ namespace ELDANOR.Common.Absence
         /// <summary>
         /// For the student themselves
         /// </summary>
-        Student = 3
+        Student = 3,
+        /// <summary>
+        /// Not (yet) known: no access
+        /// </summary>
+        Unknown = -1,
+        /// <summary>
+        /// Administrators: the whole institution
+        /// </summary>
+        Admin = 4,
+        /// <summary>
+        /// Staff who see only their own data, without the sidebar
+        /// </summary>
+        Employee = 5,
+        /// <summary>
+        /// Limited view of the student information
+        /// </summary>
+        Limited = 6,
+        /// <summary>
+        /// May view and print, but not edit
+        /// </summary>
+        ViewAndPrintOnly = 7
     }
 }

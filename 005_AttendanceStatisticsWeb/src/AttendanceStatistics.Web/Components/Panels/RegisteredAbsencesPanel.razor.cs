@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using ELDANOR.Common.Absence;
 using ELDANOR.Data.Models;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 using Microsoft.AspNetCore.Components;
 using AttendanceStatistics.Web.Localization;
 using AttendanceStatistics.Web.Managers;

@@ -6,7 +6,6 @@ using AttendanceStatistics.Web.Localization;
 using AttendanceStatistics.Web.Managers;
 using AttendanceStatistics.Web.Models;
 using AttendanceStatistics.Web.Services;
-using AttendanceStatistics.Web.Util;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -15,6 +14,7 @@ using Telerik.Blazor.Components;
 using Telerik.Blazor.Components.Grid;
 using ELDANOR.Common.Absence;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 
 namespace AttendanceStatistics.Web.Components.Panels
 {

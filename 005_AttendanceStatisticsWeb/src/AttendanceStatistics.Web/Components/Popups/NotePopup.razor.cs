@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Telerik.Blazor.Components;
 using ELDANOR.Common.Absence;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 
 namespace AttendanceStatistics.Web.Components.Popups
 {
@@ -145,7 +146,7 @@ namespace AttendanceStatistics.Web.Components.Popups
                 // Pre-fill with existing note data
                 noteText = EditingNote.text;
                 _isVisibleForStudent = EditingNote.isVisibleForStudent;
-                _isVisibleOnlyForCounselor = EditingNote.notetype == NoteType.CounselorOnly;
+                _isVisibleOnlyForCounselor = EditingNote.notetype == NoteType.Counselor;
                 _isVisibleForStudentEnabled = !_isVisibleOnlyForCounselor;
             }
             else if (IsVisible && EditingNote == null)
@@ -164,8 +165,8 @@ namespace AttendanceStatistics.Web.Components.Popups
 
             try
             {
-                var noteTypeToUse = _isVisibleOnlyForCounselor ? NoteType.CounselorOnly : NoteType.General;
-                var effectiveVisibility = noteTypeToUse == NoteType.CounselorOnly ? false : _isVisibleForStudent;
+                var noteTypeToUse = _isVisibleOnlyForCounselor ? NoteType.Counselor : NoteType.Teacher;
+                var effectiveVisibility = noteTypeToUse == NoteType.Counselor ? false : _isVisibleForStudent;
 
                 if (_isEditMode && EditingNote != null)
                 {

@@ -53,7 +53,7 @@ public partial class Course : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        if (UserAccess.UserAccessLevel < UserAccessLevel.Viewer)
+        if (UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.Teacher)
         {
             Navigation.NavigateTo("", false);
             return;

@@ -410,6 +410,18 @@ namespace AttendanceStatistics.Web.Pages
                 builder.AddComponentParameter(230, "ActivityId", ActivityId);
                 builder.CloseComponent();
             }
+            if (Show("protocol"))
+            {
+                builder.OpenComponent<Components.Panels.ProtocolOverviewPanel>(231);
+                builder.AddComponentParameter(232, "ActivityId", ActivityId);
+                builder.CloseComponent();
+            }
+            if (Show("daytoday"))
+            {
+                builder.OpenComponent<Components.Panels.DayToDayReportPanel>(233);
+                builder.AddComponentParameter(234, "ActivityId", ActivityId);
+                builder.CloseComponent();
+            }
         }
 
         private void RenderStudentGrid(RenderTreeBuilder builder, List<AbsenceData> items)

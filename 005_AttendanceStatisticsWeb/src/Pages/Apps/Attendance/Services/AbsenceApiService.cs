@@ -5,6 +5,8 @@ using System.Collections.Concurrent;
 using Microsoft.Extensions.Configuration;
 using ELDANOR.Data.Models.Absence.Tendency;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
+using FollowupData = AttendanceStatistics.Web.Models.FollowupData;
 using ELDANOR.Data.Models.Absence.Students;
 using ELDANOR.Data.Models.Common;
 
@@ -464,6 +466,19 @@ namespace AttendanceStatistics.Web.Services
 
             var result = await GetAsync<BarChartResult>(HOST_URL_STUDENT + "GetStudentBarChart", parameters);
             return result ?? new BarChartResult();
+        }
+
+        public async Task<List<StudentAbsencePrDay>> GetStudentAbsencePrDayAsync(string studentId, DateTime startDate, DateTime endDate)
+        {
+            var parameters = new Dictionary<string, string>
+            {
+                { "searchObject", studentId },
+                { "startDate", startDate.ToString("yyyy-MM-dd") },
+                { "endDate", endDate.ToString("yyyy-MM-dd") }
+            };
+
+            var result = await GetAsync<List<StudentAbsencePrDay>>(HOST_URL_STUDENT + "GetStudentAbsencePrDay", parameters);
+            return result ?? new List<StudentAbsencePrDay>();
         }
 
         public async Task<AbsenceData> GetStudentAbsenceAsync(string studentId, DateTime startDate, DateTime endDate)

@@ -6,7 +6,6 @@ using AttendanceStatistics.Web.Models;
 using AttendanceStatistics.Web.Services;
 using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;
-using ELDANOR.Common.Net5.Extensions;
 
 namespace AttendanceStatistics.Web.Components.Panels;
 

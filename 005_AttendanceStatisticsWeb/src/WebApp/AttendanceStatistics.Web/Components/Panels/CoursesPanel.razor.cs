@@ -4,7 +4,6 @@ using AttendanceStatistics.Web.Managers;
 using AttendanceStatistics.Web.Services;
 using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;
-using ELDANOR.Common.Net5.Extensions;
 using ELDANOR.Data.Models;
 using ELDANOR.Data.Models.Absence;
 

@@ -1,4 +1,3 @@
-using AttendanceStatistics.Web.Components.Base;
 using AttendanceStatistics.Web.Localization;
 using AttendanceStatistics.Web.Managers;
 using AttendanceStatistics.Web.Models;
@@ -7,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;
 using ELDANOR.Data.Models;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 
 namespace AttendanceStatistics.Web.Components.Dialogs;
 

@@ -1,4 +1,3 @@
-using AttendanceStatistics.Web.Components.Base;
 using AttendanceStatistics.Web.Localization;
 using AttendanceStatistics.Web.Managers;
 using AttendanceStatistics.Web.Models;

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Telerik.Blazor.Components;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 
 
 namespace AttendanceStatistics.Web.Components.Reports

@@ -9,6 +9,7 @@ using System.Linq.Expressions;
 using System.Text;
 using Telerik.Blazor.Components;
 using ELDANOR.Data.Models.Absence;
+using Student = AttendanceStatistics.Web.Models.Student;
 
 namespace AttendanceStatistics.Web.Components.Popups
 {
