@@ -37,6 +37,10 @@ namespace ELDANOR.Common.Absence
         /// <summary>
         /// May view and print, but not edit
         /// </summary>
-        ViewAndPrintOnly = 7
+        ViewAndPrintOnly = 7,
+        /// <summary>
+        /// The leader of the whole institution
+        /// </summary>
+        InstitutionLeader = 8
     }
 }
