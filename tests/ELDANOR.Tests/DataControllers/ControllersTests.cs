@@ -102,5 +102,16 @@ namespace ELDANOR.Tests.DataControllers
             Assert.Throws<NotSupportedException>(() => ELDANOR.API.Parking.GetCreate((ParkingType)99));
             Assert.Throws<NotSupportedException>(() => ELDANOR.API.Parking.GetDelete((ParkingType)99));
         }
+
+        [Fact]
+        public void LicenceKeySignedByAnotherKeyIsRefused()
+        {
+            const string text = "CustomerID=1\nApp_Basic";
+            using var rsa = System.Security.Cryptography.RSA.Create(2048);
+            var forged = Convert.ToBase64String(rsa.SignData(System.Text.Encoding.UTF8.GetBytes(text),
+                System.Security.Cryptography.HashAlgorithmName.SHA512, System.Security.Cryptography.RSASignaturePadding.Pkcs1));
+            var verify = typeof(LicenseManager).GetMethod("VerifySignedHash", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.False((bool)verify.Invoke(null, new object[] { text, forged, 4 }));
+        }
     }
 }
