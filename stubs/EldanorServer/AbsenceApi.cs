@@ -541,7 +541,7 @@ public static class AbsenceApi
             languageSettings = labels,
             absSettings = abs,
             userVariables = uv,
-            accessLevel = pupil != null ? AccessLevel.Student : e?.Role == "Headmaster" ? AccessLevel.Headmaster : AccessLevel.Teacher,
+            accessLevel = pupil != null ? AccessLevel.Student : e?.Role == "Headmaster" ? AccessLevel.InstitutionLeader : AccessLevel.Teacher,
             userImage = ""
         };
     }

@@ -107,7 +107,7 @@ public class Overview : ComponentBase, IDisposable
         builder.CloseComponent();
         builder.OpenComponent<MonitoredStudentsPanel>(48);
         builder.CloseComponent();
-        if (UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Admin || UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.InstitutionLeader || UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Headmaster)
+        if (UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Admin || UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.InstitutionLeader || UserAccess.UserAccessLevel == ELDANOR.Common.Absence.AccessLevel.Lead)
         {
             builder.OpenComponent<TodayStatisticsPanel>(60);
             builder.CloseComponent();

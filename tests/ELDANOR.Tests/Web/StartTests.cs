@@ -22,7 +22,7 @@ namespace ELDANOR.Tests.Web
             var state = Services.GetRequiredService<StateManager>();
             var user = Services.GetRequiredService<UserAccessManager>();
             Assert.Equal("Present", state.SiteSettings.languageSettings.PresentLabel);
-            Assert.Equal(AccessLevel.Headmaster, user.UserAccessLevel);
+            Assert.Equal(AccessLevel.InstitutionLeader, user.UserAccessLevel);
             Assert.Equal("tea1", user.UserVariablesObject.UserName);
             Assert.Equal("eldanor-local-token", user.Token);
             Assert.Equal(new System.DateTime(2026, 1, 1), Assert.Single(state.ReportIntervals).FromDate);

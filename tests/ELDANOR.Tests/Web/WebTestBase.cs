@@ -23,8 +23,9 @@ namespace ELDANOR.Tests.Web
     // 401 for every call when SignedIn is false).
     public abstract class WebTestBase : BunitContext
     {
-        protected readonly Dictionary<string, object> Answers = new();
-        protected readonly List<string> Requests = new();
+        protected readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> Answers = new();
+        protected readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new(); // these three are safe to use while pages still load
+        protected readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> Bodies = new(); // last POST body per path
         protected bool SignedIn = true;
 
         protected WebTestBase()
@@ -36,7 +37,7 @@ namespace ELDANOR.Tests.Web
                 languageSettings = new { PresentLabel = "Present", LateLabel = "Late", LegalLabel = "Legal", IllegalLabel = "Illegal" },
                 absSettings = new { AbsenceColorPresent = "#0a0", AbsenceColorLate = "#fa0", AbsenceColorLegal = "#00f", AbsenceColorIllegal = "#f00", ShowGrades = true },
                 userVariables = new { UserName = "tea1", FirstName = "Tina", LastName = "Teacher", SLI_ID = 5 },
-                accessLevel = 2,
+                accessLevel = 8,
                 userImage = (string)null
             };
             Answers["common/GetReportIntervals"] = new[] { new { Type = 0, FromDate = new DateTime(2026, 1, 1), ToDate = new DateTime(2026, 12, 31) } };
@@ -63,17 +64,23 @@ namespace ELDANOR.Tests.Web
 
         protected Task StartAsync() => Services.GetRequiredService<Settings>().SetSettings();
 
+        /// <summary>The first button whose text is <paramref name="text"/>.</summary>
+        protected static AngleSharp.Dom.IElement Button(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> cut, string text) =>
+            System.Linq.Enumerable.First(cut.FindAll("button"), b => b.TextContent.Trim() == text);
+
         private sealed class Handler(WebTestBase test) : HttpMessageHandler
         {
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 var path = request.RequestUri!.AbsolutePath.Replace("/absenceservice/", "");
-                lock (test.Requests) test.Requests.Add(path + request.RequestUri.Query);
+                var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+                if (body != null) test.Bodies[path] = body;
+                test.Requests.Enqueue(path + request.RequestUri.Query);
                 test.Answers.TryGetValue(path, out var answer);
-                return Task.FromResult(new HttpResponseMessage(test.SignedIn ? HttpStatusCode.OK : HttpStatusCode.Unauthorized)
+                return new HttpResponseMessage(test.SignedIn ? HttpStatusCode.OK : HttpStatusCode.Unauthorized)
                 {
                     Content = new StringContent(JsonSerializer.Serialize(answer), Encoding.UTF8, "application/json")
-                });
+                };
             }
         }
     }

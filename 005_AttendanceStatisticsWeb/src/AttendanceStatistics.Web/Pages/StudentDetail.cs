@@ -71,8 +71,8 @@ namespace AttendanceStatistics.Web.Pages
             isLoading = true;
             try
             {
-                SetReports();
                 student = await Api.GetStudentInfoAsync(StudentId);
+                SetReports();
                 student.IsMonitored = await Api.IsStudentMonitoredAsync(student.CurrentSLI_ID);
                 _breadcrumbs = new List<Breadcrumb.BreadcrumbItem>
                 {

@@ -356,7 +356,7 @@ public class Sidebar : ComponentBase, IDisposable
     {
         var accessLevel = Uam.UserAccessLevel;
         // Only load badge counts for admin, institutionleader and lead roles
-        if (accessLevel == AccessLevel.Admin || accessLevel == AccessLevel.InstitutionLeader || accessLevel == AccessLevel.Headmaster)
+        if (accessLevel == AccessLevel.Admin || accessLevel == AccessLevel.InstitutionLeader || accessLevel == AccessLevel.Lead)
         {
             try
             {
@@ -476,7 +476,7 @@ public class Sidebar : ComponentBase, IDisposable
 
         // currentPath is already computed with base href stripped
         if (Uam.UserAccessLevel == AccessLevel.Admin || Uam.UserAccessLevel == AccessLevel.InstitutionLeader
-            || Uam.UserAccessLevel == AccessLevel.Headmaster)
+            || Uam.UserAccessLevel == AccessLevel.Lead)
         {
             items.Add(CreateMenuItem(Localizer["Overview"], "bi-grid", "/", IsCurrentPath("/") || IsCurrentPath("/overview")));
             items.Add(CreateMenuItem(Localizer["Students"], "bi-person", "/mystudents", IsCurrentPath("/mystudents"), subItems: GetStudentSubItems()));
@@ -485,7 +485,7 @@ public class Sidebar : ComponentBase, IDisposable
             items.Add(CreateMenuItem(Localizer["MyMissingRegistrations"], "bi-clipboard-check", "/mymissingregs", false, badgeCount: _badgesLoaded ? _missingRegsCount : null));
             items.Add(CreateMenuItem(Localizer["MonitoredStudents"], "bi-eye", "/monitoredstudents", false, badgeCount: _badgesLoaded ? _monitoredStudentsCount : null));
             items.Add(CreateMenuItem(Localizer["AbsenceFollowUp"], "bi-clipboard-data", "/absencefollowup"));
-            if (Uam.UserAccessLevel == AccessLevel.InstitutionLeader || Uam.UserAccessLevel == AccessLevel.Headmaster)
+            if (Uam.UserAccessLevel == AccessLevel.InstitutionLeader || Uam.UserAccessLevel == AccessLevel.Lead)
             {
                 items.Add(CreateMenuItem(Localizer["GeographicDistribution"], "bi-geo-alt", "/geomap"));
                 items.Add(CreateMenuItem(Localizer["AllMissingRegistrations"], "bi-clipboard-check", "/allmissingregs"));

@@ -41,6 +41,10 @@ namespace ELDANOR.Common.Absence
         /// <summary>
         /// The leader of the whole institution
         /// </summary>
-        InstitutionLeader = 8
+        InstitutionLeader = 8,
+        /// <summary>
+        /// A leader of a division or education
+        /// </summary>
+        Lead = 9
     }
 }

@@ -1040,6 +1040,7 @@ namespace AttendanceStatistics.Web.Services
             };
 
             var result = await PostAsync<int>(Endpoint + "ExportData/ExportCSV", exportRequest);
+            InvalidateCache("exportedFiles");
 
             if (result > 0)
             {

@@ -55,7 +55,7 @@ namespace AttendanceStatistics.Web.Components.Reports
             }
             AddInfoLine(builder, 40, Localizer["Printed"], DateTime.Now.ToString("dd-MM-yyyy HH:mm"));
             AddInfoLine(builder, 50, unitLabel, State.FormatAbsenceValue(totalMinutes));
-            AddInfoLine(builder, 60, Localizer["Absence"], $"{State.FormatAbsenceValue(totalMinutes)} {unitLabel}");
+            AddInfoLine(builder, 60, Localizer["Absence"], $"{State.FormatAbsenceValue(absentMinutes)} {unitLabel}");
 
             builder.OpenElement(70, "div");
             builder.AddAttribute(71, "class", "h4_print");
@@ -104,7 +104,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                 {
                     builder.OpenElement(140, "tr");
                     builder.AddAttribute(141, ScopeAttribute);
-                    AddCell(builder, 145, "td", null, $"{course}.");
+                    AddCell(builder, 145, "td", null, $"{course.course}.");
                     AddCell(builder, 150, "td", "text-end", State.FormatAbsenceValue(course.totalMinutes));
                     AddCell(builder, 155, "td", "text-end", State.FormatAbsenceValue(course.present));
                     if (settings.webSiteSettings.Absence_ShowLate)
