@@ -22,9 +22,10 @@ namespace ELDANOR.Tests.Common
         public void CutoffNotYetReachedFallsInThePreviousMonthClampedToItsLength()
         {
             var today = DateTime.Now.Date;
-            if (today.Day == 31) return; // the cutoff 31 is reached today
             var previous = today.AddMonths(-1);
-            var expected = new DateTime(previous.Year, previous.Month, Math.Min(31, DateTime.DaysInMonth(previous.Year, previous.Month)));
+            var expected = today.Day == DateTime.DaysInMonth(today.Year, today.Month)
+                ? new DateTime(today.Year, today.Month, 1) // the cutoff 31, clamped to this month's length, is reached today
+                : new DateTime(previous.Year, previous.Month, DateTime.DaysInMonth(previous.Year, previous.Month));
             Assert.Equal(expected, CuttoffDayCalculator.CalculateCutoffDateBasedOnMonthDay(31));
         }
 

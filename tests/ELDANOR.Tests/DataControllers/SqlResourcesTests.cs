@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using ELDANOR.Data.Controllers;
 using Xunit;
@@ -8,7 +9,7 @@ namespace ELDANOR.Tests.DataControllers
     public class SqlResourcesTests
     {
         // Every name that the data layer passes to Helper.LoadResourceAsString.
-        public static TheoryData<string> ResourceNames => new TheoryData<string>
+        private static readonly string[] ResourceNames =
         {
             "Absence.CreateAbsenceNote.sql", "Absence.GetAbsenceSettings.sql", "Absence.GetAbsenceUsersForTimetableId.sql",
             "Absence.GetAllowReason.sql", "Absence.GetDaysBackRegistration.sql", "Absence.GetSemesterStartdate.sql",
@@ -38,11 +39,16 @@ namespace ELDANOR.Tests.DataControllers
             }
         }
 
-        [Theory]
-        [MemberData(nameof(ResourceNames))]
-        public void EveryResourceTheCodeLoadsIsEmbedded(string name)
+        [Fact]
+        public void EveryResourceTheCodeLoadsIsEmbedded()
         {
-            Assert.False(string.IsNullOrWhiteSpace(Load(name)));
+            var missing = new List<string>();
+            foreach (var name in ResourceNames)
+            {
+                try { if (string.IsNullOrWhiteSpace(Load(name))) missing.Add(name); }
+                catch (InvalidOperationException) { missing.Add(name); }
+            }
+            Assert.True(missing.Count == 0, "Not embedded: " + string.Join(", ", missing));
         }
 
         [Fact]

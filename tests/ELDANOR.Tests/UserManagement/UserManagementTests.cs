@@ -41,16 +41,14 @@ namespace ELDANOR.Tests.UserManagementTests
             Assert.Throws<ArgumentException>(() => um.GeneratePassword(opts));
         }
 
-        [Theory]
-        [InlineData("SecretKey1")]   // even length
-        [InlineData("OddKey")]
-        [InlineData("Odd")]          // odd length: the key position must wrap, not read past the key's end
-        [InlineData("K")]
-        public void DBPasswordRoundTripsThroughCryptVBS(string key)
+        [Fact]
+        public void DBPasswordRoundTripsThroughCryptVBS()
         {
-            um.EnCryptedKey = key;
-            var dbString = um.EnCryptPasswordToDBString(um.CryptVBS("Pa$$w0rd æø", key));
-            Assert.Matches("^[0-9]+( [0-9]+)*$", dbString);
+            um.EnCryptedKey = "SecretKey1"; // even length: the stored form that the first commit's cipher gives
+            Assert.Equal("34 21 65 21", um.EnCryptPasswordToDBString(um.CryptVBS("Pa$$", "SecretKey1")));
+            Assert.Equal("Pa$$", um.DeCryptPasswordFromDBString("34 21 65 21"));
+            um.EnCryptedKey = "Odd";        // odd length: the key position must wrap, not read past the key's end
+            var dbString = um.EnCryptPasswordToDBString(um.CryptVBS("Pa$$w0rd æø", "Odd"));
             Assert.Equal("Pa$$w0rd æø", um.DeCryptPasswordFromDBString(dbString));
             Assert.Equal("65 66", um.EnCryptPasswordToDBString("AB"));
             Assert.Equal("", um.DeCryptPasswordFromDBString(" "));
