@@ -1,6 +1,8 @@
 -- Students on lesson @timetableId of timetable server @adminserverId with their registration, notes, received SMS and admin absence notices.
 -- One or more rows per student, ordered by student. Registration.GetAbsenceUsersForTimetableId replaces Absence_Register with
 -- Absence_Stat_Register for lessons before today.
+-- Notes and SMS come on rows of their own (RowKinds 1 and 2), so that the reader, which drops a note or SMS equal to the one on
+-- the row before, gives each of them once.
 Select Absence_TimeTable_Students.SLI_ID
 , SLI.SLI_ID_Student
 , SLI.GivenName
@@ -36,9 +38,10 @@ Left Join Absence_Register On Absence_Register.SkemaBegivenhed_ID = Absence_Time
 	And Absence_Register.SLI_ID = Absence_TimeTable_Students.SLI_ID
 Left Join Absence_AdminAbsentNotices On (Absence_AdminAbsentNotices.SLI_ID = Absence_TimeTable_Students.SLI_ID)
 	And (Absence_TimeTableNewEntries.RealStartDate Between Absence_AdminAbsentNotices.StartDate And Absence_AdminAbsentNotices.EndDate)
-Left Join Absence_Notes On Absence_Notes.SLI_ID = Absence_TimeTable_Students.SLI_ID
+Cross Join (Values (1), (2)) As RowKinds(Kind)
+Left Join Absence_Notes On (RowKinds.Kind = 1) And Absence_Notes.SLI_ID = Absence_TimeTable_Students.SLI_ID
 	And Absence_Notes.SkemaBegivenhed_ID = Absence_TimeTable_Students.SkemaBegivenhed_ID And Absence_Notes.SkemaBrikkerAdminServers_ID = Absence_TimeTable_Students.SkemaBrikkerAdminServers_ID
-Left Join Absence_SMS On Absence_SMS.SLI_ID = Absence_TimeTable_Students.SLI_ID
+Left Join Absence_SMS On (RowKinds.Kind = 2) And Absence_SMS.SLI_ID = Absence_TimeTable_Students.SLI_ID
 	And (Absence_SMS.receivetimestamp <= Absence_TimeTableNewEntries.RealEndDateTime) And (Absence_SMS.validtimestamp >= Absence_TimeTableNewEntries.RealStartDateTime)
 Outer Apply (
 	Select Top 1 Absence_Students_Reason.Reason
@@ -54,4 +57,4 @@ Where
 And (Absence_TimeTable_Students.SkemaBrikkerAdminServers_ID = @adminserverId)
 And (Absence_TimeTable_Students.Excluded = 0)
 
-Order By SLI.SLI_ID_Student, Absence_Notes.createtime, Absence_SMS.receivetimestamp, Absence_AdminAbsentNotices.ID
+Order By SLI.SLI_ID_Student, RowKinds.Kind, Absence_Notes.createtime, Absence_SMS.receivetimestamp, Absence_AdminAbsentNotices.ID

@@ -1,5 +1,6 @@
 -- Registered absence (lessons with status > 0) of the students on activity @searchObject from @startDate to @endDate.
 -- Past days come from the Absence_Stat_ tables, today from the live tables (as in Absence.Statistics).
+-- The lesson's activity names, course and lesson number (read by RegisteredAbsenceGenerator) come from its timetable entry.
 -- @activeOnly: only students who are still on the activity. @onlyCourseActivityActive: only lessons inside the student's period on the activity.
 
 Declare @Today As Date = Convert(Date, GetDate())
@@ -16,6 +17,12 @@ Select Lessons.SkemaBegivenhed_ID
 , Lessons.Activity
 , Lessons.ActivityDescription
 , Lessons.ActivityType
+, Lessons.ActivityDisplayName
+, Lessons.ActivityShortDescription
+, Lessons.Course
+, Lessons.Description
+, Lessons.DescriptionShort
+, Lessons.LEKTIONSNR
 , SLI.SLI_ID_Student As studentLogin
 , IsNull(SLI.GivenName, '') + ' ' + IsNull(SLI.SurName, '') As studentName
 , IsNull(Reasons.Reason, '') As Reason
@@ -43,6 +50,12 @@ End), SkemaBrikkerAdminServers.DefaultAbsenceCode)) As status
 , IsNull(Absence_Stat_TimeTable_Students.Activity, '') As Activity
 , IsNull(Absence_Stat_TimeTableNewEntries.ActivityDescription, '') As ActivityDescription
 , IsNull(Absence_Stat_TimeTableNewEntries.ActivityType, '') As ActivityType
+, Absence_Stat_TimeTableNewEntries.ActivityDisplayName
+, Absence_Stat_TimeTableNewEntries.ActivityShortDescription
+, Absence_Stat_TimeTableNewEntries.Course
+, Absence_Stat_TimeTableNewEntries.Description
+, Absence_Stat_TimeTableNewEntries.DescriptionShort
+, Absence_Stat_TimeTableNewEntries.LEKTIONSNR
 , Absence_AdminAbsentNotices.Message As AdminNote
 
 From Absence_Stat_TimeTable_Students
@@ -80,6 +93,12 @@ End), SkemaBrikkerAdminServers.DefaultAbsenceCode)) As status
 , IsNull(Absence_TimeTable_Students.Activity, '') As Activity
 , IsNull(Absence_TimeTableNewEntries.ActivityDescription, '') As ActivityDescription
 , IsNull(Absence_TimeTableNewEntries.ActivityType, '') As ActivityType
+, Absence_TimeTableNewEntries.ActivityDisplayName
+, Absence_TimeTableNewEntries.ActivityShortDescription
+, Absence_TimeTableNewEntries.Course
+, Absence_TimeTableNewEntries.Description
+, Absence_TimeTableNewEntries.DescriptionShort
+, Absence_TimeTableNewEntries.LEKTIONSNR
 , Absence_AdminAbsentNotices.Message As AdminNote
 
 From Absence_TimeTable_Students

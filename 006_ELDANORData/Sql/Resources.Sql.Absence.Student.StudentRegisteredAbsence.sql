@@ -1,5 +1,6 @@
 -- Registered absence per lesson for the students in @IDs (dbo ID table type) from @startDate to @endDate.
 -- Past days come from the Absence_Stat_ tables, today from the live tables (as in Absence.Statistics).
+-- The lesson's activity names, course and lesson number (read by RegisteredAbsenceGenerator) come from its timetable entry.
 -- Parameters: @IDs, @startDate, @endDate, @includeAdminNotes, @includeNoAbsDays, @respectVisibleForStudent, @UtcOffset, @LessonMustBeOver
 -- SqlHandler.InjectSqlWhere puts the caller's "And ..." filter on the marker lines.
 
@@ -17,6 +18,12 @@ Select Lessons.SkemaBegivenhed_ID
 , Lessons.Activity
 , Lessons.ActivityDescription
 , Lessons.ActivityType
+, Lessons.ActivityDisplayName
+, Lessons.ActivityShortDescription
+, Lessons.Course
+, Lessons.Description
+, Lessons.DescriptionShort
+, Lessons.LEKTIONSNR
 , Lessons.studentLogin
 , Lessons.studentName
 , IsNull(Reasons.Reason, '') As Reason
@@ -44,6 +51,12 @@ End), SkemaBrikkerAdminServers.DefaultAbsenceCode)) As status
 , IsNull(Absence_Stat_TimeTable_Students.Activity, '') As Activity
 , IsNull(Absence_Stat_TimeTableNewEntries.ActivityDescription, '') As ActivityDescription
 , IsNull(Absence_Stat_TimeTableNewEntries.ActivityType, '') As ActivityType
+, Absence_Stat_TimeTableNewEntries.ActivityDisplayName
+, Absence_Stat_TimeTableNewEntries.ActivityShortDescription
+, Absence_Stat_TimeTableNewEntries.Course
+, Absence_Stat_TimeTableNewEntries.Description
+, Absence_Stat_TimeTableNewEntries.DescriptionShort
+, Absence_Stat_TimeTableNewEntries.LEKTIONSNR
 , SLI.SLI_ID_Student As studentLogin
 , IsNull(SLI.GivenName, '') + ' ' + IsNull(SLI.SurName, '') As studentName
 , Absence_AdminAbsentNotices.Message As AdminNote
@@ -85,6 +98,12 @@ End), SkemaBrikkerAdminServers.DefaultAbsenceCode)) As status
 , IsNull(Absence_TimeTable_Students.Activity, '') As Activity
 , IsNull(Absence_TimeTableNewEntries.ActivityDescription, '') As ActivityDescription
 , IsNull(Absence_TimeTableNewEntries.ActivityType, '') As ActivityType
+, Absence_TimeTableNewEntries.ActivityDisplayName
+, Absence_TimeTableNewEntries.ActivityShortDescription
+, Absence_TimeTableNewEntries.Course
+, Absence_TimeTableNewEntries.Description
+, Absence_TimeTableNewEntries.DescriptionShort
+, Absence_TimeTableNewEntries.LEKTIONSNR
 , SLI.SLI_ID_Student As studentLogin
 , IsNull(SLI.GivenName, '') + ' ' + IsNull(SLI.SurName, '') As studentName
 , Absence_AdminAbsentNotices.Message As AdminNote

@@ -166,7 +166,7 @@ SLI.ID In (Select ID From @IDs)
                         fullName = s.StudentName,
                         ssn = s.StudentSsn,
                         activites = activities.Where(x => x.SLI_ID == s.SLI_ID).Select(a => a.activity).Where(a => !string.IsNullOrEmpty(a)).ToArray(),
-                        activityTypes = (activityType != null && activityType.ToLower() != "all" ? studentActivityTypes.Where(a => a.activityType.ToLower() == activityType.ToLower()).Select(a => a.activityType) : studentActivityTypes.Select(a => a.activityType).ToArray()).ToArray(),
+                        activityTypes = (activityType != null && activityType.ToLower() != "all" ? studentActivityTypes.Where(a => a.activityType.ToLower() == activityType.ToLower()).Select(a => a.activityType) : studentActivityTypes.Select(a => a.activityType).ToArray()).Distinct().ToArray(),
                         categorycode = s.CategoryCode
                     }
                 };

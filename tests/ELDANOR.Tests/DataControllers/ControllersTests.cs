@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using ELDANOR.API;
 using ELDANOR.Common;
@@ -83,6 +84,29 @@ namespace ELDANOR.Tests.DataControllers
             Assert.Contains("WHERE viewed_by = 'o''b' AND viewed_domain = @UserDomain AND SkemaBegivenhed_ID = 'E''1' and SkemaBrikkerAdminServers_ID = 4", sql);
             Assert.Contains("If @@ROWCOUNT = 0", sql);
             Assert.Contains("VALUES('o''b', @UserDomain, 'E''1', 4, @GetDate, @GetDate)", sql);
+        }
+
+        [Fact]
+        public async Task AbsenceUsersForTimetableId_GivesEachNoteAndSmsOnce()
+        {
+            // A student on the lesson with two notes and two SMS: the query puts the notes on rows of kind 1 and the SMS on rows of kind 2.
+            var at = new DateTime(2026, 3, 9, 8, 0, 0);
+            object[] Row(string note, string sms) => new object[] { 7, "s1", "Anna", "Hansen", 0, 2, true, "", note,
+                note == "" ? DBNull.Value : at, note == "" ? DBNull.Value : at, note == "" ? DBNull.Value : 1, "t1", "skole",
+                sms, sms == "" ? DBNull.Value : "FRAV", sms == "" ? DBNull.Value : at, sms == "" ? DBNull.Value : at, "", DBNull.Value };
+            var conn = new TableConnection(
+                TableConnection.Table(new[] { "RealStartDate" }, new object[] { DateTime.Today }),
+                TableConnection.Table(new[] { "SLI_ID", "SLI_ID_Student", "GivenName", "SurName", "toolate", "status", "AllowChange", "StudentReason",
+                    "note", "note_date", "note_time", "note_type", "owner", "ownerdomain", "sms", "sms_keyword", "sms_receivetimestamp", "sms_validtimestamp",
+                    "Absence_AdminAbsentNotices_Message", "Absence_AdminAbsentNotices_ID" },
+                    Row("Syg", ""), Row("Gik hjem", ""), Row("", "Syg i dag"), Row("", "Hos tandlæge")));
+
+            var student = Assert.Single(await Registration.GetAbsenceUsersForTimetableId(conn, "E1", 1));
+
+            Assert.Contains("Left Join Absence_Notes On (RowKinds.Kind = 1)", conn.Statements[1]);
+            Assert.Contains("Left Join Absence_SMS On (RowKinds.Kind = 2)", conn.Statements[1]);
+            Assert.Equal(new[] { "Syg", "Gik hjem" }, student.Notes.Select(n => n.NoteMessage));
+            Assert.Equal(new[] { "Syg i dag", "Hos tandlæge" }, student.TextMessages.Select(m => m.SmsMessage));
         }
 
         [Theory]

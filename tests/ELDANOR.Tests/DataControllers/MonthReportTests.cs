@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using ELDANOR.Data.Controllers.Absence.Generators;
 using ELDANOR.Data.Controllers.Reports;
 using ELDANOR.Data.Models.Absence.Students;
 using PdfSharp.Pdf.IO;
@@ -47,6 +48,24 @@ namespace ELDANOR.Tests.DataControllers
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void MonthReportGenerator_ListsEachCategoryOnce()
+        {
+            // The student's registered lessons in two activities of category EUD, read once per activity and once per day.
+            var day = new DateTime(2026, 1, 5);
+            var lessons = TableConnection.Table(new[] { "SkemaBegivenhed_ID", "SkemaBrikkerAdminServers_ID", "SLI_ID", "RealStartDate", "RealStartDateTime",
+                "RealEndDateTime", "status", "absenceMinutes", "minutesTotal", "Activity", "ActivityType" },
+                new object[] { "E1", 1, 7, day, day.AddHours(8), day.AddHours(9), 0, 0, 60, "1a MA", "EUD" },
+                new object[] { "E2", 1, 7, day, day.AddHours(10), day.AddHours(11), 2, 60, 60, "1a DA", "EUD" });
+            var student = TableConnection.Table(new[] { "SLI_ID", "MunicipalCode", "StudentId", "StudentSsn", "StudentName", "CategoryCode", "ContactFullName" },
+                new object[] { 7, "101", "s1", "010101-1234", "Anna Hansen", "", "Bo Berg" });
+
+            var reports = ReportsGenerator.GenerateMonthReport(new TableConnection(student, lessons, lessons),
+                new ReportsGenerator.ReportSettings { StudentId = "7", MonthDate = day, LessonLength = 45 });
+
+            Assert.Equal(new[] { "EUD" }, Assert.Single(reports).monthReportSettings.StudentInfo.activityTypes);
         }
 
         [Fact]
