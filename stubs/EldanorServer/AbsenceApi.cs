@@ -59,7 +59,7 @@ public static class AbsenceApi
         {
             var (from, to) = Range(r);
             lock (st.Lock)
-                return J(st.Watched.Values.Where(w => w.EndDate == null || w.EndDate >= st.Today).Select(w => st.Student(w.Sli)).Where(s => !B(r, "activeOnly") || s.Active)
+                return J(st.Watched.Values.Where(w => w.By == Me() && (w.EndDate == null || w.EndDate >= st.Today)).Select(w => st.Student(w.Sli)).Where(s => !B(r, "activeOnly") || s.Active)
                     .Select(s => Data(st, s, st.Rows(new[] { s }, null, from, to), st.Watched[s.Sli].Reason)).ToList());
         });
         g.MapGet("/common/IsStudentMonitored", (HttpRequest r) => { lock (st.Lock) return J(int.TryParse(Q(r, "SLI_ID"), out var id) && st.Watched.ContainsKey(id)); });
@@ -146,7 +146,7 @@ public static class AbsenceApi
                     var last = st.SmsLog.Where(m => m.Sli == s.Sli).OrderBy(m => m.Date).LastOrDefault();
                     return new FollowupData
                     {
-                        SLI_ID = s.Sli, GivenName = s.Given, SurName = s.Sur, StudieNR = s.StudieNr, CPR = s.Ssn, BeAwareNote = s.BeAware ?? "",
+                        SLI_ID = s.Sli, GivenName = s.Given, SurName = s.Sur, StudieNR = s.Login, CPR = s.Ssn, BeAwareNote = s.BeAware ?? "",
                         AbsencePercent = (float)Store.Percent(rows.Sum(x => x.Absence), rows.Sum(x => x.Total)), ContinoiusAbsenceDays = Store.LongestAbsentRun(st.Rows(new[] { s }, null, f, t)),
                         Trend = (decimal)Store.TrendChange(rows), hasNotes = st.Notes.Any(n => n.Sli == s.Sli), LastMsgSent = last?.Date, LastMsgSentBy = last?.From, InternshipCategoryCode = ""
                     };
@@ -165,7 +165,7 @@ public static class AbsenceApi
             lock (st.Lock)
             {
                 var acts = Acts(st, Q(r, "searchObject"));
-                return J(st.StudentsOf(acts, false).Select(s =>
+                return J(st.StudentsOf(acts, B(r, "activeOnly")).Select(s =>
                 {
                     var d = Data(st, s, st.Rows(new[] { s }, acts, f, t));
                     var x = JsonSerializer.Deserialize<AbsenceDataExtended>(JsonSerializer.Serialize(d));
@@ -300,9 +300,9 @@ public static class AbsenceApi
             lock (st.Lock)
             {
                 var a = Acts(st, Q(r, "searchObject"));
-                return J(st.Rows(st.StudentsOf(a, false), a, f, t).OrderBy(x => x.L.Start).ThenBy(x => x.S.Name).Select(x => new ProtocolRow
+                return J(st.Rows(st.StudentsOf(a, B(r, "activeOnly")), a, f, t).OrderBy(x => x.L.Start).ThenBy(x => x.S.Name).Select(x => new ProtocolRow
                 {
-                    cpr = x.S.Ssn, id = x.L.Id, lessonNumber = x.L.Number, startDate = x.L.Start, status = x.Status, studentname = x.S.Name, login = x.S.Login,
+                    cpr = x.S.Ssn, id = x.L.Id, lessonNumber = x.L.Number, startDate = x.L.Date, status = x.Status, studentname = x.S.Name, login = x.S.Login,
                     weekNumber = ISOWeek.GetWeekOfYear(x.L.Date), year = ISOWeek.GetYear(x.L.Date)
                 }).ToList());
             }
@@ -317,7 +317,7 @@ public static class AbsenceApi
 
         // ---------- course ----------
         g.MapGet("/course/GetCourseTendency", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) { var a = st.ActivitiesOfCourse(Q(r, "searchObject")).ToList(); return J(Tendency(st, st.StudentsOf(a, B(r, "activeOnly")), a, f, t)); } });
-        g.MapGet("/course/GetMyCourses", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(CourseTypes(st, st.ActivitiesOfTeacher(Q(r, "searchObject")), f, t)); });
+        g.MapGet("/course/GetMyCourses", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(CourseTypes(st, st.ActivitiesOfTeacher(Q(r, "searchObject")), f, t).GroupBy(c => c.Course).Select(c => c.MaxBy(x => x.LastDate)).ToList()); });
         g.MapGet("/course/GetCourseStudents", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(PerStudent(st, st.ActivitiesOfCourse(Q(r, "searchObject")).ToList(), B(r, "activeOnly"), f, t, true)); });
         g.MapGet("/course/GetCourseActivites", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(TeacherActivities(st, st.ActivitiesOfCourse(Q(r, "searchObject")), f, t)); });
         g.MapGet("/course/GetCourseActivitiesReport", (HttpRequest r) =>
@@ -357,7 +357,7 @@ public static class AbsenceApi
         g.MapGet("/school/GetAbsenceDaysSchool", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(Tendency(st, All(B(r, "activeOnly")), null, f, t)); });
         g.MapGet("/school/GetSchoolMissingRegistrations", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(Missing(st, st.Activities, f, t, false)); });
         g.MapGet("/school/GetSchoolApprovedNoReg", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(Missing(st, st.Activities, f, t, true)); });
-        g.MapGet("/school/GetHeadmasterCourseAbsence", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(PerStudent(st, st.ActivitiesOfCourse(Q(r, "courseId")).ToList(), false, f, t, true)); });
+        g.MapGet("/school/GetHeadmasterCourseAbsence", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(PerStudent(st, st.ActivitiesOfCourse(Q(r, "courseId")).ToList(), B(r, "activeOnly"), f, t, true)); });
 
         // ---------- teacher ----------
         g.MapGet("/teacher/GetTeacherMissingRegistrations", (HttpRequest r) => { var (f, t) = Range(r); lock (st.Lock) return J(Missing(st, st.ActivitiesOfTeacher(Me()), f, t, false)); });
@@ -370,14 +370,32 @@ public static class AbsenceApi
         {
             var b = await Body(r);
             var (f, t) = (Dt(b, "fromDate") ?? st.FirstDay, Dt(b, "toDate") ?? st.Today);
+            // The entity is an institute: its students are those of its education (seed). Categories: optional comma-separated
+            // words matched against the registration's status (Attended, TooLate, ApprovedAbsence, IllegalAbsence).
+            var entity = S(b, "entityName");
+            var cats = (S(b, "categories") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             lock (st.Lock)
             {
-                var n = st.Rows(st.Students, null, f, t).Count;
-                st.ExportedFiles.Add(new ExportedFile { entityName = S(b, "entityName"), createdDate = st.Now, fromDate = f, toDate = t, fileDownloadLink = "" });
-                return J(n);
+                var inst = st.Seed.School.GetProperty("institutes").EnumerateArray().FirstOrDefault(i => i.GetProperty("InstituteName").GetString() == entity);
+                var edu = inst.ValueKind == JsonValueKind.Object ? inst.GetProperty("Education").GetString() : null;
+                var rows = st.Rows(st.Students.Where(s => s.Education == edu), null, f, t)
+                    .Where(x => cats.Length == 0 || cats.Any(c => x.Status.ToString().Contains(c, StringComparison.OrdinalIgnoreCase))).OrderBy(x => x.L.Start).ThenBy(x => x.S.Name).ToList();
+                var id = Guid.NewGuid().ToString("N");
+                st.ExportedCsv[id] = string.Join("\r\n", new[] { "Date;Start;End;Activity;Course;Login;StudieNr;Name;Status;Minutes;AbsenceMinutes;Reason;StudentReason" }.Concat(rows.Select(x =>
+                    string.Join(";", new[] { x.L.Date.ToString("yyyy-MM-dd"), x.L.Start.ToString("HH:mm"), x.L.End.ToString("HH:mm"), x.L.Act.Code, x.L.Act.Course, x.S.Login, x.S.StudieNr, x.S.Name, x.Status.ToString(), x.Total.ToString(), x.Absence.ToString(), x.Reason, x.StudentReason }
+                        .Select(v => "\"" + (v ?? "").Replace("\"", "\"\"") + "\""))))) + "\r\n";
+                st.ExportedFiles.Add(new ExportedFile { entityName = entity, createdDate = st.Now, fromDate = f, toDate = t, fileDownloadLink = $"exports/{id}.csv" });
+                return J(rows.Count);
             }
         });
         g.MapGet("/ExportData/GetExportedFiles", () => { lock (st.Lock) return J(st.ExportedFiles.ToList()); });
+        // The export list's download link: a plain link the browser follows without the API's token, so it lies outside
+        // absenceservice/ and is known only by its unguessable name.
+        app.MapGet("/exports/{id}.csv", (string id) =>
+        {
+            lock (st.Lock)
+                return st.ExportedCsv.TryGetValue(id, out var csv) ? Results.Text("\uFEFF" + csv, "text/csv; charset=utf-8") : Results.NotFound();
+        });
     }
 
     // ---------- building blocks ----------
@@ -401,7 +419,7 @@ public static class AbsenceApi
     {
         SLI_ID = s.Sli, name = s.Name, login = s.Login, IsActive = s.Active, ActiveOnActivity = s.Active, reason = reason ?? "",
         TotalMinutes = rows.Sum(x => x.Total), Late = rows.Sum(x => x.Late), Legal = rows.Sum(x => x.Legal), Illegal = rows.Sum(x => x.Illegal), Present = rows.Sum(x => x.Present),
-        Trend = Math.Sign(Store.TrendChange(rows)), hasNotes = st.Notes.Any(n => n.Sli == s.Sli)
+        Trend = Store.TrendPercent(rows), hasNotes = st.Notes.Any(n => n.Sli == s.Sli)
     };
 
     // One AbsenceData per student of the activities; inActs: count only those activities' lessons, else all the student's lessons.

@@ -60,7 +60,7 @@ public class SeedUnregistered { public string Activity { get; set; } public int 
 public class SeedGrade { public string Student { get; set; } public string Course { get; set; } public int DaysAgo { get; set; } public string Grade { get; set; } public string Type { get; set; } public string TypeDescription { get; set; } public string Form { get; set; } }
 public class SeedSms { public string Student { get; set; } public int DaysAgo { get; set; } public string Message { get; set; } }
 public class SeedNote { public string Student { get; set; } public string Owner { get; set; } public int DaysAgo { get; set; } public int Type { get; set; } public string Text { get; set; } public bool Visible { get; set; } }
-public class SeedMonitored { public string Student { get; set; } public string Reason { get; set; } public int Days { get; set; } }
+public class SeedMonitored { public string Student { get; set; } public string Reason { get; set; } public int Days { get; set; } public string By { get; set; } }
 
 public class Seed
 {
@@ -140,6 +140,7 @@ public class Store
     public List<JsonElement> ErrorReports = new();
     public List<object> FollowUps = new();
     public List<object> ExportedFiles = new();
+    public Dictionary<string, string> ExportedCsv = new();
     public int NextNoteId = 1;
 
     public Store(string seedPath)
@@ -174,7 +175,7 @@ public class Store
         foreach (var m in Seed.Sms)
             SmsLog.Add(new Sms { Sli = Student(m.Student).Sli, Date = Today.AddDays(-m.DaysAgo).AddHours(9), Message = m.Message, From = "hlar" });
         foreach (var w in Seed.Monitored)
-            Watched[Student(w.Student).Sli] = new Watch { Sli = Student(w.Student).Sli, Reason = w.Reason, EndDate = Today.AddDays(w.Days), By = "hlar" };
+            Watched[Student(w.Student).Sli] = new Watch { Sli = Student(w.Student).Sli, Reason = w.Reason, EndDate = Today.AddDays(w.Days), By = w.By };
     }
 
     public DateTime FirstDay => Today.AddDays(-7 * Seed.WeeksBack);
@@ -232,6 +233,17 @@ public class Store
         var a = rows.Where(r => r.L.Date < mid).ToList();
         var b = rows.Where(r => r.L.Date >= mid).ToList();
         return Percent(b.Sum(r => r.Absence), b.Sum(r => r.Total)) - Percent(a.Sum(r => r.Absence), a.Sum(r => r.Total));
+    }
+
+    // The absence percentage of the later half of the rows' days, which the app's trend arrow compares with the whole
+    // period's percentage; rounded to a whole number (AbsenceData.Trend) away from that percentage, so the arrow follows the change.
+    public static int TrendPercent(List<Row> rows)
+    {
+        if (rows.Count == 0) return 0;
+        var days = rows.Select(r => r.L.Date).Distinct().OrderBy(d => d).ToList();
+        var b = rows.Where(r => r.L.Date >= days[days.Count / 2]).ToList();
+        double later = b.Sum(r => r.Absence) * 100.0 / b.Sum(r => r.Total), all = rows.Sum(r => r.Absence) * 100.0 / rows.Sum(r => r.Total);
+        return (int)(later > all ? Math.Ceiling(later) : later < all ? Math.Floor(later) : Math.Round(later));
     }
 
     // The longest run of school days (days with lessons) on which the student attended no lesson.
