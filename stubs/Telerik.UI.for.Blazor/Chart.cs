@@ -120,7 +120,7 @@ public class TelerikChart : TelerikComponentBase, IChartHost
         var series = Parts<ChartSeries>().ToList();
         var shown = series.Where(s => s.Visible != false).ToList();
         var valueFormat = Parts<ChartValueAxisLabels>().LastOrDefault()?.Format;
-        var categoryFormat = Parts<ChartCategoryAxisLabels>().LastOrDefault()?.Format;
+        var categoryFormat = Parts<ChartCategoryAxisLabels>().LastOrDefault()?.Format ?? Parts<ChartCategoryAxisItem>().LastOrDefault()?.LabelsDateFormat;
         var legend = Parts<ChartLegend>().LastOrDefault();
 
         El(b, 10, "div", "k-chart", Height == null ? null : $"max-height:{Height};overflow:auto");
@@ -285,6 +285,15 @@ public class ChartCategoryAxis : ChartContainerBase
     private protected override string Signature() => Type + "|" + BaseUnit;
 }
 
+/// <summary>An item of a category axis; LabelsDateFormat is used for the category texts like the labels' Format.</summary>
+public class ChartCategoryAxisItem : ChartPartBase
+{
+    [Parameter] public ChartCategoryAxisItemType? Type { get; set; }
+    [Parameter] public ChartAxisBaseUnit? BaseUnit { get; set; }
+    [Parameter] public string LabelsDateFormat { get; set; }
+    private protected override string Signature() => LabelsDateFormat;
+}
+
 /// <summary>Format is used for the category texts ("dd/MM/yy", "{0:dd-MMM}", "Week {0}").</summary>
 public class ChartCategoryAxisLabels : ChartContainerBase
 {
@@ -316,6 +325,8 @@ public class ChartValueAxis : ChartContainerBase
     [Parameter] public double? MajorUnit { get; set; }
     private protected override string Signature() => Min + "|" + Max;
 }
+
+public class ChartValueAxisItem : ChartPartBase { [Parameter] public double? MajorUnit { get; set; } }
 
 /// <summary>Format is used for the value texts ("{0}%").</summary>
 public class ChartValueAxisLabels : ChartPartBase

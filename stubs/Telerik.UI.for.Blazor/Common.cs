@@ -32,6 +32,8 @@ namespace Telerik.Blazor
     public enum ChartLegendPosition { Bottom }
     public enum ChartCategoryAxisType { Date }
     public enum ChartCategoryAxisBaseUnit { Days }
+    public enum ChartCategoryAxisItemType { Date }
+    public enum ChartAxisBaseUnit { Days }
     public enum ChartSeriesMissingValues { Zero }
     public enum DashType { Solid, Dash }
 

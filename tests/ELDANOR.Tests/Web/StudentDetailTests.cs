@@ -24,6 +24,7 @@ namespace ELDANOR.Tests.Web
         [InlineData("courses", "student/GetStudentAbsencePrCourse?searchObject=sara1", "Maths B")]
         [InlineData("events", "student/GetStudentRegisteredAbsenceNew?searchObject=sara1", "Dentist")]
         [InlineData("grades", "student/GetStudentGrades?searchObject=sara1", "Danish A")]
+        [InlineData("history", "student/GetStudentAbsencePrDay?searchObject=sara1", "02-03-2026")]
         public async Task StudentDetail_section_shows_its_data(string graph, string request, string shown)
         {
             Answers["student/GetStudentInfo"] = new AttendanceStatistics.Web.Models.Student { DisplayName = "Sara Elev", CurrentStudentLogin = "sara1", CurrentSLI_ID = 7, Address = "Aarhusvej 1", City = "Aarhus" };
@@ -33,6 +34,7 @@ namespace ELDANOR.Tests.Web
             Answers["student/GetStudentAbsencePrCourse"] = new List<StudentAbsencePrCourse> { new() { course = "MA-B", courseDescription = "Maths B", total = 400, late = 20 } };
             Answers["student/GetStudentRegisteredAbsenceNew"] = new List<AbsenceEvent> { new() { EventId = "e1", ActivityDisplayName = "1a MA", StartDate = Day, StartTime = Day.AddHours(8), EndTime = Day.AddHours(9), Status = AbsenceCodes.ApprovedAbsence, MinutesAbsence = 60, MinutesTotal = 60, StudentReason = "Dentist" } };
             Answers["student/GetStudentGrades"] = new List<Grades> { new() { DueDate = Day, CourseDescription = "Danish A", GradeValue = "10", GradeType = "Standpunkt" } };
+            Answers["student/GetStudentAbsencePrDay"] = new List<StudentAbsencePrDay> { new() { date = Day, AbsencePercent = 12.5m } };
             await StartAsync();
 
             var cut = Render<StudentDetail>(p => p.Add(x => x.StudentId, "sara1").Add(x => x.Graph, graph));
