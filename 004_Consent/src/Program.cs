@@ -7,10 +7,11 @@ using Blazored.LocalStorage;
 using ConsentModule.Managers;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Telerik.Blazor;
 
-internal class Program
+public class Program
 {
     private static async Task Main( string[] args )
     {
@@ -26,10 +27,17 @@ internal class Program
         _ = Builder.Services.AddTelerikBlazor();
         _ = Builder.Services.AddLocalization( options => { options.ResourcesPath = ""; } );
 
-        _ = Builder.Services.AddScoped<UserAccessManager>();
+        AddUserAccessManager( Builder.Services );
         _ = Builder.Services.AddScoped<LanguageManager>();
         _ = Builder.Services.AddSingleton<NotificationManager>();
 
         await Builder.Build().RunAsync();
     }
+
+    // The signed-in user's access level: "UserAccessLevel" in wwwroot/appsettings.json (Admin, ViewAll, Teacher or Student; Admin when absent).
+    public static void AddUserAccessManager( IServiceCollection Services ) =>
+        _ = Services.AddScoped( Provider => new UserAccessManager
+        {
+            UserAccessLevel = Enum.Parse<AccessLevel>( Provider.GetRequiredService<IConfiguration>()[ "UserAccessLevel" ] ?? nameof( AccessLevel.Admin ) )
+        } );
 }

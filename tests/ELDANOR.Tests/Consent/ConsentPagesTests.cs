@@ -70,7 +70,7 @@ namespace ELDANOR.Tests.Consent
             Services.AddBlazoredLocalStorage();
             Services.AddTelerikBlazor();
             Services.AddLocalization(options => { options.ResourcesPath = ""; });
-            Services.AddScoped<UserAccessManager>();
+            ConsentModule.Program.AddUserAccessManager(Services);
             Services.AddScoped<LanguageManager>();
             Services.AddSingleton<NotificationManager>(notify);
 
@@ -156,6 +156,54 @@ namespace ELDANOR.Tests.Consent
         }
 
         [Fact]
+        public void Templates_AddingAnExistingQuestionOfAnotherTemplate_OpensTheFormWithItsTexts()
+        {
+            api.Answers["api/GetTemplateQuestions?id=2"] = new QuestionListModel
+            {
+                Questions = new List<QuestionsModel> { new QuestionsModel { TemplateQuestionId = 5, TemplateId = 2, IsTrueFalse = true } },
+                QuestionsHeading = new List<QuestionsHeadingModel> { new QuestionsHeadingModel { TemplateQuestionId = 5, LanguageID = 1030, QuestionHeading = "Udflugter" } },
+                QuestionsText = new List<QuestionsTextModel> { new QuestionsTextModel { TemplateQuestionId = 5, LanguageID = 1030, QuestionText = "Må du komme med på udflugter?" } }
+            };
+            var cut = Render<Templates>();
+            cut.WaitForAssertion(() => Assert.Contains("Billeder", cut.Markup));
+
+            cut.FindAll(".card-header button").Single(x => x.TextContent == "Add existing").Click();
+            cut.Find(".k-window select").Change("2");
+            cut.WaitForAssertion(() => Assert.Equal("Udflugter", cut.FindAll(".k-window select")[1].TextContent));
+            cut.Find(".k-window button.custom-save-btn").Click();
+
+            Assert.Equal(new[] { "Udflugter", "Må du komme med på udflugter?" }, cut.FindAll(".k-form-field input").Take(2).Select(x => x.GetAttribute("value")));
+        }
+
+        [Fact]
+        public void Templates_ANewQuestionSavedTwice_IsSentAsNewOnlyOnce()
+        {
+            var cut = Render<Templates>();
+            cut.WaitForAssertion(() => Assert.Contains("Billeder", cut.Markup));
+            cut.FindAll(".card-header button").Single(x => x.TextContent == "Add").Click();
+            cut.FindAll(".k-form-field input")[0].Change("Udflugter");
+            cut.FindAll(".k-form-field input")[1].Change("Må du komme med?");
+            cut.Find("form").Submit();
+            var stored = Questions();   // the server's list after the first save: the new question has its own id
+            stored.Questions.Add(new QuestionsModel { TemplateQuestionId = 3, TemplateId = 1, IsTrueFalse = true });
+            stored.QuestionsHeading.Add(new QuestionsHeadingModel { TemplateQuestionId = 3, LanguageID = 1030, QuestionHeading = "Udflugter" });
+            stored.QuestionsText.Add(new QuestionsTextModel { TemplateQuestionId = 3, LanguageID = 1030, QuestionText = "Må du komme med?" });
+            api.Answers["api/GetTemplateQuestions?id=1"] = stored;
+            cut.Find("button.custom-save-btn").Click();
+
+            cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".card-body .card").Count));
+            cut.FindAll(".card-body .card button").Last().Click();
+            cut.FindAll(".k-form-field input")[0].Change("Ture");
+            cut.Find("form").Submit();
+            cut.Find("button.custom-save-btn").Click();
+
+            var saves = api.Sent.Where(x => x.Request.Method == HttpMethod.Post).Select(x => JsonSerializer.Deserialize<QuestionListModel>(x.Body, Web)).ToList();
+            Assert.Equal(new[] { -1 }, saves[0].Questions.Select(x => x.TemplateQuestionId).Where(x => x < 0));
+            Assert.Equal(new[] { 1, 2, 3 }, saves[1].Questions.Select(x => x.TemplateQuestionId));
+            Assert.Equal("Ture", saves[1].QuestionsHeading.Single(x => x.TemplateQuestionId == 3).QuestionHeading);
+        }
+
+        [Fact]
         public void Templates_QuestionWithoutHeadline_IsNotCreated()
         {
             var cut = Render<Templates>();
@@ -203,12 +251,26 @@ namespace ELDANOR.Tests.Consent
         [InlineData(AccessLevel.ViewAll)]
         public void OptionsChange_SendsOtherThanAdministratorsToTheStudentsPage(AccessLevel level)
         {
-            Services.GetRequiredService<UserAccessManager>().UserAccessLevel = level;
+            config["UserAccessLevel"] = level.ToString();   // wwwroot/appsettings.json, read by Program's registration
 
             Render<OptionsChange>();
 
             Assert.EndsWith("/Students", Services.GetRequiredService<BunitNavigationManager>().Uri);
             Assert.Empty(api.Sent);
+        }
+
+        [Theory]
+        [InlineData("Student", "/studentpage", "Ann Hansen")]
+        [InlineData("Teacher", "/Students", "Consent-students")]
+        public void TheAppsStart_SendsStudentsToTheirPage_AndTeachersToTheStudentsList(string level, string page, string shown)
+        {
+            config["UserAccessLevel"] = level;
+            api.Answers["api/GetStudentQuestions"] = Questions();
+
+            var cut = Render<ConsentModule.App>();
+
+            cut.WaitForAssertion(() => Assert.Contains(shown, cut.Markup));
+            Assert.EndsWith(page, Services.GetRequiredService<BunitNavigationManager>().Uri);
         }
 
         [Fact]

@@ -159,6 +159,7 @@ namespace ConsentModule.Pages
 
             existingSelectedTemplate = templates.FirstOrDefault(x => x.Number == intValue);
             existingQuestionList = await Http.GetFromJsonAsync<QuestionListModel>($"api/GetTemplateQuestions?id={existingSelectedTemplate.Number}");
+            this.SelectedTemplateQuestionId = existingQuestionList.Questions.FirstOrDefault()?.TemplateQuestionId ?? 0;
             this.StateHasChanged();
         }
 
@@ -229,6 +230,8 @@ namespace ConsentModule.Pages
             response.EnsureSuccessStatusCode();
             PendingChanges = false;
             Notify.ShowSuccessNotification($"{Loc["QuestionSaved"]}");
+            questionList = await Http.GetFromJsonAsync<QuestionListModel>($"api/GetTemplateQuestions?id={selectedTemplate.Number}");
+            this.StateHasChanged();
         }
         protected async Task DeleteQuestion(QuestionsModel question)
         {
