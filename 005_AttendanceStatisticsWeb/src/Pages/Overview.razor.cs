@@ -21,6 +21,7 @@ public class Overview : ComponentBase, IDisposable
     [Inject] private UserAccessManager UserAccess { get; set; } = default!;
     [Inject] private StateManager State { get; set; } = default!;
     [Inject] private AbsenceApiService Api { get; set; } = default!;
+    [Inject] private SessionManager Session { get; set; } = default!;
     
     private List<PrintableReport> _teacherReports = [];
     private bool _csvExportVisible;
@@ -143,7 +144,8 @@ public class Overview : ComponentBase, IDisposable
     {
         if (UserAccess.UserAccessLevel < ELDANOR.Common.Absence.AccessLevel.Teacher)
         {
-            Navigation.NavigateTo("");
+            if (!Session.IsSessionExpired()) // refused at start: stay, the layout shows the session-expired dialog
+                Navigation.NavigateTo("");
             return;
         }
         

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using AttendanceStatistics.Web.Pages;
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using ELDANOR.Data.Models.Absence;
 using ELDANOR.Data.Models.Absence.Students;
 using ELDANOR.Data.Models.Absence.Tendency;
@@ -51,6 +53,19 @@ namespace ELDANOR.Tests.Web
 
             cut.WaitForAssertion(() => Assert.Contains("17,5%", cut.Markup));
             Assert.Contains(Requests, r => r.StartsWith("course/GetCourseTendency?searchObject=MA-B"));
+        }
+
+        [Fact]
+        public async Task Course_activity_row_opens_the_activity()
+        {
+            await StartAsync();
+            var cut = Render<Course>(p => p.Add(x => x.CourseId, "MA-B").Add(x => x.Graph, "activities"));
+
+            // The page fills its grid (TeacherActivity rows) from Task.Run, which bUnit's dispatcher refuses; the row click itself:
+            var click = typeof(Course).GetMethod("HandleActivityClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            await cut.InvokeAsync(() => click.Invoke(cut.Instance, new object[] { new Telerik.Blazor.Components.GridRowClickEventArgs { Item = new TeacherActivity { Activity = "1aMA" } } }));
+
+            Assert.Equal("http://localhost/activity/1aMA", Services.GetRequiredService<NavigationManager>().Uri);
         }
 
         [Fact]

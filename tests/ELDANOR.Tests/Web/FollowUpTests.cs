@@ -13,7 +13,8 @@ using Xunit;
 namespace ELDANOR.Tests.Web
 {
     // Absence follow-up actions: be-aware note and municipality access on the student page, a student's own reason
-    // for an absence, and marking a follow-up. (The follow-up list itself is in MessageTests.)
+    // for an absence, and marking a follow-up; the student page's dialogs (watch, be-aware note, municipality access)
+    // stay closed once closed. (The follow-up list itself is in MessageTests.)
     public class FollowUpTests : WebTestBase
     {
         private async Task<IRenderedComponent<StudentDetail>> RenderStudentAsync(Action<StateManager> setUp = null)
@@ -50,6 +51,21 @@ namespace ELDANOR.Tests.Web
 
             cut.WaitForAssertion(() => Assert.Equal("{\"SLI_ID\":7,\"municipalityCvSearchDayLimit\":\"2026-04-01\",\"studentMunicipalityAPIPermission\":\"2026-05-01\"}",
                 Bodies["student/SaveExtendedMunicipalityAccess"]));
+        }
+
+        [Theory]
+        [InlineData("Add")]
+        [InlineData("Open Special Before You Note")]
+        [InlineData("Manage access")]
+        public async Task A_dialog_closed_with_its_close_button_stays_closed_when_the_interval_changes(string opens)
+        {
+            var cut = await RenderStudentAsync(state => state.SiteSettings.webSiteSettings.ExtendedMunicipalityAccess = true);
+
+            Button(cut, opens).Click();
+            cut.Find(".k-window button[title='Close']").Click();
+            await cut.InvokeAsync(Services.GetRequiredService<StateManager>().NotifyStateChanged);
+
+            Assert.Empty(cut.FindAll(".k-window"));
         }
 
         [Fact]

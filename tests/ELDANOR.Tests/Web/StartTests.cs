@@ -32,7 +32,7 @@ namespace ELDANOR.Tests.Web
         }
 
         [Fact]
-        public async Task SetSettings_without_a_session_still_starts_with_unknown_access()
+        public async Task A_refused_token_at_start_gives_unknown_access_and_the_session_expired_dialog()
         {
             SignedIn = false;
 
@@ -40,8 +40,11 @@ namespace ELDANOR.Tests.Web
 
             Assert.Equal(AccessLevel.Unknown, Services.GetRequiredService<UserAccessManager>().UserAccessLevel);
             Assert.True(Services.GetRequiredService<SessionManager>().IsSessionExpired());
-            var cut = Render<AttendanceStatistics.Web.Shared.MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(b => { })));
+            var navigation = Services.GetRequiredService<Bunit.TestDoubles.BunitNavigationManager>();
+            navigation.LocationChanged += (_, _) => Assert.True(navigation.History.Count < 5, "loops between / and /overview"); // ends the loop instead of hanging
+            var cut = Render<App>(); // at "/"
             cut.WaitForAssertion(() => Assert.Contains("Your session has expired", cut.Markup));
+            Assert.Equal("overview", Assert.Single(navigation.History).Uri); // the main page sends on to the overview once, and the overview stays
         }
 
         [Fact]

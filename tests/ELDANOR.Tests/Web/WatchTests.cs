@@ -37,6 +37,10 @@ namespace ELDANOR.Tests.Web
             cut.WaitForAssertion(() => Assert.StartsWith("{\"SLI_ID\":7,\"endDate\":null,\"reason\":\"Often absent on Mondays\",\"wantEmails\":true,\"wantSms\":false,\"tooLate\":true,\"legal\":false,\"illegal\":false,\"isAbsenceLimit\":false,\"absenceLimit\":0,",
                 Bodies["student/WatchStudent"]));
             cut.WaitForAssertion(() => Assert.Contains("Monitored", cut.Find(".action-button.monitored").TextContent));
+
+            Answers["common/IsStudentMonitored"] = true;
+            var again = Render<StudentDetail>(p => p.Add(x => x.StudentId, "sara1").Add(x => x.Graph, "info"));
+            again.WaitForAssertion(() => Assert.Contains("Monitored", again.Find(".action-button.monitored").TextContent));
         }
 
         [Fact]

@@ -558,6 +558,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             builder.OpenComponent<SmsPopup>(332);
             builder.AddComponentParameter(333, "IsVisible", _smsPopupVisible);
             builder.AddComponentParameter(334, "Student", _student);
+            builder.AddComponentParameter(343, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => _smsPopupVisible = value));
             builder.CloseComponent();
         }
 
@@ -916,7 +917,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
                 await ExportSelectedStudentsToCsv(request);
             }
 
-            Notify.ShowSuccessNotification(Localizer["BulkMessageSentSuccess"]);
+            Notify.ShowSuccessNotification(Localizer["BulkMessageSentSuccess", [request.StudentIds.Count.ToString()]]);
         }
         catch (Exception ex)
         {

@@ -35,7 +35,7 @@ namespace AttendanceStatistics.Web.Components.Reports
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ReportPanel>(0);
-            builder.AddComponentParameter(1, "Title", Localizer["CourseDetailsReportHeader"]);
+            builder.AddComponentParameter(1, "Title", Localizer["CourseDetailsReportHeader", [AdditionalData?.ActivityCode]]);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)RenderReport);
             builder.CloseComponent();
         }

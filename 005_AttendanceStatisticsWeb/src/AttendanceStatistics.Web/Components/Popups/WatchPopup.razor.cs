@@ -6,6 +6,7 @@ public partial class WatchPopup : ComponentBase
 {
     [Parameter] public Models.Student? student { get; set; }
     [Parameter] public bool IsVisible { get; set; }
+    [Parameter] public EventCallback<bool> IsVisibleChanged { get; set; }
     [Parameter] public string? CurrentGroupId { get; set; }
     [Parameter] public bool IsAddingWatch { get; set; } = true; // true for add, false for remove
     [Parameter] public EventCallback<Action> HandleUpdate { get; set; }
@@ -102,6 +103,7 @@ public partial class WatchPopup : ComponentBase
     private async Task ClosePopup()
     {
         IsVisible = false;
+        await IsVisibleChanged.InvokeAsync(false);
         ResetForm();
     }
 

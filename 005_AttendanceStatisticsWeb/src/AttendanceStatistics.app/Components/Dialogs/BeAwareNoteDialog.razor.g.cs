@@ -158,6 +158,9 @@ namespace AttendanceStatistics.Web.Components.Dialogs
     public bool IsVisible { get; set; }
 
     [Parameter]
+    public EventCallback<bool> IsVisibleChanged { get; set; }
+
+    [Parameter]
     public Student Student { get; set; }
 
     [Parameter]
@@ -211,6 +214,7 @@ namespace AttendanceStatistics.Web.Components.Dialogs
     private async Task CloseDialog()
     {
         IsVisible = false;
+        await IsVisibleChanged.InvokeAsync(false);
         noteText = string.Empty;
         _showValidation = false;
     }

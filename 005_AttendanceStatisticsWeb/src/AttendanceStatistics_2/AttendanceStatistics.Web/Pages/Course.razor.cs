@@ -150,9 +150,9 @@ public partial class Course : ComponentBase, IDisposable
 
     private void HandleActivityClick(GridRowClickEventArgs args)
     {
-        if (args.Item is ActivityModel activity)
+        if (args.Item is TeacherActivity activity)
         {
-            Navigation.SafeNavigateTo($"activity/{activity.activity}", false);
+            Navigation.SafeNavigateTo($"activity/{activity.Activity}", false);
         }
     }
 }

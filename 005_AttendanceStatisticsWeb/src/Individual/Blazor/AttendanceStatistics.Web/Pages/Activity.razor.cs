@@ -568,8 +568,6 @@ namespace AttendanceStatistics.Web.Pages
             activity = null;
             try
             {
-                SetReports();
-
                 string decodedActivityId = Uri.UnescapeDataString(ActivityId);
                 if (string.IsNullOrWhiteSpace(decodedActivityId))
                 {
@@ -579,6 +577,7 @@ namespace AttendanceStatistics.Web.Pages
 
                 var interval = State.GetSelectedIntervalOrDefault("Global");
                 activity = await Api.GetActivityInfoAsync(decodedActivityId, interval.FromDate, interval.ToDate);
+                SetReports();
                 students = activity.Students;
 
                 // UI should render base information even if secondary data is still loading.

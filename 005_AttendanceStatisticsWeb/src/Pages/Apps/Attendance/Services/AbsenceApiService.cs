@@ -649,6 +649,7 @@ namespace AttendanceStatistics.Web.Services
 
             await PostAsync<object>(HOST_URL_STUDENT + "WatchStudent", data);
             InvalidateCache(HOST_URL_COMMON + "GetMonitoredStudents");
+            InvalidateCache(HOST_URL_COMMON + "IsStudentMonitored");
         }
 
         public async Task RemoveFromMonitoringAsync(int sliId)
@@ -656,6 +657,7 @@ namespace AttendanceStatistics.Web.Services
             var data = new { SLI_ID = sliId };
             await PostAsync<object>(HOST_URL_STUDENT + "RemovedMonitored", data);
             InvalidateCache(HOST_URL_COMMON + "GetMonitoredStudents");
+            InvalidateCache(HOST_URL_COMMON + "IsStudentMonitored");
         }
 
 

@@ -12,6 +12,7 @@ public partial class MunicipalityAccessDialog : ComponentBase
     [Inject] private AbsenceApiService Api { get; set; } = null!;
     [Inject] private TranslationService Localizer { get; set; } = null!;
     [Parameter] public bool IsVisible { get; set; }
+    [Parameter] public EventCallback<bool> IsVisibleChanged { get; set; }
     [Parameter] public Student Student { get; set; } = null!;
     [Parameter] public DateTime? ExistingSearchableCvDate { get; set; }
     [Parameter] public DateTime? ExistingIndependentJobLogDate { get; set; }
@@ -70,5 +71,6 @@ public partial class MunicipalityAccessDialog : ComponentBase
     private async Task CloseDialog()
     {
         IsVisible = false;
+        await IsVisibleChanged.InvokeAsync(false);
     }
 }

@@ -22,6 +22,7 @@ namespace AttendanceStatistics.Web.Components.Popups
         #region Parameters
 
         [Parameter] public bool IsVisible { get; set; }
+        [Parameter] public EventCallback<bool> IsVisibleChanged { get; set; }
         [Parameter] public Student? Student { get; set; }
         [Parameter] public bool AllowUCS2 { get; set; }
 
@@ -75,9 +76,7 @@ namespace AttendanceStatistics.Web.Components.Popups
             builder.AddAttribute(3, "Width", "600px");
             builder.AddAttribute(4, "WindowTitle", (RenderFragment)(title =>
             {
-                title.AddContent(0, Localizer["SendMessageTo"]);
-                title.AddContent(1, " ");
-                title.AddContent(2, Student!.DisplayName);
+                title.AddContent(0, Localizer["SendMessageTo", [Student!.DisplayName]]);
             }));
             builder.AddAttribute(5, "WindowContent", (RenderFragment)BuildWindowContent);
             builder.AddAttribute(6, "WindowActions", (RenderFragment)(actions =>
@@ -336,7 +335,7 @@ namespace AttendanceStatistics.Web.Components.Popups
             try
             {
                 await Api.SendSmsAsync(Student!.CurrentStudentLogin, _messageText, _sendSms, _sendEmail, _emailSubject ?? "", _confidential, _allowReply);
-                Notify.ShowSuccessNotification(Localizer["MessageSentSuccessfully"]);
+                Notify.ShowSuccessNotification(Localizer["MessageSentSuccessfully", ["1"]]);
                 await ClosePopup();
             }
             catch (Exception ex)
@@ -353,6 +352,7 @@ namespace AttendanceStatistics.Web.Components.Popups
         private async Task ClosePopup()
         {
             IsVisible = false;
+            await IsVisibleChanged.InvokeAsync(false);
             _messageText = null;
             _selectedTemplateValue = null;
             _sendSms = true;
