@@ -224,12 +224,18 @@ public class Store
 
     public static double Percent(int part, int whole) => whole == 0 ? 0 : Math.Round(part * 100.0 / whole, 2);
 
+    // The first day of the later half of the rows' days: the two halves that the trends compare.
+    static DateTime MiddleDay(List<Row> rows)
+    {
+        var days = rows.Select(r => r.L.Date).Distinct().OrderBy(d => d).ToList();
+        return days[days.Count / 2];
+    }
+
     // Change of the absence percentage from the first half of the rows' days to the second half.
     public static double TrendChange(List<Row> rows)
     {
         if (rows.Count == 0) return 0;
-        var days = rows.Select(r => r.L.Date).Distinct().OrderBy(d => d).ToList();
-        var mid = days[days.Count / 2];
+        var mid = MiddleDay(rows);
         var a = rows.Where(r => r.L.Date < mid).ToList();
         var b = rows.Where(r => r.L.Date >= mid).ToList();
         return Percent(b.Sum(r => r.Absence), b.Sum(r => r.Total)) - Percent(a.Sum(r => r.Absence), a.Sum(r => r.Total));
@@ -240,8 +246,8 @@ public class Store
     public static int TrendPercent(List<Row> rows)
     {
         if (rows.Count == 0) return 0;
-        var days = rows.Select(r => r.L.Date).Distinct().OrderBy(d => d).ToList();
-        var b = rows.Where(r => r.L.Date >= days[days.Count / 2]).ToList();
+        var mid = MiddleDay(rows);
+        var b = rows.Where(r => r.L.Date >= mid).ToList();
         double later = b.Sum(r => r.Absence) * 100.0 / b.Sum(r => r.Total), all = rows.Sum(r => r.Absence) * 100.0 / rows.Sum(r => r.Total);
         return (int)(later > all ? Math.Ceiling(later) : later < all ? Math.Floor(later) : Math.Round(later));
     }
