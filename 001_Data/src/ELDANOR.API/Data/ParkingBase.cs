@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -295,7 +296,12 @@ public class ParkingBase
     {
         public const string URL = "https://api.e-park.dk/";
 
-        private static Models.QPark.Token token;
+        private static readonly ConcurrentDictionary<string, Models.QPark.Token> tokens = new();
+
+        private static string TokenKey(ParkingConnectionSettings ParkingConnectionSetting)
+        {
+            return $"{ParkingConnectionSetting.CompanyKey}:{ParkingConnectionSetting.Password}";
+        }
 
         public async static Task<Registration> Create(Registration User, ParkingConnectionSettings ParkingConnectionSetting)
         {
@@ -470,26 +476,30 @@ public class ParkingBase
             request.Content = new FormUrlEncodedContent(formFields);
             request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
-            token = JsonSerializer.Deserialize<Models.QPark.Token>(await CallWebservice(request));
+            Models.QPark.Token token = JsonSerializer.Deserialize<Models.QPark.Token>(await CallWebservice(request));
 
             if (token == null || String.IsNullOrWhiteSpace(token.access_token))
             {
                 throw new ELDANORException("Could not get token");
             }
+            tokens[TokenKey(ParkingConnectionSetting)] = token;
         }
 
-        private static void AddTokenToHeader(HttpRequestMessage Request)
+        private static void AddTokenToHeader(HttpRequestMessage Request, Models.QPark.Token token)
         {
             Request.Headers.Add("Authorization", $"Bearer {token.access_token}");
         }
 
         private async static Task<string> CallWebservice(ParkingConnectionSettings ParkingConnectionSetting, HttpRequestMessage Request, int TimeOutSecond = 60)
         {
-            if (token == null || token.Expires <= DateTime.Now.AddMinutes(-1))
+            string key = TokenKey(ParkingConnectionSetting);
+            tokens.TryGetValue(key, out Models.QPark.Token accountToken);
+            if (accountToken == null || accountToken.Expires <= DateTime.Now.AddMinutes(1))
             {
                 await GetAccessToken(ParkingConnectionSetting);
+                accountToken = tokens[key];
             }
-            AddTokenToHeader(Request);
+            AddTokenToHeader(Request, accountToken);
             return await CallWebservice(Request, TimeOutSecond);
         }
 
