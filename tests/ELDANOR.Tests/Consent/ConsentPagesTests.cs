@@ -33,13 +33,14 @@ namespace ELDANOR.Tests.Consent
             public readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
             public readonly List<(HttpRequestMessage Request, string Body)> Sent = new List<(HttpRequestMessage, string)>();
             public string SampleData;
+            public HttpStatusCode PostStatus = HttpStatusCode.OK;
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 Sent.Add((request, request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken)));
                 var path = request.RequestUri.PathAndQuery.Substring("/consent/".Length);
                 if (request.Method == HttpMethod.Post)
-                    return new HttpResponseMessage(HttpStatusCode.OK);
+                    return new HttpResponseMessage(PostStatus);
                 if (path.StartsWith("sample-data/"))
                     return new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(File.ReadAllText(Path.Combine(SampleData, path))) };
                 if (!Answers.TryGetValue(path, out var answer))
@@ -129,6 +130,28 @@ namespace ELDANOR.Tests.Consent
             var saved = api.Posted<QuestionListModel>("api/LinkQuestionWithTemplate");
             Assert.Equal(new[] { 1, 2 }, saved.Questions.Select(x => x.TemplateQuestionId));
             Assert.Equal("Phone list", saved.QuestionsHeading.Single(x => x.TemplateQuestionId == 2 && x.LanguageID == 1033).QuestionHeading);
+        }
+
+        [Fact]
+        public void Templates_ASaveTheServerRefuses_IsReported()
+        {
+            api.PostStatus = HttpStatusCode.InternalServerError;
+            var cut = Render<Templates>();
+            cut.WaitForAssertion(() => Assert.Contains("Billeder", cut.Markup));
+
+            cut.Find("button.custom-save-btn").Click();
+
+            cut.WaitForAssertion(() => Assert.Contains("Questions could not be saved.", notify.Texts));
+        }
+
+        [Fact]
+        public void Templates_WithNoTemplatesYet_Opens()
+        {
+            api.Answers["api/GetTemplates"] = new TemplatesModel[0];
+
+            var cut = Render<Templates>();
+
+            Assert.Empty(cut.FindAll("section select option"));
         }
 
         [Fact]

@@ -99,7 +99,11 @@ namespace ConsentModule.Pages
                 else
                 {
                     templates = await Http.GetFromJsonAsync<List<TemplatesModel>>("api/GetTemplates");
-                    selectedTemplate = templates.FirstOrDefault();
+                    selectedTemplate = templates?.FirstOrDefault();
+                    if (selectedTemplate == null)
+                    {
+                        return;
+                    }
                     questionList = await Http.GetFromJsonAsync<QuestionListModel>($"api/GetTemplateQuestions?id={selectedTemplate.Number}");
 
                     existingSelectedTemplate = templates.FirstOrDefault();
@@ -226,11 +230,18 @@ namespace ConsentModule.Pages
 
         protected async void SaveQuestions()
         {
-            var response = await Http.PostAsJsonAsync("api/LinkQuestionWithTemplate", questionList, ProgramVariables.jsonOptions);
-            response.EnsureSuccessStatusCode();
-            PendingChanges = false;
-            Notify.ShowSuccessNotification($"{Loc["QuestionSaved"]}");
-            questionList = await Http.GetFromJsonAsync<QuestionListModel>($"api/GetTemplateQuestions?id={selectedTemplate.Number}");
+            try
+            {
+                var response = await Http.PostAsJsonAsync("api/LinkQuestionWithTemplate", questionList, ProgramVariables.jsonOptions);
+                response.EnsureSuccessStatusCode();
+                PendingChanges = false;
+                Notify.ShowSuccessNotification($"{Loc["QuestionSaved"]}");
+                questionList = await Http.GetFromJsonAsync<QuestionListModel>($"api/GetTemplateQuestions?id={selectedTemplate.Number}");
+            }
+            catch (HttpRequestException)
+            {
+                Notify.ShowErrorNotification("Questions could not be saved.");
+            }
             this.StateHasChanged();
         }
         protected async Task DeleteQuestion(QuestionsModel question)
