@@ -62,9 +62,16 @@ namespace ConsentModule.Pages
             }
             else
             {
-                var response = await Http.PostAsJsonAsync("api/SaveSettings", settings.FirstOrDefault(x => x.LCID == LangManager.SelectedLanguage.LCID), ProgramVariables.jsonOptions);
-                response.EnsureSuccessStatusCode();
-                Notify.ShowSuccessNotification(Loc["SettingsSaved"]);
+                try
+                {
+                    var response = await Http.PostAsJsonAsync("api/SaveSettings", settings.FirstOrDefault(x => x.LCID == LangManager.SelectedLanguage.LCID), ProgramVariables.jsonOptions);
+                    response.EnsureSuccessStatusCode();
+                    Notify.ShowSuccessNotification(Loc["SettingsSaved"]);
+                }
+                catch (HttpRequestException ex)
+                {
+                    Notify.ShowErrorNotification(ex.Message);
+                }
             }
         }
 
