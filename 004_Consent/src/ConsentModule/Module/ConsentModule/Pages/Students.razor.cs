@@ -98,7 +98,7 @@ namespace ConsentModule.Pages
                     QuestionHeadings.Add(new QuestionForMultiSelect
                     {
                         TemplateQuestionId = question.TemplateQuestionId,
-                        QuestionHeaderText = newModel.QuestionsHeading.FirstOrDefault(x => x.TemplateQuestionId == question.TemplateQuestionId && x.LanguageID == LangManager.SelectedLanguage.LCID).QuestionHeading + "(" + template.Template + ")",
+                        QuestionHeaderText = newModel.QuestionsHeading.FirstOrDefault(x => x.TemplateQuestionId == question.TemplateQuestionId && x.LanguageID == LangManager.SelectedLanguage.LCID)?.QuestionHeading + "(" + template.Template + ")",
                     });
                 }
             }
