@@ -133,7 +133,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                 builder.OpenElement(202, "tr");
                 builder.AddAttribute(203, ScopeAttribute);
                 builder.OpenElement(204, "td");
-                builder.AddAttribute(205, "colspan", "3");
+                builder.AddAttribute(205, "colspan", "1");
                 builder.AddAttribute(206, ScopeAttribute);
                 builder.AddContent(207, Localizer["Total"]);
                 builder.CloseElement();
