@@ -393,7 +393,7 @@ public class BulkMessageDialog : ComponentBase
                 TemplateId = _selectedTemplateId,
                 MessageText = _messageText,
                 EmailSubject = _emailSubject,
-                MessageType = SendEmail ? MessageType.Email : SendSms ? MessageType.SMS : MessageType.Both
+                MessageType = SendSms && SendEmail ? MessageType.Both : SendEmail ? MessageType.Email : SendSms ? MessageType.SMS : MessageType.Both
             };
 
             if (OnMessageSent.HasDelegate)
