@@ -51,6 +51,7 @@ namespace AttendanceStatistics.Web.Components.Panels
         private List<StudentAbsenceDaysInfo> studentDays = new();
         private List<DateTime> dateColumns = null!;
         private bool isLoading;
+        private int loadVersion;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -175,11 +176,12 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async void HandleStateChange()
         {
-            LoadData();
+            await InvokeAsync(LoadData);
         }
 
         private async Task LoadData()
         {
+            int version = ++loadVersion;
             isLoading = true;
 
             try
@@ -189,6 +191,8 @@ namespace AttendanceStatistics.Web.Components.Panels
 
                 // Fetch full student-day data
                 var data = await Api.GetActivityStudentDaysAsync(ActivityId, start, end, State.OnlyActive);
+                if (version != loadVersion)
+                    return;
                 studentDays = data ?? new List<StudentAbsenceDaysInfo>();
 
                 // Extract unique dates from the data for column generation
@@ -205,7 +209,8 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
+                if (version == loadVersion)
+                    isLoading = false;
                 StateHasChanged();
             }
         }
