@@ -21,6 +21,7 @@ public class GradesTable : ComponentBase, IDisposable
 
     private List<Grades>? Grades { get; set; }
     private bool IsLoading { get; set; } = false;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -150,18 +151,22 @@ public class GradesTable : ComponentBase, IDisposable
             
             return;
 
-        LoadData();
+        await InvokeAsync(LoadData);
     }
 
     private async Task LoadData()
     {
+        var version = ++loadVersion;
         try
         {
             var interval = State.GetSelectedIntervalOrDefault();
             IsLoading = true;
             StateHasChanged();
 
-            Grades = await Api.GetStudentGradesAsync(StudentId, interval.FromDate, interval.ToDate);
+            var result = await Api.GetStudentGradesAsync(StudentId, interval.FromDate, interval.ToDate);
+            if (version != loadVersion)
+                return;
+            Grades = result;
 
             IsLoading = false;
             StateHasChanged();
@@ -178,7 +183,8 @@ public class GradesTable : ComponentBase, IDisposable
         }
         finally
         {
-            IsLoading = false;
+            if (version == loadVersion)
+                IsLoading = false;
             StateHasChanged();
         }
     }
@@ -190,11 +196,9 @@ public class GradesTable : ComponentBase, IDisposable
             if (Grades?.Any() != true)
                 return 0;
 
-            return Grades.Average(g =>
-            {
-                if (double.TryParse(g.GradeValue, out var val)) return val;
-                return 0;
-            });
+            return Grades
+                .Select(g => double.TryParse(g.GradeValue, out var val) ? (double?)val : null)
+                .Average() ?? 0;
         }
     }
 
