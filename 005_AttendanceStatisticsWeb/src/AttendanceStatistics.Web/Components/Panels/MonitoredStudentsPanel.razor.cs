@@ -25,6 +25,7 @@ public class MonitoredStudentsPanel : ComponentBase, IDisposable
     private List<Option> Options { get; set; } = new();
     private List<AbsenceData> monitoredStudents { get; set; } = new();
     private bool isLoading = false;
+    private int _loadVersion = 0;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -114,17 +115,20 @@ public class MonitoredStudentsPanel : ComponentBase, IDisposable
 
     private async void HandleStateChange()
     {
-        LoadData();
+        await InvokeAsync(LoadData);
     }
 
     private async Task LoadData()
     {
+        var version = ++_loadVersion;
         isLoading = true;
 
         try
         {
             var interval = State.GetSelectedIntervalOrDefault();
-            monitoredStudents = await Api.GetMonitoredStudentsAsync(interval.FromDate, interval.ToDate);
+            var result = await Api.GetMonitoredStudentsAsync(interval.FromDate, interval.ToDate);
+            if (version == _loadVersion)
+                monitoredStudents = result;
         }
         catch (Exception ex)
         {
@@ -132,8 +136,11 @@ public class MonitoredStudentsPanel : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == _loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 
