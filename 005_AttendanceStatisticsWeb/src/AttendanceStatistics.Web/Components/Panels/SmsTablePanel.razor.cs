@@ -70,6 +70,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             {
                 Notify.ShowErrorNotification(Localizer["ErrorLoadingOverview"], ex);
             }
+            finally
+            {
+                IsLoading = false;
+                StateHasChanged();
+            }
         }
 
         private async Task HandleSendSms()
