@@ -25,6 +25,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private bool _isLoading;
         private bool _showCalculations = true;
+        private int _loadVersion;
 
         // Pie chart data
         private List<ChartDataPoint> _pieChartData;
@@ -78,6 +79,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async Task LoadData()
         {
+            var version = ++_loadVersion;
             _isLoading = true;
 
             try
@@ -85,6 +87,9 @@ namespace AttendanceStatistics.Web.Components.Panels
                 var (start, end) = State.GetDateRange("StudentDetail", StartDate, EndDate);
 
                 var record = await Api.GetStudentAbsenceAsync(StudentId, start, end);
+
+                if (version != _loadVersion)
+                    return;
 
                 ResetStats();
 
@@ -107,13 +112,18 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             catch (Exception ex)
             {
+                if (version != _loadVersion)
+                    return;
                 Notify.ShowErrorNotification(Localizer["ErrorLoadingData"], ex);
                 ResetStats();
             }
             finally
             {
-                _isLoading = false;
-                StateHasChanged();
+                if (version == _loadVersion)
+                {
+                    _isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 
