@@ -30,6 +30,8 @@ namespace AttendanceStatistics.Web.Components.Panels
         private double illegalAbsence = 0;
         private int lateCount = 0;
         private bool _showCalculations = true;
+        private bool _parametersInitialized = false;
+        private string? _lastStudentId;
 
         [Inject]
         private TranslationService Localizer { get; set; } = default!;
@@ -56,6 +58,16 @@ namespace AttendanceStatistics.Web.Components.Panels
         {
             State.OnChange += HandleStateChange;
             HandleStateChange();
+        }
+
+        protected override void OnParametersSet()
+        {
+            if (_parametersInitialized && _lastStudentId != StudentId)
+            {
+                HandleStateChange();
+            }
+            _parametersInitialized = true;
+            _lastStudentId = StudentId;
         }
 
         public void Dispose()
