@@ -61,13 +61,14 @@ namespace AttendanceStatistics.Web.Components.Panels
         private async Task LoadData()
         {
             isLoading = true;
+            var key = LoadKey;
 
             try
             {
                 var (start, end) = State.GetDateRange(PageContext ?? DefaultContext, StartDate, EndDate);
                 var results = await FetchAsync(start, end);
                 students = results ?? new List<AbsenceData>();
-                _lastLoadKey = LoadKey;
+                _lastLoadKey = key;
             }
             catch (Exception ex)
             {
@@ -78,6 +79,8 @@ namespace AttendanceStatistics.Web.Components.Panels
             {
                 isLoading = false;
                 StateHasChanged();
+                if (LoadKey != key)
+                    HandleStateChange();
             }
         }
     }
