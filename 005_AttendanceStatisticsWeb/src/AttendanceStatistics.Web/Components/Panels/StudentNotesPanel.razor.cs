@@ -280,6 +280,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             {
                 Notify.ShowErrorNotification(Localizer["ErrorLoadingOverview"], ex);
             }
+            finally
+            {
+                IsLoading = false;
+                StateHasChanged();
+            }
         }
 
         private NewNote _editingNote;
