@@ -379,6 +379,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             cell.OpenElement(209, "i");
             cell.AddAttribute(210, "class", "bi bi-sticky-fill text-warning note-icon");
             cell.AddAttribute(211, "id", $"target-{item.SLI_ID}");
+            cell.AddAttribute(211, "data-sli-id", item.SLI_ID);
             cell.AddAttribute(212, CssScope);
             cell.CloseElement();
 
@@ -386,7 +387,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             cell.AddComponentParameter(214, "TargetSelector", $"#target-{item.SLI_ID}");
             cell.AddComponentParameter(215, "Position", TooltipPosition.Right);
             cell.AddComponentParameter(216, "Width", "320px");
-            cell.AddAttribute(217, "Template", (RenderFragment<TooltipTemplateContext>)(tooltipContext => tooltipBuilder => { }));
+            cell.AddAttribute(217, "Template", (RenderFragment<TooltipTemplateContext>)RenderNotesTooltip);
             cell.CloseComponent();
         }
 
@@ -520,6 +521,10 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             return;
         }
 
+        if (_tooltipNotesLoading.Add(noteSliId))
+        {
+            _ = LoadTooltipNotes(noteSliId);
+        }
         OpenScopedElement(tip, 300, "div", "notes-tooltip-loading");
         RenderLoader(tip, 303, "sm");
         OpenScopedElement(tip, 308, "span");
@@ -527,6 +532,25 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
         tip.CloseElement();
         tip.CloseElement();
     };
+
+    private async Task LoadTooltipNotes(int sliId)
+    {
+        var interval = State.ReportIntervals.FirstOrDefault(i => i.Type == _selectedInterval);
+        try
+        {
+            _tooltipNotesCache[sliId] = await Api.GetStudentNotesForTooltipAsync(sliId, interval?.FromDate ?? DateTime.Now.AddDays(-30), interval?.ToDate ?? DateTime.Now);
+        }
+        catch (Exception ex)
+        {
+            _tooltipNotesCache[sliId] = [];
+            Notify.ShowErrorNotification(Localizer["ErrorLoadingData"], ex);
+        }
+        finally
+        {
+            _tooltipNotesLoading.Remove(sliId);
+        }
+        StateHasChanged();
+    }
 
     private RenderFragment RenderBeAwareTooltip(TooltipTemplateContext tooltipContext) => tip =>
     {
