@@ -32,6 +32,7 @@ namespace AttendanceStatistics.Web.Pages
         private List<Models.Guardian> Guardians { get; set; } = new();
         private List<Breadcrumb.BreadcrumbItem> _breadcrumbs = new();
         private List<PrintableReport> _studentReports = new List<PrintableReport>();
+        private int _loadVersion;
 
         private bool Show(string graphName) => string.IsNullOrWhiteSpace(Graph) || string.Equals(Graph, graphName, StringComparison.OrdinalIgnoreCase);
 
@@ -48,7 +49,7 @@ namespace AttendanceStatistics.Web.Pages
         private async void HandleStateChange()
         {
             if (UserAccess.UserAccessLevel < 0) { Navigation.NavigateTo("", forceLoad: false); return; }
-            LoadStudentData();
+            await LoadStudentData();
         }
 
         protected override void OnParametersSet()
@@ -68,12 +69,17 @@ namespace AttendanceStatistics.Web.Pages
 
         private async Task LoadStudentData()
         {
+            var version = ++_loadVersion;
             isLoading = true;
             try
             {
-                student = await Api.GetStudentInfoAsync(StudentId);
+                var loaded = await Api.GetStudentInfoAsync(StudentId);
+                if (version != _loadVersion) return;
+                student = loaded;
                 SetReports();
-                student.IsMonitored = await Api.IsStudentMonitoredAsync(student.CurrentSLI_ID);
+                var monitored = await Api.IsStudentMonitoredAsync(student.CurrentSLI_ID);
+                if (version != _loadVersion) return;
+                student.IsMonitored = monitored;
                 _breadcrumbs = new List<Breadcrumb.BreadcrumbItem>
                 {
                     new Breadcrumb.BreadcrumbItem { Label = Localizer["Overview"], Url = "/" },
@@ -107,8 +113,11 @@ namespace AttendanceStatistics.Web.Pages
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == _loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 
