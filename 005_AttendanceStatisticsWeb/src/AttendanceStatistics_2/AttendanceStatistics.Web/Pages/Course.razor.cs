@@ -104,14 +104,14 @@ public partial class Course : ComponentBase, IDisposable
                     decodedCourseId, interval.FromDate, interval.ToDate, State.OnlyActive);
             }
 
-            _ = Task.Run(LoadCourseStudents)
-                .ContinueWith(t =>
+            _ = InvokeAsync(LoadCourseStudents)
+                .ContinueWith(t => InvokeAsync(() =>
                 {
                     isLoadingCourseStudents = false;
                     StateHasChanged();
                     if (t.IsFaulted)
                         Notify.ShowErrorNotification(Localizer["ErrorLoadingData"], t.Exception);
-                });
+                }));
 
             async Task LoadCoursedActivities()
             {
@@ -121,14 +121,14 @@ public partial class Course : ComponentBase, IDisposable
                     decodedCourseId, interval.FromDate, interval.ToDate, State.OnlyActive);
             }
 
-            _ = Task.Run(LoadCoursedActivities)
-                .ContinueWith(t =>
+            _ = InvokeAsync(LoadCoursedActivities)
+                .ContinueWith(t => InvokeAsync(() =>
                 {
                     isLoadingCourseActivites = false;
                     StateHasChanged();
                     if (t.IsFaulted)
                         Notify.ShowErrorNotification(Localizer["ErrorLoadingData"], t.Exception);
-                });
+                }));
         }
         catch (UnauthorizedAccessException)
         {
