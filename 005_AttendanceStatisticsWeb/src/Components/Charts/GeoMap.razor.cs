@@ -164,6 +164,23 @@ namespace AttendanceStatistics.Web.Components.Charts
         {
             if (Data == null || !Data.Any())
             {
+                if (_mapInitialized)
+                {
+                    // Map container was removed from the DOM; re-create the map when data returns
+                    _mapInitialized = false;
+                    try
+                    {
+                        await JSRuntime.InvokeVoidAsync("leafletInterop.dispose");
+                    }
+                    catch (Microsoft.JSInterop.JSDisconnectedException)
+                    {
+                        // Circuit already disconnected
+                    }
+                    catch (Microsoft.JSInterop.JSException)
+                    {
+                        // JS interop unavailable during prerendering
+                    }
+                }
                 return;
             }
 
