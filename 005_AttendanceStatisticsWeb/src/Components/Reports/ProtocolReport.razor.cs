@@ -135,7 +135,7 @@ namespace AttendanceStatistics.Web.Components.Reports
                         content.AddAttribute(62, "class", "week-header");
                         content.AddContent(63, Localizer["WeekNumber"]);
                         content.AddContent(64, " ");
-                        content.AddContent(65, week.Key);
+                        content.AddContent(65, week.Key % 100);
                         content.AddContent(66, " - ");
                         content.AddContent(67, week.Value.First().startDate.ToString("yyyy"));
                         content.CloseElement();
@@ -229,7 +229,8 @@ namespace AttendanceStatistics.Web.Components.Reports
 
             foreach (var lesson in activityDetails.OrderBy(l => l.startDate))
             {
-                var week = GetIso8601WeekNumber(lesson.startDate);
+                var weekNumber = GetIso8601WeekNumber(lesson.startDate);
+                var week = (lesson.startDate.Month == 1 && weekNumber >= 52 ? lesson.startDate.Year - 1 : lesson.startDate.Year) * 100 + weekNumber;
                 if (!lessonsByWeek.ContainsKey(week))
                 {
                     lessonsByWeek[week] = new List<ProtocolRow>();
