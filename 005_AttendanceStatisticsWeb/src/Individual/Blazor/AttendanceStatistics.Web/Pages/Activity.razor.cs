@@ -590,7 +590,7 @@ namespace AttendanceStatistics.Web.Pages
                     new Components.Shared.Breadcrumb.BreadcrumbItem { Label = activity.Description ?? Localizer["Activity"] }
                 };
 
-                _ = Task.Run(async () =>
+                _ = LoadInBackground(async () =>
                 {
                     var data = await Api.GetActivityStudentsAllAsync(ActivityId, interval.FromDate, interval.ToDate, State.OnlyActive);
                     studentsAll = data;
@@ -599,7 +599,7 @@ namespace AttendanceStatistics.Web.Pages
                     StateHasChanged();
                 });
 
-                _ = Task.Run(async () =>
+                _ = LoadInBackground(async () =>
                 {
                     BarChartResult tempChart = await Api.GetActivityBarChartAsync(decodedActivityId, interval.FromDate, interval.ToDate, State.OnlyActive);
                     barChartData = JsonSerializer.Deserialize<BarChartResult>(JsonSerializer.Serialize(tempChart)) ?? new BarChartResult();
@@ -614,7 +614,7 @@ namespace AttendanceStatistics.Web.Pages
                     StateHasChanged();
                 });
 
-                _ = Task.Run(async () =>
+                _ = LoadInBackground(async () =>
                 {
                     var hm = await Api.GetHeatMapDataAsync(decodedActivityId, ObjectTypes.Activity, interval.FromDate, interval.ToDate, true);
                     heatMapData = hm;
@@ -623,7 +623,7 @@ namespace AttendanceStatistics.Web.Pages
                     StateHasChanged();
                 });
 
-                _ = Task.Run(async () =>
+                _ = LoadInBackground(async () =>
                 {
                     var data = await Api.GetActivityCoursesAsync(decodedActivityId, interval.FromDate, interval.ToDate, State.OnlyActive);
                     courses = data;
@@ -652,6 +652,19 @@ namespace AttendanceStatistics.Web.Pages
                 isLoadingHeatMap = false;
                 isLoadingCourses = false;
                 StateHasChanged();
+            }
+        }
+
+        private async Task LoadInBackground(Func<Task> load)
+        {
+            try
+            {
+                await Task.Run(load);
+            }
+            catch (Exception ex)
+            {
+                Notify.ShowErrorNotification(Localizer["ErrorLoadingActivity"], ex);
+                await InvokeAsync(StateHasChanged);
             }
         }
 
