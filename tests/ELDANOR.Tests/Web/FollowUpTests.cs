@@ -92,12 +92,18 @@ namespace ELDANOR.Tests.Web
         [Fact]
         public async Task MarkFollowUp_posts_the_follow_up()
         {
+            Answers["student/GetAbsenceFollowUp"] = new List<AttendanceStatistics.Web.Models.FollowupData> { new() { SLI_ID = 7 } };
             await StartAsync();
+            var api = Services.GetRequiredService<AbsenceApiService>();
+            var search = new ActivityTypeSearch { Activity = "1a MA" };
+            await api.GetAbsenceFollowUpAsync(DateTime.Today, DateTime.Today, search);
 
-            await Services.GetRequiredService<AbsenceApiService>().MarkFollowUpAsync(new MarkFollowUp { Message = "Called home", MessageFrom = "tea1", SLI_IDs = new List<int> { 7 } });
+            await api.MarkFollowUpAsync(new MarkFollowUp { Message = "Called home", MessageFrom = "tea1", SLI_IDs = new List<int> { 7 } });
+            await api.GetAbsenceFollowUpAsync(DateTime.Today, DateTime.Today, search);
 
             Assert.Contains("\"Message\":\"Called home\"", Bodies["student/MarkFollowUp"]);
             Assert.Contains("\"SLI_IDs\":[7]", Bodies["student/MarkFollowUp"]);
+            Assert.Equal(2, System.Linq.Enumerable.Count(Requests, r => r.StartsWith("student/GetAbsenceFollowUp")));
         }
     }
 }

@@ -38,6 +38,20 @@ namespace ELDANOR.Tests.Web
         }
 
         [Fact]
+        public async Task A_note_the_server_refuses_is_not_listed()
+        {
+            var cut = await RenderNotesAsync();
+            SignedIn = false;
+
+            cut.Find(".btn-add-note").Click();
+            cut.Find("textarea").Input("Called the parents");
+            Button(cut, "Save").Click();
+
+            cut.WaitForAssertion(() => Assert.True(Bodies.ContainsKey("student/CreateAbsenceNote")));
+            cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".btn-delete-note")));
+        }
+
+        [Fact]
         public async Task Editing_a_counselor_only_note_posts_the_update()
         {
             var cut = await RenderNotesAsync();

@@ -271,7 +271,7 @@ namespace AttendanceStatistics.Web.Services
                 if (httpEx.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     await sessionManager.HandleExpiredTokenAsync();
-                    return default;
+                    throw;
                 }
                 if (httpEx.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
@@ -285,7 +285,7 @@ namespace AttendanceStatistics.Web.Services
                     {
                         await sessionManager.HandleExpiredTokenAsync();
                     }
-                    return default;
+                    throw;
                 }
                 else if (!sessionManager.IsSessionExpired())
                 {
@@ -1092,7 +1092,7 @@ namespace AttendanceStatistics.Web.Services
         public async Task MarkFollowUpAsync(MarkFollowUp MarkFollowUp)
         {
             await PostAsync<object>(HOST_URL_STUDENT + "MarkFollowUp", MarkFollowUp);
-            InvalidateCache(HOST_URL_STUDENT + "MarkFollowUp");
+            InvalidateCache(HOST_URL_STUDENT + "GetAbsenceFollowUp");
         }
 
         public async Task CreateBeAwareNoteAsync(string noteText, int sliId)
