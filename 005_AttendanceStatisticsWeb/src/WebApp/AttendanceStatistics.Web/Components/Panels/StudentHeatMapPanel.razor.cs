@@ -43,6 +43,9 @@ namespace AttendanceStatistics.Web.Components.Panels
         // State
         private bool isLoading = true;
         private List<HeatMapRow>? heatMapData;
+        private string? loadedStudentId;
+        private DateTime? loadedStartDate;
+        private DateTime? loadedEndDate;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -149,9 +152,23 @@ namespace AttendanceStatistics.Web.Components.Panels
         protected override async Task OnInitializedAsync()
         {
             Title = Localizer["AbsencePattern"];
+            loadedStudentId = StudentId;
+            loadedStartDate = StartDate;
+            loadedEndDate = EndDate;
             this.State.OnChange += HandleStateChange;
             HandleStateChange();
 
+        }
+
+        protected override async Task OnParametersSetAsync()
+        {
+            if (StudentId != loadedStudentId || StartDate != loadedStartDate || EndDate != loadedEndDate)
+            {
+                loadedStudentId = StudentId;
+                loadedStartDate = StartDate;
+                loadedEndDate = EndDate;
+                await LoadData();
+            }
         }
         public void Dispose()
         {
