@@ -191,7 +191,9 @@ public static class SqlHandler
                 returnValue = "Convert(DateTime, '" + Convert.ToDateTime(sp.Value).ToString("dd-MM-yyyy HH:mm:ss.fff") + "', 105)";
                 break;
             case SqlDbType.DateTimeOffset:
-                returnValue = "Convert(DateTimeOffset, '" + Convert.ToDateTime(sp.Value).ToString("dd-MM-yyyy HH:mm:ss.fff") + "', 105)";
+                returnValue = "Convert(DateTimeOffset, '" + (sp.Value is DateTimeOffset dto
+                    ? dto.ToString("dd-MM-yyyy HH:mm:ss.fff zzz")
+                    : Convert.ToDateTime(sp.Value).ToString("dd-MM-yyyy HH:mm:ss.fff")) + "', 105)";
                 break;
             default:
                 returnValue = sp.Value.ToString().Replace("'", "''");
@@ -257,7 +259,7 @@ public static class SqlHandler
         {
             if (row.ColumnName.Equals(fieldName, StringComparison.OrdinalIgnoreCase))
             {
-                return Convert.ToInt32(reader[fieldName]);
+                return reader[fieldName] == DBNull.Value ? 0 : Convert.ToInt32(reader[fieldName]);
             }
         }
 
