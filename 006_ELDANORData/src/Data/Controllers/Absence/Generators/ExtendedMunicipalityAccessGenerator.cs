@@ -92,15 +92,14 @@ And SkemaBrikker_Students.SLI_ID = @SLI_ID;
             {
                 currentModule = row["SkoleFag"].ToString();
                 string courseName = row["Course"].ToString();
-                if (!string.IsNullOrEmpty(courseName))
+                if (!string.IsNullOrEmpty(courseName)
+                    && Enum.TryParse(row["EvaluationForm"].ToString().Replace(" ", "_"), out DanishEducationTestType parsedTestType))
                 {
                     string replacement = courseName.Replace("Modultest ", "");
                     returnValue.Add(new DanishEducationModuleTestStatus
                     {
                         ModuleName = replacement,
-                        danishEducationTestType = (DanishEducationTestType)Enum.Parse(
-                                                    typeof(DanishEducationTestType),
-                                                    row["EvaluationForm"].ToString().Replace(" ", "_")),
+                        danishEducationTestType = parsedTestType,
                         IsTestPassed = row["GradeValue"].ToString() == "BESTÅET",
                         TestStatus =
                             (
