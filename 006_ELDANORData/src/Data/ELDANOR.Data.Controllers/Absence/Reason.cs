@@ -34,7 +34,7 @@ values ";
             query += joined + ";";
 
             command.CommandText = query;
-            await command.ExecuteReaderAsync();
+            await command.ExecuteNonQueryAsync();
         }
     }
 }
