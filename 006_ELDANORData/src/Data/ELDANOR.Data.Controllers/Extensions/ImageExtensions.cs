@@ -19,25 +19,22 @@ namespace ELDANOR.Data.Controllers.Extensions
         /// <returns></returns>
         public static bool IsImage(this Stream stream)
         {
-            using (stream)
+            stream.Seek(0, SeekOrigin.Begin);
+            var bytesIterated = new List<string>();
+
+            for (var i = 0; i < 8; i++)
             {
-                stream.Seek(0, SeekOrigin.Begin);
-                var bytesIterated = new List<string>();
+                var bit = stream.ReadByte().ToString("X2"); // hex format
+                bytesIterated.Add(bit);
+                var isImage = IMAGE_TYPES.Any(img => bytesIterated.Take(img.Count).SequenceEqual(img));
 
-                for (var i = 0; i < 8; i++)
+                if (isImage)
                 {
-                    var bit = stream.ReadByte().ToString("X2"); // hex format
-                    bytesIterated.Add(bit);
-                    var isImage = IMAGE_TYPES.Any(img => !img.Except(bytesIterated).Any());
-
-                    if (isImage)
-                    {
-                        return true;
-                    }
+                    return true;
                 }
-
-                return false;
             }
+
+            return false;
         }
 
         /// <summary>
@@ -53,7 +50,7 @@ namespace ELDANOR.Data.Controllers.Extensions
             {
                 string bit = bytes[i].ToString("X2"); // hex format
                 bytesIterated.Add(bit);
-                var isImage = IMAGE_TYPES.Any(img => !img.Except(bytesIterated).Any());
+                var isImage = IMAGE_TYPES.Any(img => bytesIterated.Take(img.Count).SequenceEqual(img));
 
                 if (isImage)
                 {
