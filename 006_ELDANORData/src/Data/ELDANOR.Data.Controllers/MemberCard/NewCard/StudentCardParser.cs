@@ -85,6 +85,9 @@ Order by {field.DbColumn}
 
             var currentIndex = 0;
 
+            if (dataSet.Tables[currentIndex].Rows.Count == 0)
+                return null;
+
             var generalDataRow = dataSet.Tables[currentIndex].Rows[0];
             currentIndex++;
 
