@@ -15,7 +15,7 @@ VALUES (@SLI_ID, (SELECT TOP 1 id FROM Sick_Employee_Systems where[Description] 
 ";
             cmd.Parameters.Add(new SqlParameter() {ParameterName = "@SLI_ID", Value = sli_id, SqlDbType = System.Data.SqlDbType.Int});
             cmd.Parameters.Add(new SqlParameter() {ParameterName = "@startDate", Value = startDate.ToString("yyyy-MM-dd"), SqlDbType = System.Data.SqlDbType.DateTime});
-            cmd.Parameters.Add(new SqlParameter() {ParameterName = "@endDate", Value = string.IsNullOrWhiteSpace(endDate.ToString()) ? "NULL" : endDate.ToString("yyyy-MM-dd"), SqlDbType = System.Data.SqlDbType.DateTime});
+            cmd.Parameters.Add(new SqlParameter() {ParameterName = "@endDate", Value = endDate == default(DateTime) ? (object)DBNull.Value : endDate.ToString("yyyy-MM-dd"), SqlDbType = System.Data.SqlDbType.DateTime});
             cmd.Parameters.Add(new SqlParameter() {ParameterName = "@message", Value = message, SqlDbType = System.Data.SqlDbType.NVarChar});
             cmd.Parameters.Add(new SqlParameter() {ParameterName = "@sickChild", Value = sickChild, SqlDbType = System.Data.SqlDbType.Bit});
             cmd.ExecuteNonQuery(); 
