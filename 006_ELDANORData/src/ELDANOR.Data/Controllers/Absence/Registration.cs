@@ -64,6 +64,9 @@ namespace ELDANOR.Data.Controllers.Absence
                     };
                     testlist.Add(item);
                     userPrev = dr["SLI_ID_Student"].ToString();
+                    notePrev = "";
+                    smsPrev = "";
+                    adminAbsentNoticePrev = "";
                 }
                 if (dr["note"].ToString() != notePrev && dr["note"].ToString() != "")
                 {
@@ -159,7 +162,7 @@ namespace ELDANOR.Data.Controllers.Absence
             bool write2StatTables = false;
             foreach (TimetableBlock block in list)
             {
-                if (block.TimeTableBlockRealDate.Date < DateTime.Now.Date) write2StatTables = true;
+                write2StatTables = block.TimeTableBlockRealDate.Date < DateTime.Now.Date;
                 DbCommand SQLCmd;
                 foreach (AbsenceRegistration participant in block.AbsenceRegistrations)
                 {
