@@ -275,7 +275,7 @@ namespace ELDANOR.Data.Controllers
                     sb.AppendLine("OtherInfo = @OtherInfo,");
                 }
 
-                sb.Remove(sb.Length - 3, 1);
+                sb.Remove(sb.Length - Environment.NewLine.Length - 1, 1);
                 sb.AppendLine("Where UserName = @Username");
 
                 sb.AppendLine("IF @@ROWCOUNT=0 ");
@@ -317,7 +317,7 @@ namespace ELDANOR.Data.Controllers
                     sb.AppendLine("OtherInfo,");
                 }
 
-                sb.Remove(sb.Length - 3, 1);
+                sb.Remove(sb.Length - Environment.NewLine.Length - 1, 1);
                 sb.AppendLine(")");
 
                 sb.AppendLine("VALUES");
@@ -358,7 +358,7 @@ namespace ELDANOR.Data.Controllers
                     sb.AppendLine("@OtherInfo,");
                 }
 
-                sb.Remove(sb.Length - 3, 1);
+                sb.Remove(sb.Length - Environment.NewLine.Length - 1, 1);
                 sb.AppendLine(")");
             }
 
