@@ -275,7 +275,7 @@ Where
 
     public string ImageToBase64(string PicturePath)
     {
-        Image image = Image.FromFile(PicturePath);
+        using Image image = Image.FromFile(PicturePath);
         return ImageToBase64(image, image.RawFormat);
     }
 
@@ -302,7 +302,7 @@ Where
 
     public byte[] ImageToByteArray(string PicturePath)
     {
-        Image image = Image.FromFile(PicturePath);
+        using Image image = Image.FromFile(PicturePath);
         return ImageToByteArray(image, image.RawFormat);
     }
 
