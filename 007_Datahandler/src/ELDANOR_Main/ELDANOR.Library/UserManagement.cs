@@ -73,7 +73,7 @@ namespace UserManagement {
                 var SQL = Str.ToString();
           
                 if (UseTransaction) { 
-                    SQL = "BEGIN TRANSACTION " + Environment.NewLine +
+                    SQL = "SET XACT_ABORT ON; BEGIN TRANSACTION " + Environment.NewLine +
                           SQL + Environment.NewLine +
                           " If (@@ERROR <> 0) Begin ROLLBACK TRANSACTION Return End COMMIT;";
                 }
@@ -494,7 +494,7 @@ namespace UserManagement {
                     if (ProcessesRunning == NumberOfRunningInstancesAllowed) { return true; }
                 } else {
                     try {
-                        if (GetCommandLine(RunningProcess).Equals(Parameters, StringComparison.OrdinalIgnoreCase)) {
+                        if (string.Equals(GetCommandLine(RunningProcess), Parameters, StringComparison.OrdinalIgnoreCase)) {
                             ProcessesRunning++;
                             if (ProcessesRunning == NumberOfRunningInstancesAllowed) { return true; }
                         }
@@ -625,7 +625,8 @@ namespace UserManagement {
                     FromUser = FromUser.Substring(0, FromUser.IndexOf('@'));
                 }
 
-                FromUser = GetEMailFromAD(FromUser, Domain, AD);
+                var ADMail = GetEMailFromAD(FromUser, Domain, AD);
+                if (!string.IsNullOrWhiteSpace(ADMail)) { FromUser = ADMail; }
 
                 if (!FromUser.Contains($"{'@'}")) {
                     if (!Domain.StartsWith($"{'@'}")) {
