@@ -408,6 +408,10 @@ Order By Students.StudieNr
                     UPN = "";
                     IDFromAdministrativeSystem = "";
                     BirthDay = "";
+                    SSN = "";
+                    UniLogin = "";
+                    DepartmentName = "";
+                    Location = "";
 
                     UserName = Row["StudieNr"].ToString();
 
@@ -580,7 +584,7 @@ Order By Students.StudieNr
                             }
                         }
 
-                        if (UPNInStr && (User != null))
+                        if (UPNInStr && (User != null) && (User.Properties["userPrincipalName"].Count > 0))
                         {
                             UPN = User.Properties["userPrincipalName"][0].ToString();
 
