@@ -122,8 +122,8 @@ namespace UserManagement
         public string GetElapsedTime(DateTime StartTime, DateTime EndTime)
         {
             TimeSpan elapsedTime = EndTime.Subtract(StartTime);
-            return string.Format("{0:00}:{1:00}:{2:00}", Convert.ToInt32(elapsedTime.TotalHours),
-                Convert.ToInt32(elapsedTime.TotalMinutes) % 60, Convert.ToInt32(elapsedTime.TotalSeconds) % 60);
+            return string.Format("{0:00}:{1:00}:{2:00}", (int)elapsedTime.TotalHours,
+                (int)elapsedTime.TotalMinutes % 60, (int)elapsedTime.TotalSeconds % 60);
         }
 
         public string ConvertString2XML(string Str)
