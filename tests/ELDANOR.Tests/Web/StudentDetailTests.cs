@@ -42,5 +42,19 @@ namespace ELDANOR.Tests.Web
             cut.WaitForAssertion(() => Assert.Contains(shown, cut.Markup));
             Assert.Contains(Requests, r => r.StartsWith(request));
         }
+
+        [Fact]
+        public async Task StudentDetail_another_student_shows_that_students_grades()
+        {
+            Answers["student/GetStudentInfo"] = new AttendanceStatistics.Web.Models.Student { DisplayName = "Sara Elev", CurrentStudentLogin = "sara1", CurrentSLI_ID = 7 };
+            Answers["student/GetStudentGrades"] = new List<Grades> { new() { DueDate = Day, CourseDescription = "Danish A", GradeValue = "10" } };
+            await StartAsync();
+            var cut = Render<StudentDetail>(p => p.Add(x => x.StudentId, "sara1").Add(x => x.Graph, "grades"));
+            cut.WaitForAssertion(() => Assert.Contains("Danish A", cut.Markup));
+
+            Answers["student/GetStudentGrades"] = new List<Grades> { new() { DueDate = Day, CourseDescription = "Maths B", GradeValue = "7" } };
+            cut.Render(p => p.Add(x => x.StudentId, "ole2"));
+            cut.WaitForAssertion(() => Assert.Contains("Maths B", cut.Markup));
+        }
     }
 }
