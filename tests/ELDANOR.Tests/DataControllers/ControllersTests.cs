@@ -63,10 +63,13 @@ namespace ELDANOR.Tests.DataControllers
         [InlineData(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, true)]
         [InlineData(new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 0, 0 }, true)]
         [InlineData(new byte[] { 0x25, 0x50, 0x44, 0x46, 0x2D, 0x31, 0x2E, 0x37 }, false)]
+        [InlineData(new byte[] { 0xD8, 0xFF, 0, 0, 0, 0, 0, 0 }, false)]
         public void IsImage_RecognisesImageHeaders(byte[] bytes, bool expected)
         {
+            var stream = new MemoryStream(bytes);
             Assert.Equal(expected, bytes.IsImage());
-            Assert.Equal(expected, new MemoryStream(bytes).IsImage());
+            Assert.Equal(expected, stream.IsImage());
+            Assert.True(stream.CanRead);
         }
 
         [Fact]
@@ -91,7 +94,7 @@ namespace ELDANOR.Tests.DataControllers
         {
             // A student on the lesson with two notes and two SMS: the query puts the notes on rows of kind 1 and the SMS on rows of kind 2.
             var at = new DateTime(2026, 3, 9, 8, 0, 0);
-            object[] Row(string note, string sms) => new object[] { 7, "s1", "Anna", "Hansen", 0, 2, true, "", note,
+            object[] Row(string note, string sms, string login = "s1") => new object[] { 7, login, "Anna", "Hansen", 0, 2, true, "", note,
                 note == "" ? DBNull.Value : at, note == "" ? DBNull.Value : at, note == "" ? DBNull.Value : 1, "t1", "skole",
                 sms, sms == "" ? DBNull.Value : "FRAV", sms == "" ? DBNull.Value : at, sms == "" ? DBNull.Value : at, "", DBNull.Value };
             var conn = new TableConnection(
@@ -99,14 +102,30 @@ namespace ELDANOR.Tests.DataControllers
                 TableConnection.Table(new[] { "SLI_ID", "SLI_ID_Student", "GivenName", "SurName", "toolate", "status", "AllowChange", "StudentReason",
                     "note", "note_date", "note_time", "note_type", "owner", "ownerdomain", "sms", "sms_keyword", "sms_receivetimestamp", "sms_validtimestamp",
                     "Absence_AdminAbsentNotices_Message", "Absence_AdminAbsentNotices_ID" },
-                    Row("Syg", ""), Row("Gik hjem", ""), Row("", "Syg i dag"), Row("", "Hos tandlæge")));
+                    Row("Syg", ""), Row("Gik hjem", ""), Row("", "Syg i dag"), Row("", "Hos tandlæge"), Row("Gik hjem", "", "s2"), Row("", "Hos tandlæge", "s2")));
 
-            var student = Assert.Single(await Registration.GetAbsenceUsersForTimetableId(conn, "E1", 1));
+            var students = await Registration.GetAbsenceUsersForTimetableId(conn, "E1", 1);
+            var student = students[0];
 
             Assert.Contains("Left Join Absence_Notes On (RowKinds.Kind = 1)", conn.Statements[1]);
             Assert.Contains("Left Join Absence_SMS On (RowKinds.Kind = 2)", conn.Statements[1]);
             Assert.Equal(new[] { "Syg", "Gik hjem" }, student.Notes.Select(n => n.NoteMessage));
             Assert.Equal(new[] { "Syg i dag", "Hos tandlæge" }, student.TextMessages.Select(m => m.SmsMessage));
+            Assert.Equal("Gik hjem", Assert.Single(students[1].Notes).NoteMessage);
+            Assert.Equal("Hos tandlæge", Assert.Single(students[1].TextMessages).SmsMessage);
+        }
+
+        [Fact]
+        public void SaveUserInfo_ListsTheGivenFieldsWithoutATrailingComma()
+        {
+            var conn = new TableConnection();
+
+            Userinfo.SaveUserInfo(conn, new ELDANOR.Data.Models.UserInfoItem { Username = "s1", PrivateMobilePhone = "12345678" }, exportToAdminSystem: true, userInfoLicense: true);
+
+            var sql = conn.Statements.Single().Replace("\r\n", "\n");
+            Assert.Contains("PrivateMobilePhone = @PrivateMobilePhone\nWhere UserName = @Username", sql);
+            Assert.Contains("UserName,\nPrivateMobilePhone\n)", sql);
+            Assert.Contains("@Username,\n@PrivateMobilePhone\n)", sql);
         }
 
         [Theory]

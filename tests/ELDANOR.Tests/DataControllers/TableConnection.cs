@@ -54,7 +54,7 @@ namespace ELDANOR.Tests.DataControllers
             protected override DbParameterCollection DbParameterCollection => parameters;
             protected override DbTransaction DbTransaction { get; set; }
             public override void Cancel() { }
-            public override int ExecuteNonQuery() => throw new NotSupportedException();
+            public override int ExecuteNonQuery() { connection.Statements.Add(CommandText); return 0; }
             public override object ExecuteScalar() => throw new NotSupportedException();
             public override void Prepare() { }
             protected override DbParameter CreateDbParameter() => new SqlParameter();
