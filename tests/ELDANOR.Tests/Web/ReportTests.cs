@@ -36,8 +36,22 @@ namespace ELDANOR.Tests.Web
             Assert.Contains("Name: sara1 - Sara Elev", markup);
             Assert.Contains("Absence: 40 Minutes", markup);
             Assert.Contains("MA-B", markup);
+            var table = new AngleSharp.Html.Parser.HtmlParser().ParseDocument(markup);
+            Assert.Equal(table.QuerySelectorAll("thead th").Length, table.QuerySelectorAll("tfoot td").Sum(td => int.Parse(td.GetAttribute("colspan") ?? "1")));
             Assert.Equal(true, print.Arguments[1]);
             Assert.Contains(Requests, r => r.StartsWith("student/GetStudentCourseFuture?searchObject=sara1"));
+        }
+
+        [Fact]
+        public async Task Protocol_report_of_a_school_year_lists_the_autumn_weeks_first()
+        {
+            await StartAsync();
+            var rows = new List<ProtocolRow> { new() { login = "sara1", studentname = "Sara Elev", startDate = new DateTime(2026, 1, 5) }, new() { login = "sara1", studentname = "Sara Elev", startDate = new DateTime(2025, 8, 11) } };
+
+            var cut = Render<AttendanceStatistics.Web.Components.Reports.ProtocolReport>(p => p.Add(x => x.Data, rows));
+
+            cut.WaitForAssertion(() => Assert.Contains("Week number 2 - 2026", cut.Markup));
+            Assert.InRange(cut.Markup.IndexOf("Week number 33 - 2025"), 0, cut.Markup.IndexOf("Week number 2 - 2026"));
         }
 
         [Fact]
