@@ -27,6 +27,7 @@ namespace AttendanceStatistics.Web.Components.Panels
         private List<int> NotVisibleSeriesIndexes { get; set; } = new List<int>();        
         private bool isLoading = true;
         private BarChartResult barChartData;
+        private int loadVersion;
         
         private List<ChartDataPoint> _illegalSeries = new();
         private List<ChartDataPoint> _lateSeries = new();
@@ -61,12 +62,14 @@ namespace AttendanceStatistics.Web.Components.Panels
             {
                 return;
             }
+            var version = ++loadVersion;
             isLoading = true;
 
             try
             {
                 var interval = State.GetSelectedIntervalOrDefault("Global");
                 var response = await Api.GetStudentBarChartAsync(StudentId, interval.FromDate, interval.ToDate);
+                if (version != loadVersion) return;
                 barChartData = JsonSerializer.Deserialize<BarChartResult>(JsonSerializer.Serialize(response)) 
                     ?? new BarChartResult();
                 
@@ -132,8 +135,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 

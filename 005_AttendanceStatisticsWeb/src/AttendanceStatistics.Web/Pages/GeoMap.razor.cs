@@ -29,6 +29,7 @@ public class GeoMap : ComponentBase, IDisposable
 
     private bool isLoading = true;
     private List<UserLocation> geoData;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -204,12 +205,16 @@ public class GeoMap : ComponentBase, IDisposable
 
     private async Task LoadGeoData()
     {
+        var version = ++loadVersion;
         isLoading = true;
 
         try
         {
             var interval = State.GetSelectedIntervalOrDefault();
-            geoData = await Api.GetGeoMapDataAsync(interval.FromDate, interval.ToDate, State.OnlyActive);
+            var data = await Api.GetGeoMapDataAsync(interval.FromDate, interval.ToDate, State.OnlyActive);
+            if (version != loadVersion)
+                return;
+            geoData = data;
         }
         catch (UnauthorizedAccessException)
         {
@@ -222,8 +227,11 @@ public class GeoMap : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 }

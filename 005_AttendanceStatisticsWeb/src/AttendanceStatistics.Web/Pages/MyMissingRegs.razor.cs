@@ -24,6 +24,7 @@ public class MyMissingRegs : ComponentBase, IDisposable
 
     private List<MissingRegistration> missingRegs = new();
     private bool isLoading = true;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -235,6 +236,7 @@ public class MyMissingRegs : ComponentBase, IDisposable
 
     private async Task LoadMissingRegistrations()
     {
+        var version = ++loadVersion;
         isLoading = true;
 
         try
@@ -243,7 +245,10 @@ public class MyMissingRegs : ComponentBase, IDisposable
             var fromDate = filterInterval.FromDate;
             var toDate = filterInterval.ToDate;
 
-            missingRegs = await Api.GetTeacherMissingRegistrationsAsync(fromDate, toDate);
+            var result = await Api.GetTeacherMissingRegistrationsAsync(fromDate, toDate);
+            if (version != loadVersion)
+                return;
+            missingRegs = result;
         }
         catch (UnauthorizedAccessException)
         {
@@ -256,8 +261,11 @@ public class MyMissingRegs : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 

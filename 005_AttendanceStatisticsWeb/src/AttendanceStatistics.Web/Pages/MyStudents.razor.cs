@@ -22,6 +22,7 @@ public class MyStudents : ComponentBase, IDisposable
 
     private List<AbsenceData> students = new List<AbsenceData>();
     private bool isLoading = true;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -125,15 +126,18 @@ public class MyStudents : ComponentBase, IDisposable
 
     private async Task LoadMyStudents()
     {
+        var version = ++loadVersion;
         isLoading = true;
         students = new List<AbsenceData>();
 
         try
         {
             var interval = State.GetSelectedIntervalOrDefault();
-            students = await Api.GetTeacherAbsenceAsync(UserAccess.UserVariablesObject.UserName, 
+            var result = await Api.GetTeacherAbsenceAsync(UserAccess.UserVariablesObject.UserName, 
                 interval.FromDate, interval.ToDate, State.OnlyActive, true);
-            students = students.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.name).ToList();
+            if (version != loadVersion)
+                return;
+            students = result.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.name).ToList();
         }
         catch (UnauthorizedAccessException)
         {
@@ -145,8 +149,11 @@ public class MyStudents : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 }

@@ -22,6 +22,7 @@ public class StudentMyPage : ComponentBase, IDisposable
 
     private Student student;
     private string StudentId;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -148,12 +149,15 @@ public class StudentMyPage : ComponentBase, IDisposable
 
     private async Task LoadStudentData()
     {
+        var version = ++loadVersion;
         StudentId = UserAccess?.UserVariablesObject.UserName;
         if (string.IsNullOrWhiteSpace(StudentId)) return;
 
         try
         {
-            student = await Api.GetStudentInfoAsync(StudentId);
+            var loaded = await Api.GetStudentInfoAsync(StudentId);
+            if (version != loadVersion) return;
+            student = loaded;
         }
         catch (Exception ex)
         {

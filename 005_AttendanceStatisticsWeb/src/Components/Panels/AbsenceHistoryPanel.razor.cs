@@ -21,6 +21,7 @@ public partial class AbsenceHistoryPanel : ComponentBase, IDisposable
 
     private List<StudentAbsencePrDay>? absenceData;
     private bool isLoading = true;
+    private int loadVersion;
 
     protected override async Task OnInitializedAsync()
     {
@@ -36,11 +37,13 @@ public partial class AbsenceHistoryPanel : ComponentBase, IDisposable
     private async Task LoadData()
     {
         if (string.IsNullOrWhiteSpace(StudentId)) return;
+        var version = ++loadVersion;
         isLoading = true;
         try
         {
             var (start, end) = State.GetDateRange("StudentDetail", StartDate, EndDate);
             var history = await Api.GetStudentAbsencePrDayAsync(StudentId, start, end);
+            if (version != loadVersion) return;
             absenceData = history?.OrderBy(a => a.date).ToList() ?? new List<StudentAbsencePrDay>();
         }
         catch (Exception ex)
@@ -49,8 +52,11 @@ public partial class AbsenceHistoryPanel : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 }

@@ -21,6 +21,7 @@ public partial class AbsencePrCoursePanel : ComponentBase, IDisposable
 
     private List<StudentAbsencePrCourse>? absenceData;
     private bool isLoading = true;
+    private int loadVersion;
 
     protected override async Task OnInitializedAsync()
     {
@@ -36,11 +37,13 @@ public partial class AbsencePrCoursePanel : ComponentBase, IDisposable
     private async Task LoadData()
     {
         if (string.IsNullOrWhiteSpace(StudentId)) return;
+        var version = ++loadVersion;
         isLoading = true;
         try
         {
             var (start, end) = State.GetDateRange("StudentDetail", StartDate, EndDate);
             var result = await Api.GetStudentAbsencePrCourseAsync(StudentId, start, end, true);
+            if (version != loadVersion) return;
             absenceData = result.OrderByDescending(a => a.AbsencePercent).ToList();
         }
         catch (Exception ex)
@@ -49,8 +52,11 @@ public partial class AbsencePrCoursePanel : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 }

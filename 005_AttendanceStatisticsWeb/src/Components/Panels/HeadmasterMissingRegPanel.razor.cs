@@ -19,6 +19,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private List<ELDANOR.Data.Models.Absence.MissingRegistration>? _registrations;
         private bool isLoading = false;
+        private int loadVersion;
 
         protected override async Task OnInitializedAsync()
         {
@@ -38,12 +39,16 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async Task LoadData()
         {
+            var version = ++loadVersion;
             isLoading = true;
             try
             {
                 var (start, end) = State.GetDateRange(PageContext ?? "Headmaster", StartDate, EndDate);
 
-                _registrations = await Api.GetSchoolMissingRegistrationsAsync(start, end);
+                var result = await Api.GetSchoolMissingRegistrationsAsync(start, end);
+                if (version != loadVersion)
+                    return;
+                _registrations = result;
             }
             catch (Exception ex)
             {
@@ -51,8 +56,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
     }

@@ -22,6 +22,7 @@ public partial class AbsenceDaysSchoolPanel : ComponentBase, IDisposable
 
     private bool isLoading;
     private AbsenceDaysResult? tendencyData;
+    private int loadVersion;
 
     protected override async Task OnInitializedAsync()
     {
@@ -42,6 +43,7 @@ public partial class AbsenceDaysSchoolPanel : ComponentBase, IDisposable
 
     private async Task LoadData()
     {
+        var version = ++loadVersion;
         isLoading = true;
         
         try
@@ -50,7 +52,10 @@ public partial class AbsenceDaysSchoolPanel : ComponentBase, IDisposable
             var (startDate, endDate) = State.GetDateRange(PageContext ?? "Headmaster", StartDate, EndDate);
 
             // API'den veri al
-            tendencyData = await Api.GetAbsenceDaysSchoolAsync(startDate, endDate, State.OnlyActive);
+            var data = await Api.GetAbsenceDaysSchoolAsync(startDate, endDate, State.OnlyActive);
+            if (version != loadVersion)
+                return;
+            tendencyData = data;
         }
         catch (Exception ex)
         {
@@ -58,8 +63,11 @@ public partial class AbsenceDaysSchoolPanel : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 

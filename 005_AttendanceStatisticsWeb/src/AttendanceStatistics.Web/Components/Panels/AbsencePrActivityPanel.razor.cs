@@ -41,6 +41,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private List<StudentAbsencePrActivity> absenceData;
         private bool isLoading = true;
+        private int loadVersion;
 
         protected override async Task OnInitializedAsync()
         {
@@ -65,11 +66,14 @@ namespace AttendanceStatistics.Web.Components.Panels
             if (string.IsNullOrWhiteSpace(StudentId))
                 return;
 
+            var version = ++loadVersion;
             isLoading = true;
             try
             {
                 var (startDate, endDate) = State.GetDateRange("StudentDetail", StartDate, EndDate);
                 var data = await Api.GetStudentAbsencePrActivityAsync(StudentId, startDate, endDate, true);
+                if (version != loadVersion)
+                    return;
                 absenceData = data.OrderByDescending(a => a.AbsencePercent).ToList();
             }
             catch (Exception ex)
@@ -78,8 +82,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
     }

@@ -25,6 +25,7 @@ public class ActivitiesPanel : ComponentBase, IDisposable
 
     private bool isLoading = false;
     private List<TeacherActivity>? activities;
+    private int loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -104,11 +105,15 @@ public class ActivitiesPanel : ComponentBase, IDisposable
 
     private async Task LoadData()
     {
+        var version = ++loadVersion;
         isLoading = true;
 
         try
         {
-            activities = await Api.GetTeacherActivitiesAsync(OnlyActive);
+            var result = await Api.GetTeacherActivitiesAsync(OnlyActive);
+            if (version != loadVersion)
+                return;
+            activities = result;
         }
         catch (Exception ex)
         {
@@ -116,8 +121,11 @@ public class ActivitiesPanel : ComponentBase, IDisposable
         }
         finally
         {
-            isLoading = false;
-            StateHasChanged();
+            if (version == loadVersion)
+            {
+                isLoading = false;
+                StateHasChanged();
+            }
         }
     }
 

@@ -29,6 +29,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private List<MissingRegistration> _registrations = new();
         private bool _isLoading;
+        private int _loadVersion;
 
         protected override async Task OnInitializedAsync()
         {
@@ -48,11 +49,14 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async Task LoadData()
         {
+            var version = ++_loadVersion;
             _isLoading = true;
             try
             {
                 var (start, end) = State.GetDateRange(PageContext ?? "Headmaster", StartDate, EndDate);
                 var response = await Api.GetSchoolApprovedNoRegAsync(start, end);
+                if (version != _loadVersion)
+                    return;
                 _registrations = response ?? new List<MissingRegistration>();
             }
             catch (Exception ex)
@@ -61,8 +65,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                _isLoading = false;
-                StateHasChanged();
+                if (version == _loadVersion)
+                {
+                    _isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 

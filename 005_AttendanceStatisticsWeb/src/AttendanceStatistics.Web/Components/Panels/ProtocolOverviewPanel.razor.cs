@@ -50,6 +50,7 @@ namespace AttendanceStatistics.Web.Components.Panels
         private List<ProtocolRow> protocolRows;
         private IEnumerable<IGrouping<(int Year, int Week), ProtocolRow>> groupedByWeek;
         private bool isLoading = false;
+        private int loadVersion;
 
         // --- Lifecycle ---
 
@@ -74,11 +75,13 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async Task LoadData()
         {
+            var version = ++loadVersion;
             isLoading = true;
             try
             {
                 var (start, end) = State.GetDateRange(PageContext ?? "Activity", StartDate, EndDate);
                 var result = await Api.GetActivityProtocolAsync(ActivityId, start, end);
+                if (version != loadVersion) return;
 
                 protocolRows = result ?? new List<ProtocolRow>();
 
@@ -93,8 +96,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 

@@ -65,6 +65,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         List<AbsenceEvent> absences;
         bool isLoading;
+        int loadVersion;
         string errorMessage;
 
         private async void HandleStateChange()
@@ -75,28 +76,31 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         async Task LoadData()
         {
+            var version = ++loadVersion;
             isLoading = true;
             errorMessage = null;
             try
             {
+                List<AbsenceEvent> result;
                 if (string.IsNullOrWhiteSpace(ActivityId))
                 {
                     var (startDate, endDate) = State.GetDateRange("StudentDetail", StartDate, EndDate);
-                    absences = await Api.GetStudentRegisteredAbsenceAsync(
+                    result = await Api.GetStudentRegisteredAbsenceAsync(
                         StudentId, startDate, endDate);
                 }
                 else
                 {
                     var (startDate, endDate) = State.GetDateRange("Activity", StartDate, EndDate);
 
-                    absences = await Api.GetActivityRegisteredAbsenceAsync(
+                    result = await Api.GetActivityRegisteredAbsenceAsync(
                         ActivityId,
                         startDate,
                         endDate,
                         State.OnlyActive
                     );
                 }
-                absences = absences.OrderByDescending(e => e.StartDate).ToList();
+                if (version != loadVersion) return;
+                absences = result.OrderByDescending(e => e.StartDate).ToList();
             }
             catch (Exception e)
             {
@@ -105,8 +109,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                isLoading = false;
-                StateHasChanged();
+                if (version == loadVersion)
+                {
+                    isLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 

@@ -45,6 +45,7 @@ namespace AttendanceStatistics.Web.Components.Panels
         private List<Option> Options = [];
         private int _selectedOption = 0;
         private int _OldselectedOption = 0;
+        private int _loadVersion = 0;
 
         private List<DayAbsenceInfo> TotalAbsencePerDay;
         private List<DayAbsenceInfo> Bestcase = [];
@@ -88,35 +89,39 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async Task LoadData()
         {
+            var version = ++_loadVersion;
             IsLoading = true;
             try
             {
                 var interval = State.GetSelectedIntervalOrDefault("Global");
                 DateTime toDate = interval.ToDate > DateTime.Now.Date ? DateTime.Now.Date : interval.ToDate;
+                var data = TendencyData;
                 if (!string.IsNullOrWhiteSpace(StudentId))
                 {
                     PersistKey = nameof(StudentId);
-                    TendencyData = await Api.GetStudentTendencyAsync(StudentId, interval.FromDate, toDate);
+                    data = await Api.GetStudentTendencyAsync(StudentId, interval.FromDate, toDate);
                 } else if (!string.IsNullOrWhiteSpace(TeacherId))
                 {
                     PersistKey = nameof(TeacherId);
-                    TendencyData = await Api.GetTeacherTendencyAsync(TeacherId, interval.FromDate, toDate, State.OnlyActive);
+                    data = await Api.GetTeacherTendencyAsync(TeacherId, interval.FromDate, toDate, State.OnlyActive);
                 }
                 else if (!string.IsNullOrWhiteSpace(ActivityId))
                 {
                     PersistKey = nameof(ActivityId);
-                    TendencyData = await Api.GetActivityTendencyAsync(ActivityId, interval.FromDate, toDate, State.OnlyActive);
+                    data = await Api.GetActivityTendencyAsync(ActivityId, interval.FromDate, toDate, State.OnlyActive);
                 }
                 else if (!string.IsNullOrWhiteSpace(CourseId))
                 {
                     PersistKey = nameof(CourseId);
-                    TendencyData = await Api.GetCourseTendencyAsync(CourseId, interval.FromDate, toDate, State.OnlyActive);
+                    data = await Api.GetCourseTendencyAsync(CourseId, interval.FromDate, toDate, State.OnlyActive);
                 }
                 else if (School)
                 {
                     PersistKey = nameof(School);
-                    TendencyData = await Api.GetAbsenceDaysSchoolAsync(interval.FromDate, interval.ToDate, State.OnlyActive);
+                    data = await Api.GetAbsenceDaysSchoolAsync(interval.FromDate, interval.ToDate, State.OnlyActive);
                 }
+                if (version != _loadVersion) { return; }
+                TendencyData = data;
 
 
                 if (TendencyData == null || TendencyData.Events == null) { return; }
@@ -153,8 +158,11 @@ namespace AttendanceStatistics.Web.Components.Panels
             }
             finally
             {
-                IsLoading = false;
-                StateHasChanged();
+                if (version == _loadVersion)
+                {
+                    IsLoading = false;
+                    StateHasChanged();
+                }
             }
         }
 

@@ -34,6 +34,7 @@ partial class CoursesPanel : IDisposable
 
  private bool isLoading;
  private List<CourseType>? courses;
+ private int loadVersion;
 
  protected override async Task OnInitializedAsync()
  {
@@ -53,12 +54,16 @@ partial class CoursesPanel : IDisposable
 
  private async Task LoadData()
  {
+  var version = ++loadVersion;
   isLoading = true;
 
   try
   {
    ReportInterval defaultInterval = State.GetSelectedIntervalOrDefault("Global");
-   courses = await Api.GetTeacherCoursesAsync(((UserVariablesCore)UserAccess.UserVariablesObject).UserName, defaultInterval.FromDate, defaultInterval.ToDate, State.OnlyActive);
+   var result = await Api.GetTeacherCoursesAsync(((UserVariablesCore)UserAccess.UserVariablesObject).UserName, defaultInterval.FromDate, defaultInterval.ToDate, State.OnlyActive);
+   if (version != loadVersion)
+    return;
+   courses = result;
   }
   catch (Exception ex)
   {
@@ -66,8 +71,11 @@ partial class CoursesPanel : IDisposable
   }
   finally
   {
-   isLoading = false;
-   StateHasChanged();
+   if (version == loadVersion)
+   {
+    isLoading = false;
+    StateHasChanged();
+   }
   }
  }
 
