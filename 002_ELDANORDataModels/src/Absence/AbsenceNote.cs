@@ -1,21 +1,14 @@
 using System;
-using ELDANOR.Common.Absence;
 
-namespace ELDANOR.Data.Models.Absence.Ambiguous
+namespace ELDANOR.Data.Models.Absence
 {
     public class AbsenceNote
     {
-        public DateTime CreateTime { get; set; } = DateTime.MinValue;
-        public int id { get; set; } = -1;
-        public bool IsVisibleForStudent { get; set; }
-        public NoteType notetype { get; set; }
-        public string note { get; set; } = "";
-        public DateTime notedate { get; set; } = DateTime.MinValue;
-        public string owner { get; set; } = "";
-        public string ownerdomain { get; set; } = "";
-        public string Skemabegivenhed_ID { get; set; } = "";
-        public string SkemaBrikkerAdminServers_ID { get; set; } = "";
-        public int SLI_ID { get; set; }
-        public string userGroup { get; set; } = "";
+        public DateTime NoteCreateTime { get; set; }
+        public string NoteMessage { get; set; }
+        public DateTime NoteDate { get; set; }
+        public int NoteType { get; set; }
+        public string NoteOwner { get; set; }
+        public string NoteOwnerDomain { get; set; }
     }
 }
