@@ -126,25 +126,25 @@ namespace ELDANOR.Common
         {
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(FindURLs, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             System.Text.RegularExpressions.MatchCollection matches = reg.Matches(str);
-            int shift_pos = 0;
+            int shift = 0;
 
-            foreach (System.Text.RegularExpressions.Match mat in matches)
+            foreach (System.Text.RegularExpressions.Match match in matches)
             {
-                string url_string = mat.Value;
+                string url = match.Value;
 
 
-                if (!url_string.StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
-                    !url_string.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
+                    !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 {
-                    url_string = "https://" + url_string;
+                    url = "https://" + url;
                 }
 
-                string new_url_html = "<a href=\"" + url_string + "\" target=\"_blank\">" + mat.Value + "</a>";
+                string linkHtml = "<a href=\"" + url + "\" target=\"_blank\">" + match.Value + "</a>";
 
-                str = str.Remove(shift_pos + mat.Index, mat.Length);
-                str = str.Insert(shift_pos + mat.Index, new_url_html);
+                str = str.Remove(shift + match.Index, match.Length);
+                str = str.Insert(shift + match.Index, linkHtml);
 
-                shift_pos = shift_pos + new_url_html.Length - mat.Length;
+                shift = shift + linkHtml.Length - match.Length;
 
             }
             return str;

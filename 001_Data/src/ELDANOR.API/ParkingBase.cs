@@ -35,9 +35,9 @@ public class ParkingBase
             //"Response status code does not indicate success: 302 (Found)"
             return null;
         }
-        string numCode = message.ToLower().Replace("Response status code does not indicate success:".ToLower(), "");
-        numCode = numCode.Substring(0, numCode.IndexOf('(')).Trim();
-        return (HttpStatusCode)Convert.ToInt32(numCode);
+        string statusCodeText = message.ToLower().Replace("Response status code does not indicate success:".ToLower(), "");
+        statusCodeText = statusCodeText.Substring(0, statusCodeText.IndexOf('(')).Trim();
+        return (HttpStatusCode)Convert.ToInt32(statusCodeText);
     }
 
     // https://apis.cpparkingsystem.com/el/documentation
@@ -83,8 +83,8 @@ public class ParkingBase
             }
 
             User.UserIDFromParkingSystem = result.data.reference_id;
-            Registration regExisting = await Get(ParkingConnectionSetting, User.UserIDFromParkingSystem);
-            User.Plates[0] = regExisting.Plates.First();
+            Registration existing = await Get(ParkingConnectionSetting, User.UserIDFromParkingSystem);
+            User.Plates[0] = existing.Plates.First();
             return User;
         }
 
@@ -140,12 +140,12 @@ public class ParkingBase
 
         public async static Task Delete(ParkingConnectionSettings ParkingConnectionSetting, Registration User)
         {
-            Models.CityParkingUser Delete = new()
+            Models.CityParkingUser deleteRequest = new()
             {
                 reference_id = User.UserIDFromParkingSystem
             };
 
-            string PostData = JsonSerializer.Serialize(Delete);
+            string PostData = JsonSerializer.Serialize(deleteRequest);
             string resultStr = await CallWebService("deactivate_license", ParkingConnectionSetting, PostData);
             Models.CityParkingResponse.Response result;
             try
@@ -1007,8 +1007,8 @@ public class ParkingBase
             request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             string resultStr = await CallWebservice(ParkingConnectionSetting, request);
 
-            Models.COPARK.ResponseMessage respons = JsonSerializer.Deserialize<Models.COPARK.ResponseMessage>(resultStr);
-            if (respons.success == false || respons.updated == false)
+            Models.COPARK.ResponseMessage response = JsonSerializer.Deserialize<Models.COPARK.ResponseMessage>(resultStr);
+            if (response.success == false || response.updated == false)
             {
                 throw new ELDANORException(resultStr, ELDANORExceptionCode.ExternalSystemCallFailed);
             }
@@ -1130,10 +1130,10 @@ public class ParkingBase
                 if (statusCode == HttpStatusCode.BadRequest)
                 {
 
-                    Models.COPARK.ResponseMessage respons = JsonSerializer.Deserialize<Models.COPARK.ResponseMessage>(resultStr);
-                    if (respons.error.ToLower().Contains("Invalid plate_number".ToLower()))
+                    Models.COPARK.ResponseMessage response = JsonSerializer.Deserialize<Models.COPARK.ResponseMessage>(resultStr);
+                    if (response.error.ToLower().Contains("Invalid plate_number".ToLower()))
                     {
-                        throw new ELDANORException(respons.error, ELDANORExceptionCode.LicensePlateNotValid);
+                        throw new ELDANORException(response.error, ELDANORExceptionCode.LicensePlateNotValid);
                     }
                 }
 
