@@ -282,8 +282,7 @@ namespace ELDANOR.Data.Models
         public TimetableItem DeepCopy()
         {
             // Shallow copy
-            TimetableItem timetableItem = (TimetableItem)MemberwiseClone();
-            return timetableItem;
+            return (TimetableItem)MemberwiseClone();
         }
     }
     public class TimetableSettings

@@ -11,9 +11,7 @@ namespace ELDANOR.Common.Absence
             DateTime cutoffDate = CalculateCutoffDateBasedOnMonthDay(cutoffMonthDay);
 
             // Calculate the number of days back from today
-            int daysBack = (DateTime.Now.Date - cutoffDate.Date).Days;
-
-            return daysBack;
+            return (DateTime.Now.Date - cutoffDate.Date).Days;
         }
 
         public static DateTime CalculateCutoffDateBasedOnMonthDay(int cutoffMonthDay)
