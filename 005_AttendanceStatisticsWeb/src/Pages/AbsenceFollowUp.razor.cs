@@ -786,9 +786,9 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
             ActivityTypes = []
         };
 
-        foreach (var at in _selectedActivityTypes)
+        foreach (var activityType in _selectedActivityTypes)
         {
-            search.ActivityTypes.Add(new ActivityTypeSearchItem { value = at });
+            search.ActivityTypes.Add(new ActivityTypeSearchItem { value = activityType });
         }
 
         return search;

@@ -44,7 +44,7 @@ namespace AttendanceStatistics.Web.Components.Panels
         private bool IsLoading { get; set; }
         private List<Option> Options = [];
         private int _selectedOption = 0;
-        private int _OldselectedOption = 0;
+        private int _previousSelectedOption = 0;
         private int _loadVersion = 0;
 
         private List<DayAbsenceInfo> TotalAbsencePerDay;
@@ -80,9 +80,9 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private async void OnOptionChanged(object value)
         {
-            if ((int)value == _OldselectedOption) { return; }
+            if ((int)value == _previousSelectedOption) { return; }
             _selectedOption = (int)value;
-            _OldselectedOption = _selectedOption;
+            _previousSelectedOption = _selectedOption;
             
             StateHasChanged();
         }
@@ -179,32 +179,32 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         public static List<DayAbsenceInfo> EventsToStats(List<AbsenceDay> events, DateTime minDate, DateTime maxDate)
         {
-            List<DayAbsenceInfo> ret = [];
+            List<DayAbsenceInfo> result = [];
 
-            var eventos = events.OrderBy(e => e.Day).ToList();                        
-            if (eventos.Count == 0) { return ret; }
+            var sortedEvents = events.OrderBy(e => e.Day).ToList();                        
+            if (sortedEvents.Count == 0) { return result; }
             int pos = 0;
             var currentDate = minDate;
-            var currentEvent = eventos[pos];
+            var currentEvent = sortedEvents[pos];
             // Adelanta los dias vacios
             while (currentDate < currentEvent.Day && currentDate <= maxDate)
             {
-                ret.Add(new DayAbsenceInfo { Date = currentDate });
+                result.Add(new DayAbsenceInfo { Date = currentDate });
                 currentDate = currentDate.AddDays(1);
             }
 
-            while (currentDate <= maxDate && pos < eventos.Count)
+            while (currentDate <= maxDate && pos < sortedEvents.Count)
             {
-                var evento = eventos[pos];
+                var dayEvent = sortedEvents[pos];
                 // Si es el dia, calcula el evento
-                if (evento.Day.Date == currentDate.Date)
+                if (dayEvent.Day.Date == currentDate.Date)
                 {
-                    var value = evento.Minutes == 0 ? 0 : (evento.AbsenceMinutes / (double)evento.Minutes) * 100.0;
+                    var value = dayEvent.Minutes == 0 ? 0 : (dayEvent.AbsenceMinutes / (double)dayEvent.Minutes) * 100.0;
 
-                    ret.Add(new DayAbsenceInfo
+                    result.Add(new DayAbsenceInfo
                     {
-                        Absence = evento.AbsenceMinutes,
-                        Total = evento.Minutes,
+                        Absence = dayEvent.AbsenceMinutes,
+                        Total = dayEvent.Minutes,
                         Value = value,
                         Date = currentDate
                     });
@@ -213,7 +213,7 @@ namespace AttendanceStatistics.Web.Components.Panels
                 }
                 else
                 {
-                    ret.Add(new DayAbsenceInfo { Date = currentDate });
+                    result.Add(new DayAbsenceInfo { Date = currentDate });
                 }
 
                 currentDate = currentDate.AddDays(1);
@@ -222,16 +222,16 @@ namespace AttendanceStatistics.Web.Components.Panels
             // Añade los dias vacios restantes hasta la fecha final
             while (currentDate <= maxDate)
             {
-                ret.Add(new DayAbsenceInfo { Date = currentDate });
+                result.Add(new DayAbsenceInfo { Date = currentDate });
                 currentDate = currentDate.AddDays(1);
             }
 
-            return ret;
+            return result;
         }
 
         public static List<DayAbsenceInfo> EventsToAverages(List<AbsenceDay> events, PastInfo past, DateTime minDate, DateTime maxDate)
         {
-            List<DayAbsenceInfo> ret = [];
+            List<DayAbsenceInfo> result = [];
 
             double pastMinutes = past?.Minutes ?? 0;
             double pastAbsenceMinutes = past?.AbsenceMinutes ?? 0;
@@ -239,13 +239,13 @@ namespace AttendanceStatistics.Web.Components.Panels
             var currentMinutes = pastMinutes;
             var currentAbsence = pastAbsenceMinutes;
 
-            var eventos = events.OrderBy(e => e.Day).ToList();
+            var sortedEvents = events.OrderBy(e => e.Day).ToList();
             int pos = 0;
             var currentDate = minDate;
-            if (eventos.Count == 0) {
+            if (sortedEvents.Count == 0) {
                 while (currentDate <= maxDate)
                 {
-                    ret.Add(new DayAbsenceInfo()
+                    result.Add(new DayAbsenceInfo()
                     {
                         Absence = currentAbsence,
                         Total = currentMinutes,
@@ -254,14 +254,14 @@ namespace AttendanceStatistics.Web.Components.Panels
                     });
                     currentDate = currentDate.AddDays(1);
                 }
-                return ret;
+                return result;
             }
-            var currentEvent = eventos[pos];           
+            var currentEvent = sortedEvents[pos];           
             // Adelanta los dias vacios
             while (currentDate < currentEvent.Day)
             {
                 if (currentDate > maxDate) { break; }
-                ret.Add(new DayAbsenceInfo
+                result.Add(new DayAbsenceInfo
                 {
                     Absence = currentAbsence,
                     Total = currentMinutes,
@@ -271,18 +271,18 @@ namespace AttendanceStatistics.Web.Components.Panels
                 currentDate = currentDate.AddDays(1);
             }
 
-            while (currentDate <= maxDate && pos < eventos.Count)
+            while (currentDate <= maxDate && pos < sortedEvents.Count)
             {
-                var evento = eventos[pos];
+                var dayEvent = sortedEvents[pos];
                 // Si es el dia, calcula el evento
-                if (evento.Day.Date == currentDate.Date)
+                if (dayEvent.Day.Date == currentDate.Date)
                 {                       
-                    currentMinutes += evento.Minutes;
-                    currentAbsence += evento.AbsenceMinutes;
+                    currentMinutes += dayEvent.Minutes;
+                    currentAbsence += dayEvent.AbsenceMinutes;
                     pos++;
                 }
 
-                ret.Add(new DayAbsenceInfo
+                result.Add(new DayAbsenceInfo
                 {
                     Absence = currentAbsence,
                     Total = currentMinutes,
@@ -296,7 +296,7 @@ namespace AttendanceStatistics.Web.Components.Panels
             // Añade los dias vacios restantes hasta la fecha final
             while (currentDate <= maxDate)
             {
-                ret.Add(new DayAbsenceInfo
+                result.Add(new DayAbsenceInfo
                 {
                     Absence = currentAbsence,
                     Total = currentMinutes,
@@ -306,7 +306,7 @@ namespace AttendanceStatistics.Web.Components.Panels
                 currentDate = currentDate.AddDays(1);
             }
 
-            return ret;
+            return result;
         }
     }
 }

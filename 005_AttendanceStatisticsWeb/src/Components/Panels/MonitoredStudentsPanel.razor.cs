@@ -20,7 +20,7 @@ public class MonitoredStudentsPanel : ComponentBase, IDisposable
     [Parameter] public bool Pageable { get; set; } = false;
 
     private int _selectedOption = 0;
-    private int _OldselectedOption = 0;
+    private int _previousSelectedOption = 0;
 
     private List<Option> Options { get; set; } = new();
     private List<AbsenceData> monitoredStudents { get; set; } = new();
@@ -146,11 +146,11 @@ public class MonitoredStudentsPanel : ComponentBase, IDisposable
 
     private async void OnOptionChanged(object value)
     {
-        if ((int)value == _OldselectedOption)
+        if ((int)value == _previousSelectedOption)
             return;
 
         _selectedOption = (int)value;
-        _OldselectedOption = _selectedOption;
+        _previousSelectedOption = _selectedOption;
         StateHasChanged();
     }
 }

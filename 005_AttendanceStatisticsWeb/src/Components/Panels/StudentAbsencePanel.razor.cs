@@ -97,13 +97,13 @@ namespace AttendanceStatistics.Web.Components.Panels
                 var legal = absenceRecord.Legal;
                 var total = absenceRecord.TotalMinutes;
 
-                var absyTotal = illegal + late + legal;
+                var absenceTotal = illegal + late + legal;
 
-                totalAbsenceMinutes = absyTotal;
+                totalAbsenceMinutes = absenceTotal;
 
                 if (total > 0)
                 {
-                    absencePercent = ((double)absyTotal / total) * 100;
+                    absencePercent = ((double)absenceTotal / total) * 100;
                     legalAbsence = ((double)legal / total) * 100;
                     illegalAbsence = ((double)illegal / total) * 100;
                 }
@@ -114,7 +114,7 @@ namespace AttendanceStatistics.Web.Components.Panels
                     illegalAbsence = 0;
                 }
 
-                daysAbsent = absyTotal / MinutesPerSchoolDay;
+                daysAbsent = absenceTotal / MinutesPerSchoolDay;
                 lateCount = late / MinutesPerLateIncident;
             }
             catch (Exception ex)

@@ -116,14 +116,14 @@ public class ContactTeacherAbsenceReport : ComponentBase
             __builder2.AddAttribute(75, "b-xenntjk0sj");
             if (students != null)
             {
-                int c = 1;
+                int rowNumber = 1;
                 foreach (AbsenceData e in students.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.name))
                 {
                     __builder2.OpenElement(76, "tr");
                     __builder2.AddAttribute(77, "b-xenntjk0sj");
                     __builder2.OpenElement(78, "td");
                     __builder2.AddAttribute(79, "b-xenntjk0sj");
-                    __builder2.AddContent(80, c);
+                    __builder2.AddContent(80, rowNumber);
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(81, "\n                            ");
                     __builder2.OpenElement(82, "td");
@@ -177,7 +177,7 @@ public class ContactTeacherAbsenceReport : ComponentBase
                     __builder2.CloseElement();
                     __builder2.CloseElement();
                     __builder2.CloseElement();
-                    c++;
+                    rowNumber++;
                 }
             }
             __builder2.CloseElement();
@@ -235,13 +235,13 @@ public class ContactTeacherAbsenceReport : ComponentBase
                 __builder2.OpenElement(149, "td");
                 __builder2.AddAttribute(150, "class", "text-end");
                 __builder2.AddAttribute(151, "b-xenntjk0sj");
-                int g = students.Sum(s => s.TotalMinutes);
-                int i = students.Sum(s => s.Illegal + s.Late + s.Legal);
-                decimal k = g > 0 ? ((decimal)i / (decimal)g) * 100m : 0;
+                int totalMinutes = students.Sum(s => s.TotalMinutes);
+                int absenceMinutes = students.Sum(s => s.Illegal + s.Late + s.Legal);
+                decimal absencePercent = totalMinutes > 0 ? ((decimal)absenceMinutes / (decimal)totalMinutes) * 100m : 0;
                 __builder2.OpenElement(152, "span");
-                __builder2.AddAttribute(153, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(k));
+                __builder2.AddAttribute(153, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(absencePercent));
                 __builder2.AddAttribute(154, "b-xenntjk0sj");
-                __builder2.AddContent(155, k.ToString("0.##"));
+                __builder2.AddContent(155, absencePercent.ToString("0.##"));
                 __builder2.AddMarkupContent(156, "%\n                            ");
                 __builder2.CloseElement();
                 __builder2.CloseElement();

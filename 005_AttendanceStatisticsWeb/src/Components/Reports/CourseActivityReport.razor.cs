@@ -18,7 +18,7 @@ public class CourseActivityReport : ComponentBase
         __builder.AddAttribute(2, "ChildContent", (RenderFragment)(__builder2 => {
             if (courses != null)
             {
-                foreach (ActivityModel c in courses.activities)
+                foreach (ActivityModel activity in courses.activities)
                 {
                     __builder2.OpenElement(3, "div");
                     __builder2.AddAttribute(4, "class", "report-section");
@@ -36,7 +36,7 @@ public class CourseActivityReport : ComponentBase
                     __builder2.AddAttribute(15, "b-3brmc72ras");
                     __builder2.AddContent(16, Localizer["Activity", null]);
                     __builder2.AddContent(17, ": ");
-                    __builder2.AddContent(18, c.activity);
+                    __builder2.AddContent(18, activity.activity);
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(19, "\n\n                    ");
                     __builder2.OpenElement(20, "table");
@@ -74,37 +74,37 @@ public class CourseActivityReport : ComponentBase
                     __builder2.AddMarkupContent(46, "\n                        ");
                     __builder2.OpenElement(47, "tbody");
                     __builder2.AddAttribute(48, "b-3brmc72ras");
-                    int d, e;
-                    decimal f;
-                    foreach (CourseActivityTable i in c.courseActivityTable.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.StudentName))
+                    int availableMinutes, absenceMinutes;
+                    decimal absencePercent;
+                    foreach (CourseActivityTable row in activity.courseActivityTable.OrderByDescending(x => x.AbsencePercent).ThenBy(x => x.StudentName))
                     {
                         __builder2.OpenElement(49, "tr");
                         __builder2.AddAttribute(50, "b-3brmc72ras");
                         __builder2.OpenElement(51, "td");
                         __builder2.AddAttribute(52, "class", "text-end");
                         __builder2.AddAttribute(53, "b-3brmc72ras");
-                        __builder2.AddContent(54, i.StudentName);
+                        __builder2.AddContent(54, row.StudentName);
                         __builder2.CloseElement();
                         __builder2.AddMarkupContent(55, "\n                                    ");
                         __builder2.OpenElement(56, "td");
                         __builder2.AddAttribute(57, "class", "text-end");
                         __builder2.AddAttribute(58, "b-3brmc72ras");
-                        __builder2.AddContent(59, State.FormatAbsenceValue(i.AvailableMinutes));
+                        __builder2.AddContent(59, State.FormatAbsenceValue(row.AvailableMinutes));
                         __builder2.CloseElement();
                         __builder2.AddMarkupContent(60, "\n                                    ");
                         __builder2.OpenElement(61, "td");
                         __builder2.AddAttribute(62, "class", "text-end");
                         __builder2.AddAttribute(63, "b-3brmc72ras");
-                        __builder2.AddContent(64, State.FormatAbsenceValue(i.AbsenceMinutes));
+                        __builder2.AddContent(64, State.FormatAbsenceValue(row.AbsenceMinutes));
                         __builder2.CloseElement();
                         __builder2.AddMarkupContent(65, "\n                                    ");
                         __builder2.OpenElement(66, "td");
                         __builder2.AddAttribute(67, "class", "text-end");
                         __builder2.AddAttribute(68, "b-3brmc72ras");
                         __builder2.OpenElement(69, "span");
-                        __builder2.AddAttribute(70, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass((decimal)i.AbsencePercent));
+                        __builder2.AddAttribute(70, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass((decimal)row.AbsencePercent));
                         __builder2.AddAttribute(71, "b-3brmc72ras");
-                        __builder2.AddContent(72, i.AbsencePercent.ToString("0.##"));
+                        __builder2.AddContent(72, row.AbsencePercent.ToString("0.##"));
                         __builder2.AddMarkupContent(73, "%\n                                        ");
                         __builder2.CloseElement();
                         __builder2.CloseElement();
@@ -120,7 +120,7 @@ public class CourseActivityReport : ComponentBase
                     __builder2.AddAttribute(80, "b-3brmc72ras");
                     __builder2.AddContent(81, Localizer["Total", null]);
                     __builder2.AddContent(82, " (");
-                    __builder2.AddContent(83, c.courseActivityTable.Count);
+                    __builder2.AddContent(83, activity.courseActivityTable.Count);
                     __builder2.AddContent(84, " ");
                     __builder2.AddContent(85, Localizer["Students", null]);
                     __builder2.AddContent(86, ")");
@@ -129,25 +129,25 @@ public class CourseActivityReport : ComponentBase
                     __builder2.OpenElement(88, "td");
                     __builder2.AddAttribute(89, "class", "text-end");
                     __builder2.AddAttribute(90, "b-3brmc72ras");
-                    __builder2.AddContent(91, State.FormatAbsenceValue(c.courseActivityTable.Sum(s => s.AvailableMinutes)));
+                    __builder2.AddContent(91, State.FormatAbsenceValue(activity.courseActivityTable.Sum(s => s.AvailableMinutes)));
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(92, "\n                                ");
                     __builder2.OpenElement(93, "td");
                     __builder2.AddAttribute(94, "class", "text-end");
                     __builder2.AddAttribute(95, "b-3brmc72ras");
-                    __builder2.AddContent(96, State.FormatAbsenceValue(c.courseActivityTable.Sum(s => s.AbsenceMinutes)));
+                    __builder2.AddContent(96, State.FormatAbsenceValue(activity.courseActivityTable.Sum(s => s.AbsenceMinutes)));
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(97, "\n                                ");
                     __builder2.OpenElement(98, "td");
                     __builder2.AddAttribute(99, "class", "text-end");
                     __builder2.AddAttribute(100, "b-3brmc72ras");
-                    d = c.courseActivityTable.Sum(s => s.AvailableMinutes);
-                    e = c.courseActivityTable.Sum(s => s.AbsenceMinutes);
-                    f = d > 0 ? ((decimal)e / (decimal)d) * 100m : 0;
+                    availableMinutes = activity.courseActivityTable.Sum(s => s.AvailableMinutes);
+                    absenceMinutes = activity.courseActivityTable.Sum(s => s.AbsenceMinutes);
+                    absencePercent = availableMinutes > 0 ? ((decimal)absenceMinutes / (decimal)availableMinutes) * 100m : 0;
                     __builder2.OpenElement(101, "span");
-                    __builder2.AddAttribute(102, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(f));
+                    __builder2.AddAttribute(102, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(absencePercent));
                     __builder2.AddAttribute(103, "b-3brmc72ras");
-                    __builder2.AddContent(104, f.ToString("0.##"));
+                    __builder2.AddContent(104, absencePercent.ToString("0.##"));
                     __builder2.AddMarkupContent(105, "%\n                                    ");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
