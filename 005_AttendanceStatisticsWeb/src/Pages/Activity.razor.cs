@@ -280,10 +280,10 @@ namespace AttendanceStatistics.Web.Pages
                         axis.AddComponentParameter(125, "Width", (double?)1);
                         axis.CloseComponent();
                         axis.OpenComponent<ChartCategoryAxisMinorGridLines>(126);
-                        axis.AddComponentParameter(127, "Visible", (bool?)false);
+                        axis.AddComponentParameter(127, "Visible", false);
                         axis.CloseComponent();
                         axis.OpenComponent<ChartCategoryAxisMajorTicks>(128);
-                        axis.AddComponentParameter(129, "Visible", (bool?)false);
+                        axis.AddComponentParameter(129, "Visible", false);
                         axis.CloseComponent();
                     }));
                     axes.CloseComponent();
@@ -305,10 +305,10 @@ namespace AttendanceStatistics.Web.Pages
                         axis.AddComponentParameter(139, "Width", (double?)1);
                         axis.CloseComponent();
                         axis.OpenComponent<ChartValueAxisMinorGridLines>(140);
-                        axis.AddComponentParameter(141, "Visible", (bool?)false);
+                        axis.AddComponentParameter(141, "Visible", false);
                         axis.CloseComponent();
                         axis.OpenComponent<ChartValueAxisMajorTicks>(142);
-                        axis.AddComponentParameter(143, "Visible", (bool?)false);
+                        axis.AddComponentParameter(143, "Visible", false);
                         axis.CloseComponent();
                     }));
                     axes.CloseComponent();
@@ -316,7 +316,7 @@ namespace AttendanceStatistics.Web.Pages
                 chart.CloseComponent();
 
                 chart.OpenComponent<ChartLegend>(144);
-                chart.AddComponentParameter(145, "Visible", (bool?)true);
+                chart.AddComponentParameter(145, "Visible", true);
                 chart.AddComponentParameter(146, "Position", (ChartLegendPosition?)ChartLegendPosition.Bottom);
                 chart.CloseComponent();
             }));
@@ -328,7 +328,7 @@ namespace AttendanceStatistics.Web.Pages
             builder.OpenComponent<ChartSeries>(150);
             builder.AddComponentParameter(151, "Type", (ChartSeriesType?)ChartSeriesType.Column);
             builder.AddComponentParameter(152, "Name", name);
-            builder.AddComponentParameter(153, "Visible", (bool?)GetSeriesVisibility(index));
+            builder.AddComponentParameter(153, "Visible", GetSeriesVisibility(index));
             builder.AddComponentParameter(154, "Data", (IEnumerable<object>)barChartData.Items);
             builder.AddComponentParameter(155, "Field", field);
             builder.AddComponentParameter(156, "CategoryField", "WeekNumber");
@@ -336,7 +336,7 @@ namespace AttendanceStatistics.Web.Pages
             builder.AddAttribute(158, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<ChartSeriesTooltip>(159);
-                content.AddComponentParameter(160, "Visible", (bool?)true);
+                content.AddComponentParameter(160, "Visible", true);
                 content.AddAttribute(161, "Template", (RenderFragment<ChartSeriesTooltipTemplateContext>)(context => tooltip =>
                 {
                     if (context.DataItem is BarChartItem item)

@@ -20,10 +20,10 @@ namespace AttendanceStatistics.Web.Components.Dialogs
             if (IsVisible)
             {
                 __builder.OpenComponent<global::Telerik.Blazor.Components.TelerikWindow>(0);
-                __builder.AddComponentParameter(1, "Class", (object)("beaware-note-window"));
-                __builder.AddComponentParameter(2, "Width", (object)("600px"));
-                __builder.AddComponentParameter(3, "Height", (object)("auto"));
-                __builder.AddComponentParameter(4, "Visible", (object)(IsVisible));
+                __builder.AddComponentParameter(1, "Class", "beaware-note-window");
+                __builder.AddComponentParameter(2, "Width", "600px");
+                __builder.AddComponentParameter(3, "Height", "auto");
+                __builder.AddComponentParameter(4, "Visible", IsVisible);
                 __builder.AddAttribute(5, "WindowTitle", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
                     __builder2.AddMarkupContent(6, "<span class=\"bi bi-chat-square-text\" b-03fx8ydqwv></span>\n            ");
                     __builder2.AddContent(7, Localizer["BeAwareNote"]);
@@ -58,14 +58,14 @@ namespace AttendanceStatistics.Web.Components.Dialogs
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(31, "\n                    ");
                     __builder2.OpenComponent<global::Telerik.Blazor.Components.TelerikTextArea>(32);
-                    __builder2.AddComponentParameter(33, "Id", (object)("note-text"));
-                    __builder2.AddComponentParameter(34, "Rows", (object)(new int?(8)));
-                    __builder2.AddComponentParameter(35, "Placeholder", (object)((string)Localizer["EnterBeAwareNoteText"]));
-                    __builder2.AddComponentParameter(36, "MaxLength", (object)(new int?(4000)));
-                    __builder2.AddComponentParameter(37, "Enabled", (object)(!isSaving));
-                    __builder2.AddComponentParameter(38, "Value", (object)(noteText));
-                    __builder2.AddComponentParameter(39, "ValueChanged", (object)(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => noteText = __value, noteText))));
-                    __builder2.AddComponentParameter(40, "ValueExpression", (object)((global::System.Linq.Expressions.Expression<global::System.Func<string>>)(() => noteText)));
+                    __builder2.AddComponentParameter(33, "Id", "note-text");
+                    __builder2.AddComponentParameter(34, "Rows", new int?(8));
+                    __builder2.AddComponentParameter(35, "Placeholder", (string)Localizer["EnterBeAwareNoteText"]);
+                    __builder2.AddComponentParameter(36, "MaxLength", new int?(4000));
+                    __builder2.AddComponentParameter(37, "Enabled", !isSaving);
+                    __builder2.AddComponentParameter(38, "Value", noteText);
+                    __builder2.AddComponentParameter(39, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => noteText = __value, noteText)));
+                    __builder2.AddComponentParameter(40, "ValueExpression", (global::System.Linq.Expressions.Expression<global::System.Func<string>>)(() => noteText));
                     __builder2.CloseComponent();
                     __builder2.AddMarkupContent(41, "\n                    ");
                     __builder2.OpenElement(42, "small");
@@ -112,9 +112,9 @@ namespace AttendanceStatistics.Web.Components.Dialogs
                         __builder2.AddAttribute(69, "aria-label", Localizer["Loading"]);
                         __builder2.AddAttribute(70, "b-03fx8ydqwv");
                         __builder2.OpenComponent<global::Telerik.Blazor.Components.TelerikLoader>(71);
-                        __builder2.AddComponentParameter(72, "Size", (object)("md"));
-                        __builder2.AddComponentParameter(73, "Type", (object)(global::Telerik.Blazor.Components.LoaderType.ConvergingSpinner));
-                        __builder2.AddComponentParameter(74, "ThemeColor", (object)("primary"));
+                        __builder2.AddComponentParameter(72, "Size", "md");
+                        __builder2.AddComponentParameter(73, "Type", global::Telerik.Blazor.Components.LoaderType.ConvergingSpinner);
+                        __builder2.AddComponentParameter(74, "ThemeColor", "primary");
                         __builder2.CloseComponent();
                         __builder2.AddMarkupContent(75, "\n                        ");
                         __builder2.OpenElement(76, "p");
@@ -128,9 +128,9 @@ namespace AttendanceStatistics.Web.Components.Dialogs
                     __builder2.AddAttribute(81, "class", "form-group");
                     __builder2.AddAttribute(82, "b-03fx8ydqwv");
                     __builder2.OpenComponent<global::Telerik.Blazor.Components.TelerikButton>(83);
-                    __builder2.AddComponentParameter(84, "OnClick", (object)(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SaveNote)));
-                    __builder2.AddComponentParameter(85, "ThemeColor", (object)("primary"));
-                    __builder2.AddComponentParameter(86, "Enabled", (object)(!isSaving));
+                    __builder2.AddComponentParameter(84, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SaveNote));
+                    __builder2.AddComponentParameter(85, "ThemeColor", "primary");
+                    __builder2.AddComponentParameter(86, "Enabled", !isSaving);
                     __builder2.AddAttribute(87, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                         __builder3.AddContent(88, string.IsNullOrWhiteSpace(noteText) ? Localizer["Delete"] : Localizer["Save"]);
                     }
@@ -142,8 +142,8 @@ namespace AttendanceStatistics.Web.Components.Dialogs
                 ));
                 __builder.AddAttribute(89, "WindowActions", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
                     __builder2.OpenComponent<global::Telerik.Blazor.Components.WindowAction>(90);
-                    __builder2.AddComponentParameter(91, "Name", (object)("Close"));
-                    __builder2.AddComponentParameter(92, "OnClick", (object)(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CloseDialog)));
+                    __builder2.AddComponentParameter(91, "Name", "Close");
+                    __builder2.AddComponentParameter(92, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CloseDialog));
                     __builder2.CloseComponent();
                 }
                 ));

@@ -153,7 +153,7 @@ namespace AttendanceStatistics.Web.Components.Popups
                 content.CloseElement();
                 content.OpenComponent<TelerikTextBox>(41);
                 content.AddAttribute(42, "Placeholder", (string)Localizer["EnterEmailSubject"]);
-                content.AddAttribute(43, "MaxLength", (int?)EmailSubjectMaxLength);
+                content.AddAttribute(43, "MaxLength", EmailSubjectMaxLength);
                 content.AddAttribute(44, "Width", "100%");
                 content.AddAttribute(45, "Value", _emailSubject);
                 content.AddAttribute(46, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _emailSubject = value));
@@ -172,7 +172,7 @@ namespace AttendanceStatistics.Web.Components.Popups
             content.OpenComponent<TelerikTextArea>(53);
             content.AddAttribute(54, "Value", _messageText);
             content.AddAttribute(55, "ValueChanged", EventCallback.Factory.Create<string>(this, val => OnMessageTextChanged(val)));
-            content.AddAttribute(56, "Rows", (int?)6);
+            content.AddAttribute(56, "Rows", 6);
             content.AddAttribute(57, "Placeholder", (string)Localizer["EnterMessageText"]);
             content.AddAttribute(58, "Class", "full-width");
             content.CloseComponent();

@@ -237,7 +237,7 @@ public class ContactTeacherAbsenceReport : ComponentBase
                 __builder2.AddAttribute(151, "b-xenntjk0sj");
                 int totalMinutes = students.Sum(s => s.TotalMinutes);
                 int absenceMinutes = students.Sum(s => s.Illegal + s.Late + s.Legal);
-                decimal absencePercent = totalMinutes > 0 ? ((decimal)absenceMinutes / (decimal)totalMinutes) * 100m : 0;
+                decimal absencePercent = totalMinutes > 0 ? ((decimal)absenceMinutes / totalMinutes) * 100m : 0;
                 __builder2.OpenElement(152, "span");
                 __builder2.AddAttribute(153, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(absencePercent));
                 __builder2.AddAttribute(154, "b-xenntjk0sj");

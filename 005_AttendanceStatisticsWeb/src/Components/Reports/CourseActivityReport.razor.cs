@@ -143,7 +143,7 @@ public class CourseActivityReport : ComponentBase
                     __builder2.AddAttribute(100, "b-3brmc72ras");
                     availableMinutes = activity.courseActivityTable.Sum(s => s.AvailableMinutes);
                     absenceMinutes = activity.courseActivityTable.Sum(s => s.AbsenceMinutes);
-                    absencePercent = availableMinutes > 0 ? ((decimal)absenceMinutes / (decimal)availableMinutes) * 100m : 0;
+                    absencePercent = availableMinutes > 0 ? ((decimal)absenceMinutes / availableMinutes) * 100m : 0;
                     __builder2.OpenElement(101, "span");
                     __builder2.AddAttribute(102, "class", AttendanceStatistics.Web.Extensions.AbsenceClassification.GetBadgeClass(absencePercent));
                     __builder2.AddAttribute(103, "b-3brmc72ras");

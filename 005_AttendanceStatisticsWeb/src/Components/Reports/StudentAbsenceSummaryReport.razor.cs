@@ -96,7 +96,7 @@ namespace AttendanceStatistics.Web.Components.Reports
             builder.CloseElement();
             builder.AddMarkupContent(50, "\n        ");
 
-            double absencePercent = totalMinutes > 0 ? (double)absenceMinutes / (double)totalMinutes * 100d : 0d;
+            double absencePercent = totalMinutes > 0 ? (double)absenceMinutes / totalMinutes * 100d : 0d;
 
             OpenPrintLine(builder, 51);
             builder.AddContent(54, Localizer["AbsencePercentageTooltip"]);

@@ -158,7 +158,7 @@ namespace AttendanceStatistics.Web.Components.Shared
                 columns.AddComponentParameter(48, "Field", "TotalMinutes");
                 columns.AddComponentParameter(49, "Title", Localizer[State.GetAbsenceUnitLabel()]);
                 columns.AddComponentParameter(50, "Width", "110px");
-                columns.AddComponentParameter(51, "Visible", (bool?)ShowCalculationColumns);
+                columns.AddComponentParameter(51, "Visible", ShowCalculationColumns);
                 columns.AddComponentParameter(52, "TextAlign", (ColumnTextAlign?)ColumnTextAlign.Right);
                 columns.AddAttribute(53, "Template", (RenderFragment<object>)(context => cell =>
                 {
@@ -171,7 +171,7 @@ namespace AttendanceStatistics.Web.Components.Shared
                 {
                     columns.OpenComponent<GridColumn>(55);
                     columns.AddComponentParameter(56, "Field", "Present");
-                    columns.AddComponentParameter(57, "Visible", (bool?)ShowCalculationColumns);
+                    columns.AddComponentParameter(57, "Visible", ShowCalculationColumns);
                     columns.AddComponentParameter(58, "Title", State.SiteSettings.languageSettings.PresentLabel ?? "");
                     columns.AddAttribute(59, "Template", (RenderFragment<object>)(context => cell =>
                     {
@@ -185,7 +185,7 @@ namespace AttendanceStatistics.Web.Components.Shared
                 {
                     columns.OpenComponent<GridColumn>(61);
                     columns.AddComponentParameter(62, "Field", "Late");
-                    columns.AddComponentParameter(63, "Visible", (bool?)ShowCalculationColumns);
+                    columns.AddComponentParameter(63, "Visible", ShowCalculationColumns);
                     columns.AddComponentParameter(64, "Title", State.SiteSettings.languageSettings.LateLabel ?? "");
                     columns.AddAttribute(65, "Template", (RenderFragment<object>)(context => cell =>
                     {
@@ -199,7 +199,7 @@ namespace AttendanceStatistics.Web.Components.Shared
                 {
                     columns.OpenComponent<GridColumn>(67);
                     columns.AddComponentParameter(68, "Field", "Legal");
-                    columns.AddComponentParameter(69, "Visible", (bool?)ShowCalculationColumns);
+                    columns.AddComponentParameter(69, "Visible", ShowCalculationColumns);
                     columns.AddComponentParameter(70, "Title", State.SiteSettings.languageSettings.LegalLabel ?? "");
                     columns.AddAttribute(71, "Template", (RenderFragment<object>)(context => cell =>
                     {
@@ -213,7 +213,7 @@ namespace AttendanceStatistics.Web.Components.Shared
                 {
                     columns.OpenComponent<GridColumn>(73);
                     columns.AddComponentParameter(74, "Field", "Illegal");
-                    columns.AddComponentParameter(75, "Visible", (bool?)ShowCalculationColumns);
+                    columns.AddComponentParameter(75, "Visible", ShowCalculationColumns);
                     columns.AddComponentParameter(76, "Title", State.SiteSettings.languageSettings.IllegalLabel ?? "");
                     columns.AddAttribute(77, "Template", (RenderFragment<object>)(context => cell =>
                     {
