@@ -20,14 +20,11 @@ namespace AttendanceStatistics.Web.Helpers
         
         private Task<string> RenderComponent<T>(ParameterView parameters) where T : IComponent
         {
-            var result = _htmlRenderer.Dispatcher.InvokeAsync(async () => 
+            return _htmlRenderer.Dispatcher.InvokeAsync(async () => 
             {
                 var render =  await _htmlRenderer.RenderComponentAsync<T>(parameters);
                 return render.ToHtmlString();
             });
-            
-            
-            return result;
         }
     }
 }

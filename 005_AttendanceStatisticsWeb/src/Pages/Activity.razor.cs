@@ -616,8 +616,7 @@ namespace AttendanceStatistics.Web.Pages
 
                 _ = LoadInBackground(async () =>
                 {
-                    var hm = await Api.GetHeatMapDataAsync(decodedActivityId, ObjectTypes.Activity, interval.FromDate, interval.ToDate, true);
-                    heatMapData = hm;
+                    heatMapData = await Api.GetHeatMapDataAsync(decodedActivityId, ObjectTypes.Activity, interval.FromDate, interval.ToDate, true);
                     RebuildHeatMapProjections();
                     isLoadingHeatMap = false;
                     StateHasChanged();
@@ -716,8 +715,7 @@ namespace AttendanceStatistics.Web.Pages
 
         bool GetSeriesVisibility(int idx)
         {
-            bool result = !NotVisibleSeriesIndexes.Contains(idx);
-            return result;
+            return !NotVisibleSeriesIndexes.Contains(idx);
         }
     }
 }

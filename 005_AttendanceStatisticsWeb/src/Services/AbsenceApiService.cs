@@ -909,8 +909,7 @@ namespace AttendanceStatistics.Web.Services
                 { "SLI_ID", SLI_ID.ToString() }
             };
 
-            var result = await GetAsync<bool>(HOST_URL_COMMON + "IsStudentMonitored", parameters, cacheExpiration: TimeSpan.FromMinutes(5));
-            return result;
+            return await GetAsync<bool>(HOST_URL_COMMON + "IsStudentMonitored", parameters, cacheExpiration: TimeSpan.FromMinutes(5));
         }
 
         public async Task<AbsenceDaysResult> GetTeacherTendencyAsync(string searchObject, DateTime startDate, DateTime endDate, bool onlyActive)

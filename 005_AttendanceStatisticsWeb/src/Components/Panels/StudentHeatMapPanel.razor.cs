@@ -228,8 +228,7 @@ namespace AttendanceStatistics.Web.Components.Panels
 
         private string GetDayLabel(int day)
         {
-            var dayNames = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetShortestDayName((DayOfWeek)day);
-            return dayNames;
+            return System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetShortestDayName((DayOfWeek)day);
         }
 
         private HeatMapRow? GetCellData(int day, string timeSlot)

@@ -106,8 +106,7 @@ public partial class Panel
             if (storedValue is System.Text.Json.JsonElement element &&
                 (element.ValueKind == System.Text.Json.JsonValueKind.True || element.ValueKind == System.Text.Json.JsonValueKind.False))
             {
-                var restoredValue = element.GetBoolean();
-                IsCollapsed = restoredValue;
+                IsCollapsed = element.GetBoolean();
                 await IsCollapsedChanged.InvokeAsync(IsCollapsed);
             }
         }
