@@ -405,7 +405,7 @@ public class AbsenceFollowUp : ComponentBase, IDisposable
     private static RenderFragment RenderAbsenceBadge(object context) => cell =>
     {
         var percent = (context as FollowupData)?.AbsencePercent ?? 0f;
-        var level = percent >= 20f ? "critical" : percent >= 15f ? "high" : percent >= 10f ? "medium" : "low";
+        var level = percent >= (float)AbsenceClassification.CriticalThreshold ? "critical" : percent >= (float)AbsenceClassification.HighThreshold ? "high" : percent >= (float)AbsenceClassification.MediumThreshold ? "medium" : "low";
         cell.OpenElement(229, "span");
         cell.AddAttribute(230, "class", "absence-badge " + level);
         cell.AddAttribute(231, CssScope);

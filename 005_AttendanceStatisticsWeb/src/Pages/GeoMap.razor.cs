@@ -151,8 +151,8 @@ public class GeoMap : ComponentBase, IDisposable
                 {
                     var data = context as UserLocation;
                     var percentage = data?.AbsencePercentage ?? 0;
-                    var colorClass = percentage > 15 ? "high-absence" :
-                                percentage > 10 ? "medium-absence" : "";
+                    var colorClass = percentage > (double)AttendanceStatistics.Web.Extensions.AbsenceClassification.HighThreshold ? "high-absence" :
+                                percentage > (double)AttendanceStatistics.Web.Extensions.AbsenceClassification.MediumThreshold ? "medium-absence" : "";
                     cell.OpenElement(101, "span");
                     cell.AddAttribute(102, "class", "absence-percentage " + colorClass);
                     cell.AddContent(104, percentage.ToString("0.##"));
