@@ -26,10 +26,10 @@ public static class Lending
 
         var ds = SqlHandler.FillDataSet(command);
 
-        List<LendingItem> mogelue = new List<LendingItem>();
+        List<LendingItem> lendingItems = new List<LendingItem>();
         foreach (DataRow Row in ds.Tables[0].Rows)
         {
-            mogelue.Add(new LendingItem()
+            lendingItems.Add(new LendingItem()
             {
                 Author = Row["Author"].ToString(),
                 Edition = Row["Edition"].ToString(),
@@ -42,6 +42,6 @@ public static class Lending
             });
         }
 
-        return mogelue;
+        return lendingItems;
     }
 }

@@ -39,154 +39,154 @@ namespace ELDANOR.Data.Controllers
                 Value = username,
                 SqlDbType = SqlDbType.NVarChar
             });
-            foreach (DataRow drh in SqlHandler.FillDataSet(localSqlCommand).Tables[0].Rows)
+            foreach (DataRow row in SqlHandler.FillDataSet(localSqlCommand).Tables[0].Rows)
             {
                 // fyll i
-                if (!string.IsNullOrEmpty(drh["MobilePhone"].ToString()) && userInfoObject.MobilePhone == null)
+                if (!string.IsNullOrEmpty(row["MobilePhone"].ToString()) && userInfoObject.MobilePhone == null)
                 {
-                    userInfoObject.MobilePhone = drh["MobilePhone"].ToString();
+                    userInfoObject.MobilePhone = row["MobilePhone"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["PrivateMobilePhone"].ToString()) &&
+                if (!string.IsNullOrEmpty(row["PrivateMobilePhone"].ToString()) &&
                     userInfoObject.PrivateMobilePhone == null)
                 {
-                    userInfoObject.PrivateMobilePhone = drh["PrivateMobilePhone"].ToString();
+                    userInfoObject.PrivateMobilePhone = row["PrivateMobilePhone"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["PhoneNumber"].ToString()) && userInfoObject.PhoneNumber == null)
+                if (!string.IsNullOrEmpty(row["PhoneNumber"].ToString()) && userInfoObject.PhoneNumber == null)
                 {
-                    userInfoObject.PhoneNumber = drh["PhoneNumber"].ToString();
+                    userInfoObject.PhoneNumber = row["PhoneNumber"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["WorkPhoneNumber"].ToString()) && userInfoObject.WorkPhoneNumber == null)
+                if (!string.IsNullOrEmpty(row["WorkPhoneNumber"].ToString()) && userInfoObject.WorkPhoneNumber == null)
                 {
-                    userInfoObject.WorkPhoneNumber = drh["WorkPhoneNumber"].ToString();
+                    userInfoObject.WorkPhoneNumber = row["WorkPhoneNumber"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["WorkMobilePhone"].ToString()) && userInfoObject.WorkMobilePhone == null)
+                if (!string.IsNullOrEmpty(row["WorkMobilePhone"].ToString()) && userInfoObject.WorkMobilePhone == null)
                 {
-                    userInfoObject.WorkMobilePhone = drh["WorkMobilePhone"].ToString();
+                    userInfoObject.WorkMobilePhone = row["WorkMobilePhone"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["PrivateMail"].ToString()) && userInfoObject.PrivateMail == null)
+                if (!string.IsNullOrEmpty(row["PrivateMail"].ToString()) && userInfoObject.PrivateMail == null)
                 {
-                    userInfoObject.PrivateMail = drh["PrivateMail"].ToString();
+                    userInfoObject.PrivateMail = row["PrivateMail"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["WorkMail"].ToString()) && userInfoObject.WorkMail == null)
+                if (!string.IsNullOrEmpty(row["WorkMail"].ToString()) && userInfoObject.WorkMail == null)
                 {
-                    userInfoObject.WorkMail = drh["WorkMail"].ToString();
+                    userInfoObject.WorkMail = row["WorkMail"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["OtherInfo"].ToString()) && userInfoObject.OtherInfo == null)
+                if (!string.IsNullOrEmpty(row["OtherInfo"].ToString()) && userInfoObject.OtherInfo == null)
                 {
-                    userInfoObject.OtherInfo = drh["OtherInfo"].ToString();
+                    userInfoObject.OtherInfo = row["OtherInfo"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["FirstName"].ToString()) && userInfoObject.FirstName == "")
+                if (!string.IsNullOrEmpty(row["FirstName"].ToString()) && userInfoObject.FirstName == "")
                 {
-                    userInfoObject.FirstName = drh["FirstName"].ToString();
+                    userInfoObject.FirstName = row["FirstName"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["LastName"].ToString()) && userInfoObject.LastName == "")
+                if (!string.IsNullOrEmpty(row["LastName"].ToString()) && userInfoObject.LastName == "")
                 {
-                    userInfoObject.LastName = drh["LastName"].ToString();
+                    userInfoObject.LastName = row["LastName"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["Address"].ToString()) && userInfoObject.Address == "")
+                if (!string.IsNullOrEmpty(row["Address"].ToString()) && userInfoObject.Address == "")
                 {
-                    userInfoObject.Address = drh["Address"].ToString();
+                    userInfoObject.Address = row["Address"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["Place"].ToString()) && userInfoObject.Place == "")
+                if (!string.IsNullOrEmpty(row["Place"].ToString()) && userInfoObject.Place == "")
                 {
-                    userInfoObject.Place = drh["Place"].ToString();
+                    userInfoObject.Place = row["Place"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["ZipCode"].ToString()) && userInfoObject.ZipCode == "")
+                if (!string.IsNullOrEmpty(row["ZipCode"].ToString()) && userInfoObject.ZipCode == "")
                 {
-                    userInfoObject.ZipCode = drh["ZipCode"].ToString();
+                    userInfoObject.ZipCode = row["ZipCode"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["City"].ToString()) && userInfoObject.City == "")
+                if (!string.IsNullOrEmpty(row["City"].ToString()) && userInfoObject.City == "")
                 {
-                    userInfoObject.City = drh["City"].ToString();
+                    userInfoObject.City = row["City"].ToString();
                 }
 
-                if (drh["StartDate"] != DBNull.Value)
+                if (row["StartDate"] != DBNull.Value)
                 {
-                    userInfoObject.StartDateTime = (DateTime?)drh["StartDate"];
+                    userInfoObject.StartDateTime = (DateTime?)row["StartDate"];
                 }
 
-                if (drh["EndDate"] != DBNull.Value)
+                if (row["EndDate"] != DBNull.Value)
                 {
-                    userInfoObject.EndDateTime = (DateTime?)drh["EndDate"];
+                    userInfoObject.EndDateTime = (DateTime?)row["EndDate"];
                 }
 
-                if (!string.IsNullOrEmpty(drh["SchoolCommunityHomeRoomNumber"].ToString()) &&
+                if (!string.IsNullOrEmpty(row["SchoolCommunityHomeRoomNumber"].ToString()) &&
                     userInfoObject.SchoolCommunityHomeRoomNumber == "")
                 {
-                    userInfoObject.SchoolCommunityHomeRoomNumber = drh["SchoolCommunityHomeRoomNumber"].ToString();
+                    userInfoObject.SchoolCommunityHomeRoomNumber = row["SchoolCommunityHomeRoomNumber"].ToString();
                 }
 
-                if (drh["SchoolCommunityHomeStartDate"] != DBNull.Value &&
+                if (row["SchoolCommunityHomeStartDate"] != DBNull.Value &&
                     (userInfoObject.SchoolCommunityHomeStartDateTime == null ||
                      userInfoObject.SchoolCommunityHomeStartDateTime != DateTime.MinValue))
                 {
-                    userInfoObject.SchoolCommunityHomeStartDateTime = (DateTime?)drh["SchoolCommunityHomeStartDate"];
+                    userInfoObject.SchoolCommunityHomeStartDateTime = (DateTime?)row["SchoolCommunityHomeStartDate"];
                 }
 
-                if (drh["SchoolCommunityHomeEndDate"] != DBNull.Value &&
+                if (row["SchoolCommunityHomeEndDate"] != DBNull.Value &&
                     (userInfoObject.SchoolCommunityHomeEndDateTime == null ||
                      userInfoObject.SchoolCommunityHomeEndDateTime != DateTime.MinValue))
                 {
-                    userInfoObject.SchoolCommunityHomeEndDateTime = (DateTime?)drh["SchoolCommunityHomeEndDate"];
+                    userInfoObject.SchoolCommunityHomeEndDateTime = (DateTime?)row["SchoolCommunityHomeEndDate"];
                 }
 
 
-                if (!string.IsNullOrEmpty(drh["BirthDay"].ToString()) && userInfoObject.BirthDay == "")
+                if (!string.IsNullOrEmpty(row["BirthDay"].ToString()) && userInfoObject.BirthDay == "")
                 {
-                    userInfoObject.BirthDay = drh["BirthDay"].ToString();
+                    userInfoObject.BirthDay = row["BirthDay"].ToString();
                 }
 
 
-                if (!string.IsNullOrEmpty(drh["NeverReceiveSMS"].ToString()) && !userInfoObject.NeverReceiveSms)
+                if (!string.IsNullOrEmpty(row["NeverReceiveSMS"].ToString()) && !userInfoObject.NeverReceiveSms)
                 {
-                    userInfoObject.NeverReceiveSms = (bool)drh["NeverReceiveSMS"];
+                    userInfoObject.NeverReceiveSms = (bool)row["NeverReceiveSMS"];
                 }
 
-                if (!string.IsNullOrEmpty(drh["PicturePrivacySetting"].ToString()) &&
+                if (!string.IsNullOrEmpty(row["PicturePrivacySetting"].ToString()) &&
                     userInfoObject.PicturePrivacySetting == 0)
                 {
-                    userInfoObject.PicturePrivacySetting = (int)drh["PicturePrivacySetting"];
+                    userInfoObject.PicturePrivacySetting = (int)row["PicturePrivacySetting"];
                 }
 
-                if (!string.IsNullOrEmpty(drh["UniLogin"].ToString()))
+                if (!string.IsNullOrEmpty(row["UniLogin"].ToString()))
                 {
-                    userInfoObject.UniLogin = drh["UniLogin"].ToString();
+                    userInfoObject.UniLogin = row["UniLogin"].ToString();
                 }
 
                 userInfoObject.VerifiedDate = DateTime.Now;
 
-                if (!string.IsNullOrEmpty(drh["EmployeeDegree"].ToString()) && userInfoObject.EmployeeDegree == "")
+                if (!string.IsNullOrEmpty(row["EmployeeDegree"].ToString()) && userInfoObject.EmployeeDegree == "")
                 {
-                    userInfoObject.EmployeeDegree = drh["EmployeeDegree"].ToString();
+                    userInfoObject.EmployeeDegree = row["EmployeeDegree"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["DepartmentName"].ToString()) && userInfoObject.DepartmentName == "")
+                if (!string.IsNullOrEmpty(row["DepartmentName"].ToString()) && userInfoObject.DepartmentName == "")
                 {
-                    userInfoObject.DepartmentName = drh["DepartmentName"].ToString();
+                    userInfoObject.DepartmentName = row["DepartmentName"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["CardId"].ToString()) && userInfoObject.CardId == "")
+                if (!string.IsNullOrEmpty(row["CardId"].ToString()) && userInfoObject.CardId == "")
                 {
-                    userInfoObject.CardId = drh["CardId"].ToString();
+                    userInfoObject.CardId = row["CardId"].ToString();
                 }
 
-                if (!string.IsNullOrEmpty(drh["Internship_CategoryCode"].ToString()) &&
+                if (!string.IsNullOrEmpty(row["Internship_CategoryCode"].ToString()) &&
                     userInfoObject.InternshipCategoryCode == "")
                 {
-                    userInfoObject.InternshipCategoryCode = drh["Internship_CategoryCode"].ToString();
+                    userInfoObject.InternshipCategoryCode = row["Internship_CategoryCode"].ToString();
                 }
             }
 

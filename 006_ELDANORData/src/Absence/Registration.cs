@@ -40,15 +40,15 @@ namespace ELDANOR.Data.Controllers.Absence
             SQLCmd.Parameters.Add(new SqlParameter { ParameterName = "@adminserverId", Value = timeTableAdminServerId, SqlDbType = SqlDbType.Int });
             SQLCmd.Parameters.Add(new SqlParameter { ParameterName = "@timetableId", Value = timeTableBlockId, SqlDbType = SqlDbType.NVarChar });
 
-            DataSet SQLdr = SqlHandler.FillDataSet(SQLCmd);
+            DataSet dataSet = SqlHandler.FillDataSet(SQLCmd);
 
-            var testlist = new List<AbsenceItem>();
+            var absenceItems = new List<AbsenceItem>();
             string userPrev = "";
             string notePrev = "";
             string smsPrev = "";
             string adminAbsentNoticePrev = "";
             AbsenceItem item = null;
-            foreach (DataRow dr in SQLdr.Tables[0].Rows)
+            foreach (DataRow dr in dataSet.Tables[0].Rows)
             {
                 if (dr["SLI_ID_Student"].ToString() != userPrev)
                 {
@@ -62,7 +62,7 @@ namespace ELDANOR.Data.Controllers.Absence
                         AdminAbsentNotices = new List<AdminAbsentNotice>(),
                         AbsenceReason = dr["StudentReason"].ToString()
                     };
-                    testlist.Add(item);
+                    absenceItems.Add(item);
                     userPrev = dr["SLI_ID_Student"].ToString();
                     notePrev = "";
                     smsPrev = "";
@@ -105,7 +105,7 @@ namespace ELDANOR.Data.Controllers.Absence
                     adminAbsentNoticePrev = dr["Absence_AdminAbsentNotices_Message"].ToString();
                 }
             }
-            return testlist;
+            return absenceItems;
         }
 
         public static async Task<List<TimetableItem>> GetAbsenceTimetable(DbConnection conn, ControlOptions controlOptions, string username, List<UserTypes> UserTypes, TimeTableDLL.TimeTableDLL timeTableDll, LanguageTypes language)
@@ -314,11 +314,11 @@ AND SkemaBrikkerAdminServers_ID = @adminId
 
         public static async Task AbsenceViewLogExecuteSql(DbConnection localSqlConnection, string UserName, string SkemaID, int SkemaAdminID)
         {
-            DbCommand aquCmd = localSqlConnection.CreateCommand();
-            aquCmd.CommandText = "\r\nDeclare @GetDate As DateTime = SWITCHOFFSET(Convert(DatetimeOffset, GetUTCDate()), '" + DateTimeHelper.GetTimeZoneOffsetAsString() + "')\r\nDeclare @UserDomain NvarChar(100) = (Select Top 1 UserDomain From Students Where (Studienr = @username))" +
-                                 "\r\n" + Registration.AbsenceViewLog(UserName, SkemaID, SkemaAdminID) + "\r\n";
-            aquCmd.Parameters.Add(new SqlParameter { ParameterName = "@username", Value = UserName ?? "", SqlDbType = SqlDbType.NVarChar });
-            await aquCmd.ExecuteNonQueryAsync();
+            DbCommand command = localSqlConnection.CreateCommand();
+            command.CommandText = "\r\nDeclare @GetDate As DateTime = SWITCHOFFSET(Convert(DatetimeOffset, GetUTCDate()), '" + DateTimeHelper.GetTimeZoneOffsetAsString() + "')\r\nDeclare @UserDomain NvarChar(100) = (Select Top 1 UserDomain From Students Where (Studienr = @username))" +
+                                  "\r\n" + Registration.AbsenceViewLog(UserName, SkemaID, SkemaAdminID) + "\r\n";
+            command.Parameters.Add(new SqlParameter { ParameterName = "@username", Value = UserName ?? "", SqlDbType = SqlDbType.NVarChar });
+            await command.ExecuteNonQueryAsync();
         }
 
         private static async Task<int> GetDaysBackRegistration(DbConnection conn, string username)

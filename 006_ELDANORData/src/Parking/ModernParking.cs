@@ -11,18 +11,18 @@ namespace ELDANOR.Data.Controllers.Parking
 {
 	public class ModernParking
 	{
-		private readonly SqlConnection ef;
+		private readonly SqlConnection connection;
 
 		public ModernParking(SqlConnection connection)
 		{
-			this.ef = connection;
+			this.connection = connection;
 		}
 
 		public async Task<List<ParkingPlace>> GetParkingPlaces(int sliId)
 		{
 			var parkingPlaces = new List<ParkingPlace>();
 
-			SqlCommand command = ef.CreateCommand();
+			SqlCommand command = connection.CreateCommand();
 			command.CommandText = @"
 --declare @sliId as int = 10004
 
@@ -64,7 +64,7 @@ AND (Students.SLI_ID = @sliId)
 		public async Task<List<ParkingPlate>> GetParkingPlates(int sliId, int? placeId = null)
 		{
 			var Plates = new List<ParkingPlate>();
-			SqlCommand command = ef.CreateCommand();
+			SqlCommand command = connection.CreateCommand();
 			command.CommandText = @"
 --declare @sliId as int = 10004
 --declare @placeId as int = 1
@@ -127,11 +127,11 @@ And (Students.SLI_ID = @SLI_ID)
 And (ParkingPlaces.ID = @PlaceID)
 ";
 
-			SqlCommand command2 = ef.CreateCommand();
-			command2.CommandText = commandText;
-			command2.Parameters.Add(new SqlParameter("SLI_ID", sliId));
-			command2.Parameters.Add(new SqlParameter("PlaceID", command.PlaceID));
-			var reader = command2.ExecuteReader();
+			SqlCommand sqlCommand = connection.CreateCommand();
+			sqlCommand.CommandText = commandText;
+			sqlCommand.Parameters.Add(new SqlParameter("SLI_ID", sliId));
+			sqlCommand.Parameters.Add(new SqlParameter("PlaceID", command.PlaceID));
+			var reader = sqlCommand.ExecuteReader();
 
 			if (!reader.HasRows)
 			{
@@ -157,7 +157,7 @@ And (ParkingPlaces.ID = @PlaceID)
 				ExternalParkingPlaceID = command.ExternalParkingPlaceID,
 				ValidFrom = DateTime.Now,
 				Email = command.Mail,
-			}, parkingConnectionSettings, ef, Common.ELDANORPrograms.ParkingAdmin);
+			}, parkingConnectionSettings, connection, Common.ELDANORPrograms.ParkingAdmin);
 		}
 
 		public async Task DeleteLicensePlate(bool Encryption, byte[] SaltBytes, int sliId, ParkingPlate command)
@@ -175,11 +175,11 @@ SLI_ID = @sliId
 And ID = @plateId
 ";
 
-			SqlCommand command2 = ef.CreateCommand();
-			command2.CommandText = commandText;
-			command2.Parameters.Add(new SqlParameter("sliId", sliId));
-			command2.Parameters.Add(new SqlParameter("plateId", command.ID));
-			var ds = SqlHandler.FillDataSet(command2);
+			SqlCommand sqlCommand = connection.CreateCommand();
+			sqlCommand.CommandText = commandText;
+			sqlCommand.Parameters.Add(new SqlParameter("sliId", sliId));
+			sqlCommand.Parameters.Add(new SqlParameter("plateId", command.ID));
+			var ds = SqlHandler.FillDataSet(sqlCommand);
 
 			if (ds.Tables[0].Rows.Count == 0)
 			{
@@ -194,7 +194,7 @@ And ID = @plateId
 			ParkingConnectionSettings parkingConnectionSettings = await GetConnectionSettings(Encryption, SaltBytes, command.PlaceID);
 			if (record["UserIDFromParkingSystem"] == DBNull.Value)
 			{
-				await API.Parking.DeleteUserFromDB((int)record["ID"], ef, Common.ELDANORPrograms.ParkingAdmin);
+				await API.Parking.DeleteUserFromDB((int)record["ID"], connection, Common.ELDANORPrograms.ParkingAdmin);
 				return;
 			}
 
@@ -206,21 +206,21 @@ And ID = @plateId
 				UserIDFromParkingSystem = record["UserIDFromParkingSystem"].ToString(),
 				ParkingPlaces_ID = (int)record["ParkingPlaces_ID"],
 				SystemType = parkingConnectionSettings.SystemType,
-			}, parkingConnectionSettings, ef, Common.ELDANORPrograms.ParkingAdmin);
+			}, parkingConnectionSettings, connection, Common.ELDANORPrograms.ParkingAdmin);
 		}
 
 		private async Task<ParkingConnectionSettings> GetConnectionSettings (bool Encryption, byte[] SaltBytes, int placeId)
 		{
 			var commandText = @"Select ParkingAdminServers_ID From ParkingPlaces Where ID = @placeId";
 
-			SqlCommand cmd = ef.CreateCommand();
+			SqlCommand cmd = connection.CreateCommand();
 			cmd.CommandText = commandText;
 			cmd.Parameters.Add(new SqlParameter("placeId", placeId));
 
 			DataSet ds = SqlHandler.FillDataSet(cmd);
 			var serverId = (int)ds.Tables[0].Rows[0]["ParkingAdminServers_ID"];
 
-			return API.Parking.GetParkingConnectionSetting(Encryption, SaltBytes, serverId, ef);
+			return API.Parking.GetParkingConnectionSetting(Encryption, SaltBytes, serverId, connection);
 		}
 	}
 }

@@ -119,13 +119,13 @@ namespace ELDANOR.Data.Controllers.Reports
 				return "";
 			}
 
-			var st = Encoding.GetEncoding("iso-8859-1").GetBytes(input);
-			input = Encoding.GetEncoding("iso-8859-1").GetString(st);
+			var latin1Bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(input);
+			input = Encoding.GetEncoding("iso-8859-1").GetString(latin1Bytes);
 
 			input = input.Trim().Replace("'", "''");
 
-			var rex = new Regex(@"/exec(\s|\+)+(s|x)p\w+/ix");
-			input = rex.Replace(input, @"/exec(\s|\+)+(s|x)p\w+/ix");
+			var execPattern = new Regex(@"/exec(\s|\+)+(s|x)p\w+/ix");
+			input = execPattern.Replace(input, @"/exec(\s|\+)+(s|x)p\w+/ix");
 			return input;
 		}
 

@@ -11,7 +11,7 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
     {
         public static List<ContinuousDay> GenerateActivityContinuousDays(DbConnection connection, string searchObject, DateTime startDate, DateTime endDate, bool activeOnly, bool? onlyCourseActivityActive = false)
         {
-            var loadActivities = Helper.LoadResourceAsString(@"Resources.Sql.Absence.Activity.ActivityContinuousDays.sql");
+            var sql = Helper.LoadResourceAsString(@"Resources.Sql.Absence.Activity.ActivityContinuousDays.sql");
             var parameters = new List<SqlParameter>
             {
                 new SqlParameter("searchObject", searchObject),
@@ -21,7 +21,7 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
                 new SqlParameter("onlyCourseActivityActive", onlyCourseActivityActive),
             };
 
-            return SqlHandler.ReadToModelList(connection, loadActivities, parameters, ReaderRowToDay);
+            return SqlHandler.ReadToModelList(connection, sql, parameters, ReaderRowToDay);
         }
 
         private static ContinuousDay ReaderRowToDay(DataRow row)

@@ -54,10 +54,10 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
                 new SqlParameter("startDate", startDate),
                 new SqlParameter { DbType = DbType.DateTime2, ParameterName = "endDate", Value = endDate.Date.AddDays(1).AddMilliseconds(-1) }
             };
-            var loadSLIs = Helper.LoadResourceAsString(@"Resources.Sql.Absence.School.StudentAbsencePrDayForFollowup.sql");
+            var sql = Helper.LoadResourceAsString(@"Resources.Sql.Absence.School.StudentAbsencePrDayForFollowup.sql");
             var command = connection.CreateCommand();
 
-            command.CommandText = loadSLIs;
+            command.CommandText = sql;
             command.CommandTimeout = 1800;
             command.Parameters.AddRange(parameters.ToArray());
 
@@ -136,7 +136,7 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
 
         private static FollowupData CalculateFollowupDataForStudent(StudentInfo studentInfo, IEnumerable<EventDate> days, MessageData messageData, BeAwareData beAwareData)
         {
-            var isd = new FollowupData
+            var followup = new FollowupData
             {
                 SLI_ID = studentInfo.SLI_ID,
                 GivenName = studentInfo.GivenName,
@@ -149,11 +149,11 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
                 BeAwareNote = beAwareData?.note,
                 CPR = studentInfo.cprNumber
             };
-            isd.AbsencePercent = ((float)days.Sum(d => d.TotalMinutes) - (float)days.Sum(d => d.presminutes)) / days.Sum(d => d.TotalMinutes) * 100;
+            followup.AbsencePercent = ((float)days.Sum(d => d.TotalMinutes) - (float)days.Sum(d => d.presminutes)) / days.Sum(d => d.TotalMinutes) * 100;
             int current = 0;
             var absenceDays = days.GroupBy(d => d.StartDate).Select(CalculateContinoiusEventDate);
-            isd.ContinoiusAbsenceDays = absenceDays.Select(d => d.PresentMinutes == 0).Max(isAbs => current = isAbs ? ++current : 0);
-            return isd;
+            followup.ContinoiusAbsenceDays = absenceDays.Select(d => d.PresentMinutes == 0).Max(isAbs => current = isAbs ? ++current : 0);
+            return followup;
         }
 
         private static AbsencePrDay CalculateContinoiusEventDate(IEnumerable<EventDate> days)
@@ -179,10 +179,10 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
                 new SqlParameter("createdByID", createdByID)
                 
             };
-            var loadSLIs = Helper.LoadResourceAsString(@"Resources.Sql.Absence.Student.AbsenceFollowUpLog.sql");
+            var sql = Helper.LoadResourceAsString(@"Resources.Sql.Absence.Student.AbsenceFollowUpLog.sql");
             var command = connection.CreateCommand();
 
-            command.CommandText = loadSLIs;
+            command.CommandText = sql;
             command.Parameters.AddRange(parameters.ToArray());
 
             command.ExecuteNonQuery();

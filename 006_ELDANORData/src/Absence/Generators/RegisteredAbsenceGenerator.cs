@@ -48,7 +48,7 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
         {
             var param = new List<SqlParameter>() { SQL.ConvertToSQLParameter(SLI_IDs, "IDs"), new SqlParameter("startDate", startDate), new SqlParameter() { DbType = System.Data.DbType.DateTime2, ParameterName = "endDate", Value = endDate.Date.AddDays(1).AddMilliseconds(-1) }, new SqlParameter("includeAdminNotes", includeAdminNotes), new SqlParameter("includeNoAbsDays", includeNoAbsDays), new SqlParameter("respectVisibleForStudent", respectVisibleForStudent), new SqlParameter("UtcOffset", DateTimeHelper.GetTimeZoneOffsetAsString()), new SqlParameter("LessonMustBeOver", true) };
             var sql = SqlHandler.InjectSqlWhere(Helper.LoadResourceAsString("Resources.Sql.Absence.Student.StudentRegisteredAbsence.sql"), injectedSqlWhere);
-            return SqlHandler.ReadToModelList(connection, sql, param, ReaderToAbsenceEvent);
+            return SqlHandler.ReadToModelList(connection, sql, param, RowToAbsenceEvent);
         }
 
         public static List<AbsenceEvent> GenerateActivityRegisteredAbsence(DbConnection connection, string activity, DateTime startDate, DateTime endDate, bool activeOnly, bool? onlyCourseActivityActive = false)
@@ -62,46 +62,46 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
             };
 
             var sql = Helper.LoadResourceAsString("Resources.Sql.Absence.Activity.ActivityRegisteredAbsence.sql");
-            return SqlHandler.ReadToModelList(connection, sql, param, ReaderToAbsenceEvent);
+            return SqlHandler.ReadToModelList(connection, sql, param, RowToAbsenceEvent);
         }
 
-        private static AbsenceEvent ReaderToAbsenceEvent(System.Data.DataRow myReader)
+        private static AbsenceEvent RowToAbsenceEvent(System.Data.DataRow row)
         {
-            var ae = new AbsenceEvent()
+            var absenceEvent = new AbsenceEvent()
             {
-                EventId = (string)myReader["SkemaBegivenhed_ID"],
-                ServerId = (int)myReader["SkemaBrikkerAdminServers_ID"],
-                SliId = (int)myReader["SLI_ID"],
-                StartDate = (DateTime)myReader["RealStartDate"],
-                StartTime = (DateTime)myReader["RealStartDateTime"],
-                EndTime = (DateTime)myReader["RealEndDateTime"],
-                Status = (AbsenceCodes)myReader["status"],
-                MinutesAbsence = SqlHandler.SafeGetNumber(myReader, "absenceMinutes"),
-                MinutesTotal = SqlHandler.SafeGetNumber(myReader, "minutesTotal"),
+                EventId = (string)row["SkemaBegivenhed_ID"],
+                ServerId = (int)row["SkemaBrikkerAdminServers_ID"],
+                SliId = (int)row["SLI_ID"],
+                StartDate = (DateTime)row["RealStartDate"],
+                StartTime = (DateTime)row["RealStartDateTime"],
+                EndTime = (DateTime)row["RealEndDateTime"],
+                Status = (AbsenceCodes)row["status"],
+                MinutesAbsence = SqlHandler.SafeGetNumber(row, "absenceMinutes"),
+                MinutesTotal = SqlHandler.SafeGetNumber(row, "minutesTotal"),
 
-                Activity = SqlHandler.SafeGetString(myReader, "Activity"),
-                ActivityDisplayName = SqlHandler.SafeGetString(myReader, "ActivityDisplayName"),
-                ActivityDescription = SqlHandler.SafeGetString(myReader, "ActivityDescription"),
-                ActivityShortDescription = SqlHandler.SafeGetString(myReader, "ActivityShortDescription"),
+                Activity = SqlHandler.SafeGetString(row, "Activity"),
+                ActivityDisplayName = SqlHandler.SafeGetString(row, "ActivityDisplayName"),
+                ActivityDescription = SqlHandler.SafeGetString(row, "ActivityDescription"),
+                ActivityShortDescription = SqlHandler.SafeGetString(row, "ActivityShortDescription"),
 
-                Course = SqlHandler.SafeGetString(myReader, "Course"),
-                CourseDescription = SqlHandler.SafeGetString(myReader, "Description"),
-                CourseShortDescription = SqlHandler.SafeGetString(myReader, "DescriptionShort"),
-                LessonNumber = SqlHandler.SafeGetString(myReader, "LEKTIONSNR"),
-                Note = SqlHandler.SafeGetString(myReader, "note"),
-                NoteOwner = SqlHandler.SafeGetString(myReader, "owner"),
-                StudentLogin = SqlHandler.SafeGetString(myReader, "studentLogin"),
-                StudentName = SqlHandler.SafeGetString(myReader, "studentName"),
-                StudentReason = SqlHandler.SafeGetString(myReader, "Reason"),
-                ActivityType = SqlHandler.SafeGetString(myReader, "ActivityType"),
-                AdminNote = SqlHandler.SafeGetString(myReader, "AdminNote"),
+                Course = SqlHandler.SafeGetString(row, "Course"),
+                CourseDescription = SqlHandler.SafeGetString(row, "Description"),
+                CourseShortDescription = SqlHandler.SafeGetString(row, "DescriptionShort"),
+                LessonNumber = SqlHandler.SafeGetString(row, "LEKTIONSNR"),
+                Note = SqlHandler.SafeGetString(row, "note"),
+                NoteOwner = SqlHandler.SafeGetString(row, "owner"),
+                StudentLogin = SqlHandler.SafeGetString(row, "studentLogin"),
+                StudentName = SqlHandler.SafeGetString(row, "studentName"),
+                StudentReason = SqlHandler.SafeGetString(row, "Reason"),
+                ActivityType = SqlHandler.SafeGetString(row, "ActivityType"),
+                AdminNote = SqlHandler.SafeGetString(row, "AdminNote"),
             };
 
-            ae.VisibleForStudent = SqlHandler.GetNames(myReader).Contains("VisibleForStudent") && myReader["VisibleForStudent"] != System.DBNull.Value && (bool)myReader["VisibleForStudent"];
+            absenceEvent.VisibleForStudent = SqlHandler.GetNames(row).Contains("VisibleForStudent") && row["VisibleForStudent"] != System.DBNull.Value && (bool)row["VisibleForStudent"];
 
-            ae.ReasonMaxreceivetimestamp = !SqlHandler.GetNames(myReader).Contains("Maxreceivetimestamp") ? null : myReader["Maxreceivetimestamp"] == System.DBNull.Value ? null : (DateTime?)myReader["Maxreceivetimestamp"];
+            absenceEvent.ReasonMaxreceivetimestamp = !SqlHandler.GetNames(row).Contains("Maxreceivetimestamp") ? null : row["Maxreceivetimestamp"] == System.DBNull.Value ? null : (DateTime?)row["Maxreceivetimestamp"];
 
-            return ae;
+            return absenceEvent;
         }
 
     }

@@ -42,17 +42,17 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
         }
 
 
-        static GuardianStudentInfo ReaderToStudentInfo(System.Data.DataRow reader)
+        static GuardianStudentInfo RowToStudentInfo(System.Data.DataRow row)
         {
             return new GuardianStudentInfo()
             {
-                SLI_ID = (int)reader["SLI_ID"],
-                MunicipalCode = SqlHandler.IsDBNull(reader, 1) ? null : (string)reader["MunicipalCode"],
-                StudentId = SqlHandler.IsDBNull(reader, 2) ? null : (string)reader["StudentId"],
-                StudentSsn = SqlHandler.IsDBNull(reader, 3) ? null : (string)reader["StudentSsn"],
-                StudentName = SqlHandler.IsDBNull(reader, 4) ? null : (string)reader["StudentName"],
-                CategoryCode = SqlHandler.IsDBNull(reader, 5) ? null : (string)reader["CategoryCode"],
-                ContactFullName = SqlHandler.IsDBNull(reader, 6) ? null : (string)reader["ContactFullName"],
+                SLI_ID = (int)row["SLI_ID"],
+                MunicipalCode = SqlHandler.IsDBNull(row, 1) ? null : (string)row["MunicipalCode"],
+                StudentId = SqlHandler.IsDBNull(row, 2) ? null : (string)row["StudentId"],
+                StudentSsn = SqlHandler.IsDBNull(row, 3) ? null : (string)row["StudentSsn"],
+                StudentName = SqlHandler.IsDBNull(row, 4) ? null : (string)row["StudentName"],
+                CategoryCode = SqlHandler.IsDBNull(row, 5) ? null : (string)row["CategoryCode"],
+                ContactFullName = SqlHandler.IsDBNull(row, 6) ? null : (string)row["ContactFullName"],
             };
 
         }
@@ -123,7 +123,7 @@ SLI.ID In (Select ID From @IDs)
                 SQL.ConvertToSQLParameter(SLI_IDs, "IDs"),
             };
 
-            var studentList = SqlHandler.ReadToModelList(connectionCreator.GetConnection(), sql_usercategory, param, ReaderToStudentInfo).ToList();
+            var studentList = SqlHandler.ReadToModelList(connectionCreator.GetConnection(), sql_usercategory, param, RowToStudentInfo).ToList();
             var activities = StudentAbsenceGenerator.GenerateStudentAbsencePrActivity(connectionCreator.GetConnection(), SLI_IDs, reportInterval.FromDate, reportInterval.ToDate, settings.SqlInject);
 
             var daysGrouping = StudentDaysGenerator.GenerateStudentDays(connectionCreator.GetConnection(), SLI_IDs, reportInterval.FromDate, reportInterval.ToDate, settings.SqlInject, true);
