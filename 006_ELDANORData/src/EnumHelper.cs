@@ -142,11 +142,9 @@ namespace ELDANOR.Data.Controllers
                 return new List<ELDANORPrograms>();
             }
 
-            var EmployeeTypes = ((AllowedELDANORProgramsAttribute)attribs[0])
+            return ((AllowedELDANORProgramsAttribute)attribs[0])
                 .EldanorProgram
                 .ToList();
-
-            return EmployeeTypes;
         }
 
         private static List<AdminSystems> GetAdminSystems(Enum menuType)
@@ -160,11 +158,9 @@ namespace ELDANOR.Data.Controllers
                 return new List<AdminSystems>();
             }
 
-            var AdminSystemsTypes = ((AllowedAdminSystemsAttribute)attribs[0])
+            return ((AllowedAdminSystemsAttribute)attribs[0])
                 .AdminSystem
                 .ToList();
-
-            return AdminSystemsTypes;
         }
 
         private static List<ObjectTypes> GetObjectTypes(Enum menuType)
@@ -178,11 +174,9 @@ namespace ELDANOR.Data.Controllers
                 return new List<ObjectTypes>();
             }
 
-            var ObjectTypesTypes = ((AllowedObjectTypesAttribute)attribs[0])
+            return ((AllowedObjectTypesAttribute)attribs[0])
                 .AdminSystem
                 .ToList();
-
-            return ObjectTypesTypes;
         }
 
         public static string GetEnumDescription(Enum EnumConstant)
