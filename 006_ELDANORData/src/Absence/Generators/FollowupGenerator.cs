@@ -58,7 +58,7 @@ namespace ELDANOR.Data.Controllers.Absence.Generators
             var command = connection.CreateCommand();
 
             command.CommandText = sql;
-            command.CommandTimeout = 1800;
+            command.CommandTimeout = SqlHandler.CommandTimeout;
             command.Parameters.AddRange(parameters.ToArray());
 
             if (activityTypes == null)
