@@ -32,7 +32,7 @@ namespace UserManagement
 
             if (TempDataset.Tables[0].Rows.Count != 0)
             {
-                var returner = new List<Metadata>();
+                var result = new List<Metadata>();
                 foreach (DataRow row in TempDataset.Tables[0].Rows)
                 {
                     var Metadata = new Metadata
@@ -49,9 +49,9 @@ namespace UserManagement
                         Template = row["Template"] == DBNull.Value ? null : row["Template"].ToString(),
                         TemplateNumber = row["TemplateNumber"] == DBNull.Value ? 0 : (int)row["TemplateNumber"],
                     };
-                    returner.Add(Metadata);
+                    result.Add(Metadata);
                 }
-                return returner;
+                return result;
             }
             return new List<Metadata>();
         }

@@ -10,7 +10,7 @@ namespace UserManagement
         {
             using (SqlConnection LocalSQLDBConnection = await Connect2SQLServerNoErrorHandlingAsync())
             {
-                String returner = "";
+                String result = "";
                 var cmd = new SqlCommand("Select Top 1 MobilePhone From Students Where (IsNull(MobilePhone, '') <> '') And (StudieNr = @UserName)", LocalSQLDBConnection);
 
                 cmd.Parameters.AddWithValue("UserName", UserName);
@@ -20,11 +20,11 @@ namespace UserManagement
                 if (reader.HasRows)
                 {
                     reader.Read();
-                    returner = reader["Mobilephone"].ToString();
+                    result = reader["Mobilephone"].ToString();
                 }
                 reader.Close();
 
-                return returner;
+                return result;
             }
         }
 
@@ -39,7 +39,7 @@ namespace UserManagement
         {
             using (SqlConnection LocalSQLDBConnection = await Connect2SQLServerNoErrorHandlingAsync())
             {
-                var returner = new ContactInfo();
+                var result = new ContactInfo();
 
                 var SearchSql = $@"
 DECLARE @MobileNumber NvarChar(100) = ''
@@ -93,7 +93,7 @@ End
                 if (reader.HasRows)
                 {
                     reader.Read();
-                    returner = new ContactInfo
+                    result = new ContactInfo
                     {
                         PhoneNumber = reader["MobileNumber"].ToString(),
                         Email = reader["Email"].ToString(),
@@ -102,7 +102,7 @@ End
                 }
                 reader.Close();
 
-                return returner;
+                return result;
             }
         }
     }

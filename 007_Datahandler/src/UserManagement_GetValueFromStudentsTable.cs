@@ -109,7 +109,7 @@ Order by " + QuoteColumnName(Column) + (Ascending == true ? "" : " Desc") + @"
 
         public async Task<UserInformation> GetUserInformation(String UserName, UserTypes UserType)
         {
-            var returner = new UserInformation();
+            var result = new UserInformation();
 
             var cmd = new SqlCommand($"Select Distinct AfgangsDato, City, PostNummer, Sted, Adresse, PhoneNumber, MobilePhone, InternalPhone, AlternateEmail From Students Where (UserTypes_ID = {(int)UserType}) And (StudieNr = @UserName)", SQLDBConnection);
             cmd.Parameters.AddWithValue("UserName", UserName ?? "");
@@ -118,41 +118,41 @@ Order by " + QuoteColumnName(Column) + (Ascending == true ? "" : " Desc") + @"
             var reader = await cmd.ExecuteReaderAsync();
             while (reader.Read())
             {
-                if (string.IsNullOrWhiteSpace(returner.AfgangsDato) && reader["AfgangsDato"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.AfgangsDato) && reader["AfgangsDato"] != DBNull.Value)
                 {
-                    returner.AfgangsDato = reader["AfgangsDato"].ToString();
+                    result.AfgangsDato = reader["AfgangsDato"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.City) && reader["City"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.City) && reader["City"] != DBNull.Value)
                 {
-                    returner.City = reader["City"].ToString();
+                    result.City = reader["City"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.PostalCode) && reader["PostNummer"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.PostalCode) && reader["PostNummer"] != DBNull.Value)
                 {
-                    returner.PostalCode = reader["PostNummer"].ToString();
+                    result.PostalCode = reader["PostNummer"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.Area) && reader["Sted"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.Area) && reader["Sted"] != DBNull.Value)
                 {
-                    returner.Area = reader["Sted"].ToString();
+                    result.Area = reader["Sted"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.Street) && reader["Adresse"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.Street) && reader["Adresse"] != DBNull.Value)
                 {
-                    returner.Street = reader["Adresse"].ToString();
+                    result.Street = reader["Adresse"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.PhoneNumber) && reader["PhoneNumber"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.PhoneNumber) && reader["PhoneNumber"] != DBNull.Value)
                 {
-                    returner.PhoneNumber = reader["PhoneNumber"].ToString();
+                    result.PhoneNumber = reader["PhoneNumber"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.MobilePhone) && reader["MobilePhone"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.MobilePhone) && reader["MobilePhone"] != DBNull.Value)
                 {
-                    returner.MobilePhone = reader["MobilePhone"].ToString();
+                    result.MobilePhone = reader["MobilePhone"].ToString();
                 }
-                if (string.IsNullOrWhiteSpace(returner.InternalPhone) && reader["InternalPhone"] != DBNull.Value)
+                if (string.IsNullOrWhiteSpace(result.InternalPhone) && reader["InternalPhone"] != DBNull.Value)
                 {
-                    returner.InternalPhone = reader["InternalPhone"].ToString();
+                    result.InternalPhone = reader["InternalPhone"].ToString();
                 }
             }
             reader.Close();
-            return returner;
+            return result;
         }
     }
 }

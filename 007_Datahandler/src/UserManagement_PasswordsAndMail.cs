@@ -253,17 +253,17 @@ Where
         /// <returns>Returns password.</returns>
         public async Task<string> GetDeCryptedPassword(string UserName, bool ThrowException, SqlConnection LocalSQLDBConnection = null)
         {
-            SqlDataReader DataThree;
+            SqlDataReader reader;
             SqlCommand cmd = new SqlCommand("Select * from Passwords Where (UserName = @UserName)", LocalSQLDBConnection ?? SQLDBConnection)
             {
                 CommandTimeout = CommandTimeOut
             };
             cmd.Parameters.AddWithValue("@UserName", UserName);
 
-            DataThree = await cmd.ExecuteReaderAsync();
-            if (!DataThree.HasRows)
+            reader = await cmd.ExecuteReaderAsync();
+            if (!reader.HasRows)
             {
-                DataThree.Close();
+                reader.Close();
                 if (ThrowException)
                 {
                     throw new ELDANOR.ELDANORException("User not found", null, ELDANOR.ELDANORExceptionCode.UserNotFound);
@@ -271,11 +271,11 @@ Where
                 return "";
             }
 
-            DataThree.Read();
-            string EcryptedPwd = DataThree["Password"].ToString();
-            DataThree.Close();
+            reader.Read();
+            string encryptedPassword = reader["Password"].ToString();
+            reader.Close();
 
-            string DeCrypted = DeCryptPasswordFromDBString(EcryptedPwd);
+            string DeCrypted = DeCryptPasswordFromDBString(encryptedPassword);
 
             return DeCrypted;
         }
@@ -636,8 +636,8 @@ Select Top 1 CustomerID From LicenseKeys
 
         private async Task SendMailAsyncGraph(MailMessage Email, ELDANOR.Common.MailAccount MailAccount, bool ThrowError)
         {
-            GraphClient gc = new GraphClient(new ConnectionSettings() {ClientId = MailAccount.MailServerUserName, ClientSecret = MailAccount.MailServerPassword, TenantId = MailAccount.MailServer});
-            var u = new Users(gc.graphClient);
+            GraphClient graphClient = new GraphClient(new ConnectionSettings() {ClientId = MailAccount.MailServerUserName, ClientSecret = MailAccount.MailServerPassword, TenantId = MailAccount.MailServer});
+            var u = new Users(graphClient.graphClient);
             var request = new Microsoft.Graph.Users.Item.SendMail.SendMailPostRequestBody
             {
                 Message = new Microsoft.Graph.Models.Message

@@ -151,7 +151,7 @@ namespace UserManagement
             var Result = "";
             using (var stream = new System.IO.MemoryStream())
             {
-                var xsSubmit = new XmlSerializer(objectToConvert.GetType());
+                var serializer = new XmlSerializer(objectToConvert.GetType());
                 if (Settings == null)
                     Settings = new XmlWriterSettings
                     {
@@ -171,17 +171,17 @@ namespace UserManagement
                     Settings.Encoding = new UnicodeEncoding(false, false); //Remove BOM
                 }
 
-                var xw = XmlWriter.Create(stream, Settings);
+                var xmlWriter = XmlWriter.Create(stream, Settings);
 
                 if (RemoveXmlSerializerNamespaces)
                 {
                     var xmlNameSpace = new XmlSerializerNamespaces();
                     xmlNameSpace.Add("", "");
-                    xsSubmit.Serialize(xw, objectToConvert, xmlNameSpace);
+                    serializer.Serialize(xmlWriter, objectToConvert, xmlNameSpace);
                 }
                 else
                 {
-                    xsSubmit.Serialize(xw, objectToConvert);
+                    serializer.Serialize(xmlWriter, objectToConvert);
                 }
 
                 Result = System.Xml.Linq.XElement.Parse(Settings.Encoding.GetString(stream.GetBuffer(), 0, (int)stream.Length).Trim()).ToString();
@@ -192,49 +192,49 @@ namespace UserManagement
 
         public string ConvertObjectToXmlString(object objectToConvert)
         {
-            var xsSubmit = new XmlSerializer(objectToConvert.GetType());
+            var serializer = new XmlSerializer(objectToConvert.GetType());
             var writer = new System.IO.StringWriter();
-            var xw = XmlWriter.Create(writer);
+            var xmlWriter = XmlWriter.Create(writer);
 
-            xsSubmit.Serialize(xw, objectToConvert);
+            serializer.Serialize(xmlWriter, objectToConvert);
             return System.Xml.Linq.XElement.Parse(writer.ToString()).ToString();
         }
 
         public object ConvertToClass(string XMLStr, object ObjectType)
         {
             var XMLResult = new XmlDocument();
-            var XMLSerializer = new XmlSerializer(ObjectType.GetType());
+            var serializer = new XmlSerializer(ObjectType.GetType());
             XMLResult.LoadXml(XMLStr);
             var reader = new System.IO.StreamReader(new System.IO.MemoryStream(Encoding.UTF8.GetBytes(XMLStr)));
-            return XMLSerializer.Deserialize(reader);
+            return serializer.Deserialize(reader);
         }
 
         public string SMSStripLocalCountryCode(string SenderNumber, bool AddCountryCode)
         {
             var UsingCountryCode = false;
             SenderNumber = SenderNumber.Replace(" ", "");
-            var Step1 = SenderNumber;
-            if (Step1.StartsWith("+"))
+            var number = SenderNumber;
+            if (number.StartsWith("+"))
             {
                 UsingCountryCode = true;
-                Step1 = Step1.Substring(1);
+                number = number.Substring(1);
             }
-            else if (Step1.StartsWith("00"))
+            else if (number.StartsWith("00"))
             {
-                Step1 = Step1.Substring(2);
+                number = number.Substring(2);
                 UsingCountryCode = true;
             }
 
-            if (Step1.Length == CountryCode.Length + LocalNumberLength)
+            if (number.Length == CountryCode.Length + LocalNumberLength)
             {
-                if (Step1.Substring(0, CountryCode.Length) == CountryCode)
+                if (number.Substring(0, CountryCode.Length) == CountryCode)
                 {
-                    SenderNumber = Step1.Substring(CountryCode.Length);
+                    SenderNumber = number.Substring(CountryCode.Length);
                 }
             }
             else
             {
-                SenderNumber = Step1;
+                SenderNumber = number;
                 if (UsingCountryCode)
                 {
                     if (AddCountryCode)
@@ -290,9 +290,9 @@ namespace UserManagement
                 {
                     await bulkCopy.WriteToServerAsync(resultTable);
                 }
-                catch (SqlException could_not_insert_data_Alter_size_column)
+                catch (SqlException ex)
                 {
-                    foreach (SqlError err in could_not_insert_data_Alter_size_column.Errors)
+                    foreach (SqlError err in ex.Errors)
                     {
                         await Write2LogFileAsync("("+GetActualAsyncMethodName("PerformSQLAsync") + ") Error", err.Message, true);
                     }
