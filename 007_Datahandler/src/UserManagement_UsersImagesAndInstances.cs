@@ -476,10 +476,8 @@ Where
 
     private static List<MethodInfo> GetMethods(Type Assembly)
     {
-        Type TypeExportToExcel = Assembly;
         // Get all methods
-        MethodInfo[] AllMethods = TypeExportToExcel.GetMethods(BindingFlags.Public | BindingFlags.Instance);
-        return AllMethods.ToList();
+        return Assembly.GetMethods(BindingFlags.Public | BindingFlags.Instance).ToList();
     }
 
     private IniFile SetIniFileParameter()
