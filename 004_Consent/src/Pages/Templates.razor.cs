@@ -64,8 +64,8 @@ namespace ConsentModule.Pages
         public List<Question> Questions { get; set; } = new List<Question>();
         private int tempQuestionTemplateId = -1;
         public int ActiveTabIndex { get; set; } = 0;
-        public bool CreateQuestionWindowVisble { get; set; }
-        public bool CreateExistingQuestionWindowVisble { get; set; }
+        public bool CreateQuestionWindowVisible { get; set; }
+        public bool CreateExistingQuestionWindowVisible { get; set; }
         public bool IsMandatory { get; set; }
         public bool PendingChanges = false;
 
@@ -132,7 +132,7 @@ namespace ConsentModule.Pages
 
             this.IsMandatory = false;
             this.ActiveTabIndex = 0;
-            this.CreateQuestionWindowVisble = true;
+            this.CreateQuestionWindowVisible = true;
         }
 
         protected async void OnSelectedChange(ChangeEventArgs e)
@@ -157,7 +157,7 @@ namespace ConsentModule.Pages
             this.StateHasChanged();
         }
 
-        protected async void OnSelectedChangeExisitingTemplate(ChangeEventArgs e)
+        protected async void OnSelectedChangeExistingTemplate(ChangeEventArgs e)
         {
             var intValue = int.Parse(e.Value.ToString());
 
@@ -173,11 +173,11 @@ namespace ConsentModule.Pages
             this.SelectedTemplateQuestionId = intValue;
         }
 
-        protected void AddExsitingQuestion()
+        protected void AddExistingQuestion()
         {
             if (this.SelectedTemplateQuestionId != 0)
             {
-                this.CreateExistingQuestionWindowVisble = false;
+                this.CreateExistingQuestionWindowVisible = false;
                 Questions.Clear();
 
                 var headings = existingQuestionList.QuestionsHeading.Where(x => x.TemplateQuestionId == this.SelectedTemplateQuestionId);
@@ -224,7 +224,7 @@ namespace ConsentModule.Pages
                 }
 
                 this.ActiveTabIndex = 0;
-                this.CreateQuestionWindowVisble = true;
+                this.CreateQuestionWindowVisible = true;
             }
         }
 
@@ -253,10 +253,10 @@ namespace ConsentModule.Pages
 
             if(dialogResponse)
             {
-                var missingquestion = questionList.Questions.FirstOrDefault(x => x.TemplateQuestionId == question.TemplateQuestionId);
-                if(missingquestion != null)
+                var deletedQuestion = questionList.Questions.FirstOrDefault(x => x.TemplateQuestionId == question.TemplateQuestionId);
+                if(deletedQuestion != null)
                 {
-                    missingquestion.IsDeleted = true;
+                    deletedQuestion.IsDeleted = true;
                 }
 
                 PendingChanges = true;
@@ -303,7 +303,7 @@ namespace ConsentModule.Pages
 
             this.IsMandatory = question.IsMandatory;
             this.ActiveTabIndex = 0;
-            this.CreateQuestionWindowVisble = true;
+            this.CreateQuestionWindowVisible = true;
         }
 
         void OnSubmitHandler(EditContext editContext)
@@ -363,7 +363,7 @@ namespace ConsentModule.Pages
 
                 this.tempQuestionTemplateId -= 1;
                 this.PendingChanges = true;
-                CreateQuestionWindowVisble = false;
+                CreateQuestionWindowVisible = false;
                 Notify.ShowSuccessNotification($"{Loc["QuestionCreated"]}");
             }
         }
@@ -482,7 +482,7 @@ namespace ConsentModule.Pages
             builder.OpenElement(70, "button");
             builder.AddAttribute(71, "type", "button");
             builder.AddAttribute(72, "class", "btn btn-secondary float-right text-uppercase mb-2 ml-1 mr-2");
-            builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { CreateExistingQuestionWindowVisble = true; }));
+            builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { CreateExistingQuestionWindowVisible = true; }));
             builder.AddContent(74, SharedLoc["addexisting"]);
             builder.CloseElement();
             builder.CloseElement();
@@ -606,8 +606,8 @@ namespace ConsentModule.Pages
             builder.AddComponentParameter(152, "Height", "40%");
             builder.AddComponentParameter(153, "Modal", true);
             builder.AddComponentParameter(154, "Draggable", false);
-            builder.AddComponentParameter(155, "Visible", CreateQuestionWindowVisble);
-            builder.AddComponentParameter(156, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => CreateQuestionWindowVisble = value));
+            builder.AddComponentParameter(155, "Visible", CreateQuestionWindowVisible);
+            builder.AddComponentParameter(156, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => CreateQuestionWindowVisible = value));
             builder.AddComponentParameter(157, "WindowTitle", (RenderFragment)(title =>
             {
                 title.OpenElement(158, "strong");
@@ -699,8 +699,8 @@ namespace ConsentModule.Pages
             builder.AddComponentParameter(222, "Height", "40%");
             builder.AddComponentParameter(223, "Modal", true);
             builder.AddComponentParameter(224, "Draggable", false);
-            builder.AddComponentParameter(225, "Visible", CreateExistingQuestionWindowVisble);
-            builder.AddComponentParameter(226, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => CreateExistingQuestionWindowVisble = value));
+            builder.AddComponentParameter(225, "Visible", CreateExistingQuestionWindowVisible);
+            builder.AddComponentParameter(226, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => CreateExistingQuestionWindowVisible = value));
             builder.AddComponentParameter(227, "WindowTitle", (RenderFragment)(title =>
             {
                 title.OpenElement(228, "strong");
@@ -724,7 +724,7 @@ namespace ConsentModule.Pages
                 content.AddAttribute(235, "class", "input-group");
                 content.OpenElement(236, "select");
                 content.AddAttribute(237, "class", "custom-select");
-                content.AddAttribute(238, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnSelectedChangeExisitingTemplate));
+                content.AddAttribute(238, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnSelectedChangeExistingTemplate));
                 foreach (var template in templates)
                 {
                     content.OpenElement(239, "option");
@@ -757,7 +757,7 @@ namespace ConsentModule.Pages
                 content.OpenElement(253, "button");
                 content.AddAttribute(254, "class", "btn btn-secondary custom-save-btn");
                 content.AddAttribute(255, "type", "button");
-                content.AddAttribute(256, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddExsitingQuestion()));
+                content.AddAttribute(256, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddExistingQuestion()));
                 content.AddContent(257, SharedLoc["save"]);
                 content.CloseElement();
                 content.CloseElement();
