@@ -333,10 +333,9 @@ namespace ConsentModule.Pages
                 }
                 else
                 {
-                    var tempid = this.tempQuestionTemplateId;
                     questionList.Questions.Add(new QuestionsModel
                     {
-                        TemplateQuestionId = tempid,
+                        TemplateQuestionId = this.tempQuestionTemplateId,
                         IsDeleted = false,
                         IsMandatory = this.IsMandatory,
                         TemplateId = selectedTemplate.Number,
@@ -350,13 +349,13 @@ namespace ConsentModule.Pages
                         {
                             LanguageID = item.LCID,
                             QuestionText = Questions.FirstOrDefault(x => x.LanguageID == item.LCID)?.QuestionText,
-                            TemplateQuestionId = tempid
+                            TemplateQuestionId = this.tempQuestionTemplateId
                         });
                         questionList.QuestionsHeading.Add(new QuestionsHeadingModel
                         {
                             LanguageID = item.LCID,
                             QuestionHeading = Questions.FirstOrDefault(x => x.LanguageID == item.LCID)?.QuestionHeading,
-                            TemplateQuestionId = tempid
+                            TemplateQuestionId = this.tempQuestionTemplateId
                         });
                     }
                 }
