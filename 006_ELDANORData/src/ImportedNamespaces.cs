@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import (Registration.cs, MessageHandler.cs) but from which no name is used.
+// Namespaces that files import (Registration.cs, MessageHandler.cs) but from which no name is used.
 namespace ELDANOR.Common.Log { }
 namespace ELDANOR.Data.Controllers.Absence.Telephone { }
 namespace ELDANOR.Data.Models.Activity { }

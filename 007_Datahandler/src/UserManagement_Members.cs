@@ -1,4 +1,4 @@
-// UserManagement members that the other parts of the class use and no first-commit file declares:
+// UserManagement members that the other parts of the class use and no other file declares:
 // the connection and program settings its caller sets, the log file, the domain accounts and CreatePassword.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Namespaces that the first commit's pages import (StudentPage: ConsentModule.Components; OptionsChange.razor:
+// Namespaces that the pages import (StudentPage: ConsentModule.Components; OptionsChange.razor:
 // ConsentModule.Controls.Forms). No type of theirs is used; they are declared so that the usings resolve.
 namespace ConsentModule.Components
 {

@@ -44,7 +44,7 @@ namespace ELDANOR.Tests.UserManagementTests
         [Fact]
         public void DBPasswordRoundTripsThroughCryptVBS()
         {
-            um.EnCryptedKey = "SecretKey1"; // even length: the stored form that the first commit's cipher gives
+            um.EnCryptedKey = "SecretKey1"; // even length: the stored form that the cipher gives
             Assert.Equal("34 21 65 21", um.EnCryptPasswordToDBString(um.CryptVBS("Pa$$", "SecretKey1")));
             Assert.Equal("Pa$$", um.DeCryptPasswordFromDBString("34 21 65 21"));
             um.EnCryptedKey = "Odd";        // odd length: the key position must wrap, not read past the key's end
