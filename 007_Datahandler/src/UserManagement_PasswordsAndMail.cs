@@ -275,9 +275,7 @@ Where
             string encryptedPassword = reader["Password"].ToString();
             reader.Close();
 
-            string DeCrypted = DeCryptPasswordFromDBString(encryptedPassword);
-
-            return DeCrypted;
+            return DeCryptPasswordFromDBString(encryptedPassword);
         }
 
         public async Task SaveInitialPassword(string UserName, string Password, SqlConnection LocalSQLDBConnection = null)

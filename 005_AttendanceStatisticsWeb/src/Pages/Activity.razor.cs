@@ -624,8 +624,7 @@ namespace AttendanceStatistics.Web.Pages
 
                 _ = LoadInBackground(async () =>
                 {
-                    var data = await Api.GetActivityCoursesAsync(decodedActivityId, interval.FromDate, interval.ToDate, State.OnlyActive);
-                    courses = data;
+                    courses = await Api.GetActivityCoursesAsync(decodedActivityId, interval.FromDate, interval.ToDate, State.OnlyActive);
                     isLoadingCourses = false;
                     StateHasChanged();
                 });
