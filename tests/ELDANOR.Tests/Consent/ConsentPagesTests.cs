@@ -360,6 +360,20 @@ namespace ELDANOR.Tests.Consent
         }
 
         [Fact]
+        public void StudentPage_ASaveTheServerRefuses_IsReported()
+        {
+            api.Answers["api/GetStudentQuestions"] = Questions(pictures: true);
+            api.PostStatus = HttpStatusCode.InternalServerError;
+            var cut = Render<StudentPage>();
+            cut.WaitForAssertion(() => Assert.Contains("Ann Hansen", cut.Markup));
+
+            cut.Find("#button1").Click();
+
+            cut.WaitForAssertion(() => Assert.Contains(notify.Texts, x => x.Contains("500")));
+            Assert.DoesNotContain("Your answers have been saved.", notify.Texts);
+        }
+
+        [Fact]
         public void StudentPage_DoesNotSaveWhileAMandatoryQuestionIsUnanswered()
         {
             api.Answers["api/GetStudentQuestions"] = Questions(phone: true);

@@ -96,9 +96,17 @@ namespace ConsentModule.Pages.student
 
         protected async Task SaveQuestions()
         {
-            var response = await Http.PostAsJsonAsync("api/SaveStudentQuestions", QuestionList, ProgramVariables.jsonOptions);
-            response.EnsureSuccessStatusCode();
-            Notify.ShowSuccessNotification(Loc["QuestionSaved"]);
+            try
+            {
+                var response = await Http.PostAsJsonAsync("api/SaveStudentQuestions", QuestionList, ProgramVariables.jsonOptions);
+                response.EnsureSuccessStatusCode();
+                Notify.ShowSuccessNotification(Loc["QuestionSaved"]);
+            }
+            catch (HttpRequestException ex)
+            {
+                Notify.ShowErrorNotification(ex.Message);
+                return;
+            }
             ShowNoConsentModal = false;
             ShowPendingChangesModal = false;
             HasPendingChanges = false;
