@@ -151,8 +151,7 @@ namespace ELDANOR.Data.Controllers.Absence
             SQLCmd.Parameters.Add(new SqlParameter { ParameterName = "@timeTableBlockId", Value = timeTableBlockId, SqlDbType = SqlDbType.NVarChar });
 
             var dr = await SQLCmd.ExecuteReaderAsync();
-            dr.Read();
-            var date = (DateTime)dr["RealStartDate"];
+            var date = dr.Read() ? (DateTime)dr["RealStartDate"] : DateTime.Now.Date;
             dr.Close();
             return date;
         }

@@ -113,6 +113,10 @@ namespace ELDANOR.Tests.DataControllers
             Assert.Equal(new[] { "Syg i dag", "Hos tandlæge" }, student.TextMessages.Select(m => m.SmsMessage));
             Assert.Equal("Gik hjem", Assert.Single(students[1].Notes).NoteMessage);
             Assert.Equal("Hos tandlæge", Assert.Single(students[1].TextMessages).SmsMessage);
+
+            // A lesson with no row in the new-entries table has no start date: it gives no students, and no error.
+            var unplanned = new TableConnection(TableConnection.Table(new[] { "RealStartDate" }), TableConnection.Table(new[] { "SLI_ID" }));
+            Assert.Empty(await Registration.GetAbsenceUsersForTimetableId(unplanned, "E2", 1));
         }
 
         [Fact]
