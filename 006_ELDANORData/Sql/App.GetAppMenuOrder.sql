@@ -1,9 +1,9 @@
--- The app menu entries (App.MenuType values) set up on the user's templates, in their order.
--- No rows: the caller shows the entries the licence allows.
+-- The user's types, each with the app menu entries (App.MenuType values) set up on the user's template, in their order.
+-- No menu entries (AppMenus_ID Null): the caller shows the entries that the licence and the user's types allow.
 Select Students.UserTypes_ID, AppMenuOrder.AppMenus_ID, AppMenuOrder.SortOrder
 From Students
-Join ConfigurationTable On (Students.TemplateNumber = ConfigurationTable.Number)
-Join AppMenuOrder On (AppMenuOrder.ConfigurationTable_ID = ConfigurationTable.ID)
+Left Join ConfigurationTable On (Students.TemplateNumber = ConfigurationTable.Number)
+Left Join AppMenuOrder On (AppMenuOrder.ConfigurationTable_ID = ConfigurationTable.ID)
 Where
 (Students.StudieNr = @username)
 Order By AppMenuOrder.SortOrder, AppMenuOrder.AppMenus_ID

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -26,7 +27,7 @@ namespace ELDANOR.Data.Controllers.App
             foreach (DataRow row in dataSet.Tables[0].Rows)
             {
                 userTypes.Add((UserTypes)row["UserTypes_ID"]);
-                menuList.Add((MenuType)row["AppMenus_ID"]);
+                if (row["AppMenus_ID"] != DBNull.Value) menuList.Add((MenuType)row["AppMenus_ID"]);
             }
 
             if (menuList.Count != 0)

@@ -34,6 +34,18 @@ namespace ELDANOR.Tests.DataControllers
         }
 
         [Fact]
+        public void GetMenuOrder_WithoutMenuEntries_GivesTheUserTypesMenu()
+        {
+            var conn = new TableConnection(TableConnection.Table(new[] { "UserTypes_ID", "AppMenus_ID", "SortOrder" },
+                new object[] { (int)UserTypes.Student, DBNull.Value, DBNull.Value }));
+
+            var menu = ELDANOR.Data.Controllers.App.Menu.GetMenuOrder(conn, "s1", new LicenseManager());
+
+            Assert.Contains(App.MenuType.Grades, menu);
+            Assert.DoesNotContain(App.MenuType.EmployeeCard, menu);
+        }
+
+        [Fact]
         public void EnumHelper_FillDictWithEnums_UsesDescriptions()
         {
             var parking = EnumHelper.FillDictWithEnums(typeof(ParkingType), new List<LicenseTypes> { LicenseTypes.QPark, LicenseTypes.COPARK });
